@@ -1,0 +1,9 @@
+namespace BririRia.common.utils
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    public class ControlStateChangeUtils
+    {
+    }
+}
