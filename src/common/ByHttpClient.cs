@@ -77,7 +77,7 @@ internal static class ByHttpClient {
 	/// <param name="result">请求结果</param>
 	/// <param name="owner">拥有者</param>
 	/// <param name="shadowInOwner">阴影遮罩</param>
-	public static void HandleErrorMessage<T>(Result<T> result, Window owner, Boolean shadowInOwner = false) {
+	public static void HandleErrorMessage<T>(this Result<T> result, Window owner, Boolean shadowInOwner = false) {
 		// With no owner window there is nowhere to attach a dialog, so nothing is shown and no
 		// relogin or reset happens.
 		if(result == null || owner == null) {

@@ -184,7 +184,7 @@ namespace BririRia.confirm.window
 
                     if (tenantLoginRes.Code == "RequestTimeout")
                     {
-                        ByHttpClient.HandleErrorMessage(tenantLoginRes, this, showMessageWindow: false);
+                        ByHttpClient.HandleErrorMessage(tenantLoginRes, this, shadowInOwner: false);
                     }
                     else if (tenantLoginRes.Code == "login.000003")
                     {

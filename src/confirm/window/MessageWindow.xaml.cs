@@ -50,7 +50,7 @@ namespace BririRia.confirm.window
         /// <param name="owner"></param>
         /// <param name="messageType"></param>
         public MessageWindow(string message, bool showCancel, bool showClose,
-            Window owner, MessageType messageType)
+            Window owner, MessageType messageType = MessageType.Info)
             : this(owner, messageType)
         {
             _showCancel = showCancel;

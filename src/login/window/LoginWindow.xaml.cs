@@ -645,7 +645,7 @@ namespace BririRia.login.window
 
                 Task.Run(delegate //谁登录了就清空下之前的其他登录
                 {
-                    ByHttpClient.SendWithoutResponse("/tenant/logout");
+                    ByHttpClient.SendWithoutResponse("/tenant/logout", null, "POST");
                     ByMqttClient.Connect(null);
                 });
             }

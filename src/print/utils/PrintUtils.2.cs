@@ -5,11 +5,9 @@ using System.Printing;
 using BririRia.app;
 using BririRia.basket.model;
 using BririRia.common.utils;
-using BririRia.item.utils;
 using BririRia.print.model;
 using BririRia.product.model;
 using BririRia.sale.model;
-using BririRia.sale.utils;
 using BririRia.tenant.model;
 using BririRia.vip.model;
 

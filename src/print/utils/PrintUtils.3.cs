@@ -2,7 +2,6 @@ using BririRia.app;
 using BririRia.print.model;
 using BririRia.tenant.model;
 using BririRia.sale.model;
-using BririRia.salereturn.model;
 using BririRia.basket.model;
 using System.Collections.Generic;
 using BririRia.product.model;

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using BririRia.app;
-using BririRia.common.controls;
 using BririRia.common.utils;
 using BririRia.pending.model;
 using BririRia.print.model;

@@ -1,12 +1,9 @@
 using System.Windows.Controls;
 
 using BririRia.app;
-using BririRia.basket.business;
 using BririRia.basket.model;
 using BririRia.common.utils;
-using BririRia.config.model;
 using BririRia.print.model;
-using BririRia.print.window;
 using BririRia.sale.model;
 using BririRia.sale.window;
 using BririRia.tenant.model;

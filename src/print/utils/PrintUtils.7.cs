@@ -18,7 +18,6 @@ using BririRia.product.model;
 using BririRia.sale.model;
 using BririRia.supply.model;
 using BririRia.vip.model;
-using BririRia.zc.model;
 using Newtonsoft.Json.Linq;
 
 namespace BririRia.print.utils

@@ -4,13 +4,8 @@ using BririRia.common.model;
 using BririRia.common.utils;
 using System.Linq;
 using BririRia.common.annotation;
-using BririRia.common.service;
-using BririRia.pos.db;
 using BririRia.tenant.model;
 using log4net;
-using Delete = BririRia.common.db.Delete;
-using Insert = BririRia.common.db.Insert;
-using Update = BririRia.common.db.Update;
 
 namespace BririRia.product.model {
     /// <summary>

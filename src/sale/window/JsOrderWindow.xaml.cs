@@ -11,16 +11,12 @@ using BririRia.common.cache;
 using BririRia.common.utils;
 using BririRia.confirm.window;
 using BririRia.customize;
-using BririRia.employee.bean;
 using BririRia.main.window;
 using BririRia.result;
 using BririRia.sale.model;
-using BririRia.supply.bean;
-using BririRia.vip.bean;
 using BririRia.vip.service;
 using BririRia.vip.window;
 using BririRia.print.utils;
-using BririRia.common.logic;
 
 
 namespace BririRia.sale.window

@@ -3,7 +3,6 @@ using BririRia.common;
 using BririRia.common.byenum;
 using BririRia.common.utils;
 using BririRia.confirm.window;
-using BririRia.param.utils;
 using BririRia.print.utils;
 using BririRia.result;
 using BririRia.supply.model;

@@ -6,7 +6,6 @@ using JetBrains.Annotations;
 using BririRia.common;
 using BririRia.common.interface1;
 using BririRia.confirm.window;
-using BririRia.page;
 using BririRia.print.model;
 using BririRia.result;
 using BririRia.supply.model;

@@ -2,10 +2,7 @@ using System.Windows;
 using System.Windows.Media;
 using BririRia.common.model;
 using BririRia.common;
-using BririRia.common.constants;
-using BririRia.debug.handler;
 using System.Data.SQLite;
-using BririRia.debt.model;
 
 namespace BririRia.vip.model
 {

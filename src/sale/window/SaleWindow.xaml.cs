@@ -1,0 +1,226 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media;
+using BririRia.app;
+using BririRia.common;
+using BririRia.common.cache;
+using BririRia.common.interface1;
+using BririRia.common.interval;
+using BririRia.confirm.window;
+using BririRia.employee.service;
+using BririRia.login.window;
+using BririRia.sale.service;
+using BririRia.tenant.model;
+using BririRia.upgrade;
+using BririRia.vip.model;
+
+namespace BririRia.sale.window
+{
+    /// <summary>
+    /// 销售主窗口: the till, and the hub that opens the other parts. Only one is open at a time,
+    /// reached through Current while ClearUtils.IsSaleWindowOn is set.
+    /// </summary>
+    public partial class SaleWindow
+    {
+        public static SaleWindow Current { get; private set; }
+
+        /// <summary>
+        /// Windows opened from here that must close when the employee logs out.
+        /// </summary>
+        private readonly List<IClosableWindow> _closableWindows = new List<IClosableWindow>();
+
+        private UpgradeInfo _upgradeInfo;
+
+        public SaleWindow()
+        {
+            InitializeComponent();
+            Current = this;
+            ClearUtils.IsSaleWindowOn = true;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            TenantTextBlock.Text = TenantInfoCache.TenantInfo?.TenantName;
+            ResetEmployeeInfo();
+            UpdateTime(TimeInterval.GetInstance().CurrentTime());
+            SetNetWorkStatus(TimeInterval.GetInstance().NetWorkStatus);
+        }
+
+        /// <summary>
+        /// 当前选择的会员
+        /// </summary>
+        public Vip Vip { get; set; }
+
+        /// <summary>
+        /// 其他费用的名称
+        /// </summary>
+        public string GetExtraName()
+        {
+            return TenantConfig.GetExtraName();
+        }
+
+        public void AddClosableWindow(IClosableWindow window)
+        {
+            _closableWindows.Add(window);
+        }
+
+        public void RemoveClosableWindow(IClosableWindow window)
+        {
+            _closableWindows.Remove(window);
+        }
+
+        public void ResetEmployeeInfo()
+        {
+            Dispatcher.Invoke(() => EmployeeTextBlock.Text = "职员:" + TenantInfoCache.EmployeeNameWithCode);
+        }
+
+        /// <summary>
+        /// Called by the clock every second, off the UI thread.
+        /// </summary>
+        public void UpdateTime(DateTime time)
+        {
+            Dispatcher.BeginInvoke(new Action(() => TimeTextBlock.Text = time.ToString("yyyy-MM-dd HH:mm:ss")));
+        }
+
+        public void SetNetWorkStatus(bool connected)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                NetWorkTextBlock.Text = connected ? "网络正常" : "网络断开";
+                NetWorkTextBlock.Foreground = connected ? Brushes.Green : Brushes.Red;
+            }));
+        }
+
+        /// <summary>
+        /// New announcements are waiting: the notice button shows until they are read.
+        /// </summary>
+        public void ShowNotice()
+        {
+            Dispatcher.BeginInvoke(new Action(() => NoticeButton.Visibility = Visibility.Visible));
+        }
+
+        private void NoticeButton_Click(object sender, RoutedEventArgs e)
+        {
+            NoticeButton.Visibility = Visibility.Collapsed;
+            var announcements = AnnouncementService.QueryAnnouncement();
+            if (announcements == null || announcements.Count == 0)
+            {
+                return;
+            }
+            var text = string.Join("\n\n", announcements.Select(a =>
+                a.CreatedTime.ToString("yyyy-MM-dd HH:mm") + " " + a.Title + "\n" + a.Content));
+            new MessageWindow("公告", text, false, true, this, MessageType.Info).ShowDialog();
+        }
+
+        /// <summary>
+        /// A new version is out: the upgrade button shows and opens its download page.
+        /// </summary>
+        public void ShowUpgradeInfo(UpgradeInfo upgradeInfo)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                _upgradeInfo = upgradeInfo;
+                UpgradeButton.Content = "新版本 " + upgradeInfo.VersionName;
+                UpgradeButton.Visibility = Visibility.Visible;
+            }));
+        }
+
+        private void UpgradeButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (_upgradeInfo == null || !Uri.TryCreate(_upgradeInfo.AppPath, UriKind.Absolute, out var uri)
+                || uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
+            {
+                return;
+            }
+            try
+            {
+                Process.Start(_upgradeInfo.AppPath);
+            }
+            catch (Exception exception)
+            {
+                App.log.Error(exception.Message);
+                App.log.Error(exception.StackTrace);
+            }
+        }
+
+        private void LockButton_Click(object sender, RoutedEventArgs e)
+        {
+            new LockWindow(this).ShowDialog();
+        }
+
+        private void EmployeeResetButton_Click(object sender, RoutedEventArgs e)
+        {
+            new EmployeeResetWindow(this, TenantInfoCache.Employee.EmployeeCode, EmployeeService.SelectAllEmployee()).ShowDialog();
+        }
+
+        /// <summary>
+        /// The employee logs out: the background work stops and the login window opens.
+        /// </summary>
+        private void LogoutButton_Click(object sender, RoutedEventArgs e)
+        {
+            var messageWindow = new MessageWindow("您确定要退出登录吗？", true, true, this, MessageType.Choice);
+            messageWindow.ConfirmButtonClick += delegate
+            {
+                ClearUtils.StopAll();
+                new LoginWindow().Show();
+                DoLogoutAndClose();
+            };
+            messageWindow.ShowDialog();
+        }
+
+        /// <summary>
+        /// The account was cleared on the server: the local data goes and the tenant logs in
+        /// again.
+        /// </summary>
+        public void ClearDataAndRestart()
+        {
+            Dispatcher.Invoke(() =>
+            {
+                ClearUtils.StopAll();
+                SqliteHelper.Instance.DropAllData();
+                new LoginWindow().Show();
+                DoLogoutAndClose();
+            });
+        }
+
+        /// <summary>
+        /// Closes every window opened from here and then this one, without asking.
+        /// </summary>
+        public void DoLogoutAndClose()
+        {
+            Dispatcher.Invoke(() =>
+            {
+                foreach (var window in _closableWindows.ToList())
+                {
+                    window.DoClose();
+                }
+                _closableWindows.Clear();
+                ClearUtils.IsSaleWindowOn = false;
+                Current = null;
+                Closing -= Window_OnClosing;
+                Close();
+            });
+        }
+
+        private void Window_OnClosing(object sender, CancelEventArgs e)
+        {
+            e.Cancel = true;
+            var messageWindow = new MessageWindow("您确定要关闭应用吗？", true, true, this, MessageType.Choice);
+            messageWindow.ConfirmButtonClick += delegate
+            {
+                ClearUtils.StopAll();
+                Closing -= Window_OnClosing;
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    Close();
+                    Application.Current.Shutdown();
+                }));
+            };
+            messageWindow.ShowDialog();
+        }
+    }
+}
