@@ -131,6 +131,12 @@ namespace BririRia.common
                         // the network as up.
                         _currentTime = DateTime.Parse(result.SysTime);
                         NetWorkStatus = true;
+                        // While an employee is at the till the server's time is kept as the last
+                        // request time: the shift end if the program stops without a logout.
+                        if (ClearUtils.IsSaleWindowOn)
+                        {
+                            SystemParam.Set(SystemParam.LastRequestTime, result.SysTime);
+                        }
                         // Upgrade info is fetched once; after a non-null result it is not
                         // requested again.
                         if (UpgradeInfo1 == null)

@@ -185,6 +185,7 @@ namespace BririRia.confirm.window
                     if (tenantLoginRes.Code == "RequestTimeout")
                     {
                         ByHttpClient.HandleErrorMessage(tenantLoginRes, this, shadowInOwner: false);
+                        return;
                     }
                     else if (tenantLoginRes.Code == "login.000003")
                     {

@@ -842,6 +842,7 @@ namespace BririRia.login.window
         /// </summary>   
         private void GotoHomePage(string loginTime)
         {
+            SystemParam.Set(SystemParam.LastRequestTime, loginTime);
             new SaleWindow().Show();
             ClearUtils.IsLoginWindowOn = false;
             Current = null;
@@ -1481,6 +1482,15 @@ namespace BririRia.login.window
         private void EmployeeLoginHelp_Click(object sender, RoutedEventArgs e)
         {
             new MessageWindow("首次登录 密码为您的手机号\r\n请登录后至后台修改", false, false, this, MessageType.Info).ShowDialog(true, true);
+        }
+
+        /// <summary>
+        /// 商户注册: the register window takes this window's place until it goes back.
+        /// </summary>
+        private void RegisterButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            new RegisterWindow(this).Show();
+            Hide();
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ using BririRia.confirm.window;
 using BririRia.employee.service;
 using BririRia.login.window;
 using BririRia.sale.service;
+using BririRia.system.model;
 using BririRia.tenant.model;
 using BririRia.upgrade;
 using BririRia.vip.model;
@@ -181,7 +182,11 @@ namespace BririRia.sale.window
             Dispatcher.Invoke(() =>
             {
                 ClearUtils.StopAll();
+                // The machine's mac is kept, as the tenant login does, so the next login sends it.
+                var mac = SystemParam.Get("mac");
                 SqliteHelper.Instance.DropAllData();
+                ParamCacheUtils.Clear();
+                SystemParam.Set("mac", mac);
                 new LoginWindow().Show();
                 DoLogoutAndClose();
             });
