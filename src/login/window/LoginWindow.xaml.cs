@@ -842,6 +842,7 @@ namespace BririRia.login.window
         /// </summary>   
         private void GotoHomePage(string loginTime)
         {
+            // The login is the shift's first request; TimeInterval moves it on while the till is open.
             SystemParam.Set(SystemParam.LastRequestTime, loginTime);
             new SaleWindow().Show();
             ClearUtils.IsLoginWindowOn = false;
