@@ -26,6 +26,7 @@ using BririRia.common.interval;
 using BririRia.common.utils;
 using BririRia.sync.service;
 using BririRia.tenant.model;
+using BririRia.print.utils;
 
 namespace BririRia.common
 {
@@ -458,6 +459,7 @@ namespace BririRia.common
                                                 detail.OrderId = noticeOrder.Id;
                                             }
                                             SqliteHelper.Instance.Insert(noticeOrder.ProductList);
+                                            PrintUtils.PrintOrder(noticeOrder, true);
                                             hasNewOrder = true;
                                             break;
                                         case 2:

@@ -394,11 +394,11 @@ namespace BririRia.print.utils
                         }
                         else if (p.IsUnpack)
                         {
-                            productCountDesc = "***";
+                            productCountDesc = "拆***";
                         }
                         else
                         {
-                            productCountDesc = "拆***";
+                            productCountDesc = "***";
                         }
 
                         var productPrice = "***";
@@ -513,11 +513,11 @@ namespace BririRia.print.utils
                         }
                         else if (p.IsUnpack)
                         {
-                            productCountDesc = "***";
+                            productCountDesc = "拆***";
                         }
                         else
                         {
-                            productCountDesc = "拆***";
+                            productCountDesc = "***";
                         }
 
                         var productPrice = "***";

@@ -172,7 +172,7 @@ namespace BririRia.print.utils
                     vipJsTemplate = PrintTemplate.MakeTenantInfo(vipJsTemplate, false);
 
 
-                    FlowDocument document = PrintTemplate.MakeFlowDocument(sale.DocumentType, vipJsTemplate, true);
+                    string document = PrintTemplate.MakeFlowDocument(sale.DocumentType, vipJsTemplate, true);
 
                     DoPrint(printDialog, document);
                 }
@@ -286,7 +286,7 @@ namespace BririRia.print.utils
                     supplierJsTemplate = PrintTemplate.MakeTenantInfo(supplierJsTemplate, false);
 
 
-                    FlowDocument document = PrintTemplate.MakeFlowDocument(supplyOrder.DocumentType, supplierJsTemplate, true);
+                    string document = PrintTemplate.MakeFlowDocument(supplyOrder.DocumentType, supplierJsTemplate, true);
 
                     DoPrint(printDialog, document);
                 }
@@ -580,7 +580,7 @@ namespace BririRia.print.utils
 
                     // The document type is passed along with the markup when the FlowDocument is
                     // created.
-                    FlowDocument document = PrintTemplate.MakeFlowDocument(supply.DocumentType, supplyTemplate, true);
+                    string document = PrintTemplate.MakeFlowDocument(supply.DocumentType, supplyTemplate, true);
 
                     DoPrint(printDialog, document);
                 }

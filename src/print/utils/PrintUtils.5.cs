@@ -552,6 +552,14 @@ namespace BririRia.print.utils
             return "(" + rejectedEmployeeName + " " + rejectedTime.ToString("MM-dd HH:mm") + ")" + desc;
         }
 
+        /// <summary>
+        /// 是否作废单据：作废后的单据类型在原类型后加 FJ，如 XSFJ、HYJSFJ、SRFJ
+        /// </summary>
+        public static bool IsZf(string documentType)
+        {
+            return documentType != null && documentType.EndsWith("FJ");
+        }
+
         private static void SaveLastPrint(Object o)
         {
             // Only one object is kept. Each print replaces the previous one regardless of its

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Management;
+using System.Printing;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -158,6 +159,41 @@ namespace BririRia.print.utils
                     else
                     {
                         var template = PrintUtilsSupplierDz.MakeJsjh(supplyList, dzSummaryInfo, supply);
+                        DoPrint(printDialog, PrintTemplate.MakeFlowDocument("XS", template, false));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    App.log.Error(ex.Message);
+                    App.log.Error(ex.StackTrace);
+                }
+            });
+        }
+
+        /// <summary>
+        /// 会员结算单的销售单明细，PrintSupplierJsjh 的会员版
+        /// </summary>
+        public static void PrintJsxs(List<Sale> saleList, DzSummaryInfo dzSummaryInfo, Sale sale)
+        {
+            Task.Run(() =>
+            {
+                try
+                {
+                    var printDialog = CheckPrinter();
+                    if (printDialog == null)
+                    {
+                        return;
+                    }
+                    if (PrintConfig.Get("print_ticket_mode") == "w")
+                    {
+                        var height = 0d;
+                        var template = PrintUtilsVipDz.MakeJsxsWide(saleList, dzSummaryInfo, sale, out height);
+                        template = PrintTemplate.MakeFlowDocumentWide("XS", template);
+                        DoPrintWide(printDialog, template, height, 30);
+                    }
+                    else
+                    {
+                        var template = PrintUtilsVipDz.MakeJsxs(saleList, dzSummaryInfo, sale);
                         DoPrint(printDialog, PrintTemplate.MakeFlowDocument("XS", template, false));
                     }
                 }
@@ -351,6 +387,86 @@ namespace BririRia.print.utils
                 App.log.Error(ex.Message);
                 App.log.Error(ex.StackTrace);
             }
+        }
+
+        /// <summary>
+        /// Prints a wide slip on the paper chosen in print_wide_size: the 241mm continuous sheets
+        /// cut at 93, 140 or 280mm, A4 ("11") and A5 ("17") keep their own height; "16" ends the
+        /// page right after the slip, that is the content height plus margin; "12" and unset leave
+        /// the paper to the printer. Copies and the online check follow DoPrint.
+        /// </summary>
+        private static void DoPrintWide(PrintDialog printDialog, string template, double height, double margin)
+        {
+            var doc = XamlReader.Load(new XmlTextReader(new StringReader(template))) as FlowDocument;
+            const double mm = 96 / 25.4;
+            var pageWidth = 241 * mm;
+            double pageHeight;
+            switch (PrintConfig.Get("print_wide_size"))
+            {
+                case "15":
+                    pageHeight = 93 * mm;
+                    break;
+                case "14":
+                    pageHeight = 140 * mm;
+                    break;
+                case "13":
+                    pageHeight = 280 * mm;
+                    break;
+                case "16":
+                    pageHeight = height + margin;
+                    break;
+                case "11":
+                    pageWidth = 210 * mm;
+                    pageHeight = 297 * mm;
+                    break;
+                case "17":
+                    pageWidth = 148 * mm;
+                    pageHeight = 210 * mm;
+                    break;
+                default:
+                    pageWidth = printDialog.PrintableAreaWidth;
+                    pageHeight = printDialog.PrintableAreaHeight;
+                    break;
+            }
+            doc.PageWidth = pageWidth;
+            doc.PageHeight = pageHeight;
+            printDialog.PrintTicket.PageMediaSize = new PageMediaSize(pageWidth, pageHeight);
+            var dp = ((IDocumentPaginatorSource)doc).DocumentPaginator;
+            try
+            {
+                if (!printDialog.PrintQueue.IsDirect || IsPrinterOnline(printDialog.PrintQueue.Name))
+                {
+                    var times = Convert.ToInt32(PrintConfig.Get("print_times"));
+                    times = Math.Max(1, Math.Min(3, times));
+                    for (var i = 0; i < times; i++)
+                    {
+                        printDialog.PrintDocument(dp, "");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                App.log.Error("PrintUtils->DoPrintWide");
+                App.log.Error(ex.Message);
+                App.log.Error(ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Asks WMI whether the printer is set to work offline; a name WMI does not know counts as
+        /// offline.
+        /// </summary>
+        private static bool IsPrinterOnline(string printerName)
+        {
+            var query = "SELECT WorkOffline FROM Win32_Printer WHERE Name = '" + printerName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+            using (var searcher = new ManagementObjectSearcher(query))
+            {
+                foreach (var printer in searcher.Get())
+                {
+                    return !(bool)printer["WorkOffline"];
+                }
+            }
+            return false;
         }
 
         /// <summary>

@@ -273,7 +273,7 @@ namespace BririRia.print.utils
                     int index = 0;
                     // Used to skip the separator after the last item: with 3 items, separators
                     // follow indexes 0 and 1 only.
-                    int count = sale.ProductList.Count;
+                    int listCount = sale.ProductList.Count;
                     foreach (var item in sale.ProductList)
                     {
                         if (index == 0)
@@ -303,16 +303,16 @@ namespace BririRia.print.utils
                         }
 
                         string price = isShowPrice ? MathCalculateUtil.RoundAsStringWithDecimalExactly(item.ProductPrice.GetValueOrDefault(), 2) : "***";
-                        string money = isShowSaleMoney ? PrintTemplate.WrapperByLargeFontSizeRun(MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(item.SaleMoney.GetValueOrDefault()), 2)) : "***";
+                        string itemMoney = isShowSaleMoney ? PrintTemplate.WrapperByLargeFontSizeRun(MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(item.SaleMoney.GetValueOrDefault()), 2)) : "***";
 
                         product += EscapeText(item.ProductName)
                             + "<LineBreak/>数量:" + weight
                             + "<LineBreak/>单价:" + price
-                            + "<LineBreak/>金额:" + money;
+                            + "<LineBreak/>金额:" + itemMoney;
 
                         product += "</Paragraph>";
 
-                        if (index != count - 1)
+                        if (index != listCount - 1)
                             product += "<Paragraph BorderBrush='#666' FontSize='1' BorderThickness='0 0 0 1' Padding='0 5 0 0' Margin='#{HalfMargin}'/>";
                         index++;
                     }
@@ -352,7 +352,7 @@ namespace BririRia.print.utils
                         }
 
                         string price = isShowPrice ? MathCalculateUtil.RoundAsStringWithDecimalExactly(item.ProductPrice.GetValueOrDefault(), 2) : "***";
-                        string money = isShowSaleMoney ? MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(item.SaleMoney.GetValueOrDefault()), 2) : "***";
+                        string itemMoney = isShowSaleMoney ? MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(item.SaleMoney.GetValueOrDefault()), 2) : "***";
 
                         tr += "<TableRow>\n" +
                             "                                <TableCell>\n" +
@@ -365,7 +365,7 @@ namespace BririRia.print.utils
                             "                                    <Paragraph TextAlignment='Right'>" + price + "</Paragraph>\n" +
                             "                                </TableCell>\n" +
                             "                                <TableCell >\n" +
-                            "                                    <Paragraph TextAlignment='Right'>" + money + "</Paragraph>\n" + 
+                            "                                    <Paragraph TextAlignment='Right'>" + itemMoney + "</Paragraph>\n" + 
                             "                                </TableCell>\n" +
                             "                            </TableRow>\n";
                     }

@@ -53,7 +53,7 @@ namespace BririRia.print.utils
             doc = doc.Replace("#{Content}", p1); // #{Content}
 
             // Tenant details are filled last, after all content placeholders have been replaced.
-            doc = PrintTemplate.MakeTenantInfo(doc);
+            doc = PrintTemplate.MakeTenantInfo(doc, false);
             return doc;
         }
 
@@ -91,7 +91,7 @@ namespace BririRia.print.utils
             string p1 = MakeProductList(supplyList, string.Empty);
             doc = MakeSubtotal(p1, doc, dzSummaryInfo, Dz);
 
-            doc = PrintTemplate.MakeTenantInfo(doc);
+            doc = PrintTemplate.MakeTenantInfo(doc, false);
 
             return doc;
         }
@@ -122,7 +122,7 @@ namespace BririRia.print.utils
             p1 = MakeProductList(supplyList, string.Empty);
             doc = MakeSubtotal(p1, doc, dzSummaryInfo, Ckzd);
 
-            doc = PrintTemplate.MakeTenantInfo(doc);
+            doc = PrintTemplate.MakeTenantInfo(doc, false);
             return doc;
         }
       
@@ -155,7 +155,7 @@ namespace BririRia.print.utils
 
             doc = MakeSubtotal(p1, doc, dzSummaryInfo,Sqzd);
 
-            doc = PrintTemplate.MakeTenantInfo(doc);
+            doc = PrintTemplate.MakeTenantInfo(doc, false);
 
             return doc;
         }
@@ -389,7 +389,7 @@ namespace BririRia.print.utils
         /// <param name="d"></param>
         /// <param name="returnNullIf0">如果是0，则返回空字符串</param>
         /// <returns></returns>
-        private static string DecimalToString(decimal d, bool returnNullIf0)
+        internal static string DecimalToString(decimal d, bool returnNullIf0)
         {
             // A zero count or weight prints as an empty cell on the wide table instead of 0, so
             // goods sold only by weight or only by count leave the other column blank.
@@ -512,7 +512,7 @@ namespace BririRia.print.utils
             totalHeight += height;
 
             doc = doc.Replace("#{Content}", content);
-            doc = PrintTemplate.MakeTenantInfoWide(doc);
+            doc = PrintTemplate.MakeTenantInfoWide(doc, 0);
 
             // The returned height is the fixed WideBasicHeight plus every row height gathered
             // above, so each row appended to content must also add its height to totalHeight or
@@ -611,7 +611,7 @@ namespace BririRia.print.utils
             totalHeight += WideRowHeight;
 
             doc = doc.Replace("#{Content}", content);
-            doc = PrintTemplate.MakeTenantInfoWide(doc);
+            doc = PrintTemplate.MakeTenantInfoWide(doc, 0);
 
             // The height includes the count row added just above through its own WideRowHeight,
             // since that row is not built by a helper that reports a height.
@@ -717,7 +717,7 @@ namespace BririRia.print.utils
             totalHeight += height;
 
             doc = doc.Replace("#{Content}", content);
-            doc = PrintTemplate.MakeTenantInfoWide(doc);
+            doc = PrintTemplate.MakeTenantInfoWide(doc, 0);
 
             docHeight = WideBasicHeight + totalHeight;
             return doc;
@@ -807,7 +807,7 @@ namespace BririRia.print.utils
             totalHeight += height;
 
             doc = doc.Replace("#{Content}", content);
-            doc = PrintTemplate.MakeTenantInfoWide(doc);
+            doc = PrintTemplate.MakeTenantInfoWide(doc, 0);
 
             docHeight = WideBasicHeight + totalHeight;
             return doc;
@@ -1062,7 +1062,7 @@ namespace BririRia.print.utils
         /// <param name="qkMoney"></param>
         /// <param name="djlx">单据类型</param>
         /// <returns></returns>
-        private static string MakeTotalRowWide(string totalCount, string totalWeight, string totalMoney, decimal ljMoney, string qkMoney, string djlx)
+        internal static string MakeTotalRowWide(string totalCount, string totalWeight, string totalMoney, decimal ljMoney, string qkMoney, string djlx)
         {
             string doc = $"                            <TableRow>\n" +
                 $"                                <TableCell Style='{{StaticResource BorderedCell}}'>\n" +
@@ -1128,7 +1128,7 @@ namespace BririRia.print.utils
         /// #{FontSize}, #{ColumnWidth} and #{FontSizeTitle} placeholders are left for later
         /// replacement.
         /// </summary>
-        private static string Template = 
+        internal static string Template = 
 @"<FlowDocument xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'
               FontFamily='宋体' FontSize='#{FontSize}' ColumnWidth='#{ColumnWidth}'
               PagePadding='0 0 0 0'>
@@ -1168,7 +1168,7 @@ namespace BririRia.print.utils
         /// bottom edges while the table draws the top and left, which gives one border line between
         /// cells.
         /// </summary>
-        private static string WideTemplate =
+        internal static string WideTemplate =
 @"<FlowDocument xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'
               ColumnWidth='#{ColumnWidth}' FontSize='#{FontSize}' FontFamily='宋体'
               xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' PagePadding='0'>

@@ -223,7 +223,7 @@ namespace BririRia.supply.window
                 return;
             }
             var accountBalanceDecimal = SupplierService.SelectAccountBalance(_supplyOrder.SupplierId);
-            PrintUtils.PrintSupplierJs(_supplyOrder, accountBalanceDecimal);
+            PrintUtils.PrintSupplierJs(_supplyOrder, accountBalanceDecimal, false);
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace BririRia.supply.window
             //供商结余
             var accountBalanceDecimal = SupplierService.SelectAccountBalance(_supplyOrder.SupplierId);
             //打印供商预付单
-            PrintUtils.PrintSupplierJs(_supplyOrder, accountBalanceDecimal);
+            PrintUtils.PrintSupplierJs(_supplyOrder, accountBalanceDecimal, false);
         }
 
         /// <summary>

@@ -446,7 +446,7 @@ namespace BririRia.sz.window
                     sz.State = 1;
                     if (PrintCheckBox.IsChecked == true)
                     {
-                        PrintUtils.PrintSz(sz);
+                        PrintUtils.PrintSz(sz, true);
                     }
                 }
                 catch (Exception ex)
