@@ -430,7 +430,10 @@ namespace BririRia.print.utils
             }
             doc.PageWidth = pageWidth;
             doc.PageHeight = pageHeight;
-            printDialog.PrintTicket.PageMediaSize = new PageMediaSize(pageWidth, pageHeight);
+            if (pageWidth != printDialog.PrintableAreaWidth || pageHeight != printDialog.PrintableAreaHeight)
+            {
+                printDialog.PrintTicket.PageMediaSize = new PageMediaSize(pageWidth, pageHeight);
+            }
             var dp = ((IDocumentPaginatorSource)doc).DocumentPaginator;
             try
             {

@@ -1,3 +1,4 @@
+using BririRia.basket.model;
 using BririRia.common;
 using BririRia.common.byenum;
 using BririRia.common.cache;
@@ -281,7 +282,7 @@ namespace BririRia.print.utils
                     break;
                 case "SY":
                 case "TY":
-                    foreach (var basketItem in sale.BasketItemList ?? new List<basket.model.BasketItem>())
+                    foreach (var basketItem in sale.BasketItemList ?? new List<BasketItem>())
                     {
                         list.Add(new WideItem
                         {
