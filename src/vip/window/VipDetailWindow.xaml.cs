@@ -202,6 +202,18 @@ namespace BririRia.vip.window
         }
 
         /// <summary>
+        /// 显示充值窗口
+        /// </summary>
+        private void CzButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.VipJs, this))
+            {
+                return;
+            }
+            new VipCzWindow(this, _vip).Show();
+        }
+
+        /// <summary>
         /// 显示结算窗口
         /// </summary>
         /// <param name="sender"></param>

@@ -745,7 +745,7 @@ namespace BririRia.vip.window
                 return;
             }
 
-            var confirmWindow = new SelectJsWindow(this, _bySalePage.SelectedQkMoney, _bySalePage.SelectedCount)
+            var confirmWindow = new SelectJsWindow(this, _bySalePage.SelectedQkMoney, _bySalePage.SelectedCount, true)
             {
                 ConfirmButtonClick = Pay
             };
