@@ -84,5 +84,16 @@ namespace BririRia.supply.control
             if (SupplyOrder == null) return;
             RaiseEvent(new RoutedEventArgs(XGClickEvent, this));
         }
+
+        /// <summary>
+        /// The buttons are hidden while the order is being modified. Hidden keeps their space.
+        /// </summary>
+        public void ShowHideButtons(bool show)
+        {
+            var visibility = show ? Visibility.Visible : Visibility.Hidden;
+            PrintButton.Visibility = visibility;
+            ModifyButton.Visibility = visibility;
+            ZfButton.Visibility = visibility;
+        }
     }
 }

@@ -1,3 +1,4 @@
+using BririRia.common.byenum;
 using BririRia.pay.model;
 using System;
 using System.Collections.Generic;
@@ -98,6 +99,101 @@ namespace BririRia.supply.model
         {
             get;
             set;
+        }
+
+        /// <summary>
+        /// 进货单 from the entry lines. A line by package sends its count and weight; any other
+        /// line sends the figure typed in its count box as the weight. The amount paid now goes
+        /// in payMode and the rest of the total on credit (SZ).
+        /// </summary>
+        public static PostSupply FromLines(IEnumerable<ModifiableSupplyProduct> lines, ModifyPayModel pay, string payMode)
+        {
+            var postSupply = new PostSupply
+            {
+                DocumentType = DocumentTypeEnum.JH.Code,
+                ProductList = new List<PostSupplyProduct>(),
+                PayList = new List<PostPay>()
+            };
+            decimal totalMoney = 0;
+            foreach (var line in lines)
+            {
+                var postSupplyProduct = new PostSupplyProduct
+                {
+                    ProductId = line.SupplyProduct.ProductId,
+                    SupplyPrice = line.ProductPrice,
+                    SupplyMode = line.SupplyProduct.SupplyMode
+                };
+                if (line.SupplyProduct.IsSupplyByPackage.GetValueOrDefault())
+                {
+                    postSupplyProduct.ProductCount = line.ProductCount;
+                    postSupplyProduct.SupplyWeight = line.ProductWeight;
+                }
+                else
+                {
+                    postSupplyProduct.SupplyWeight = line.ProductCount;
+                }
+                postSupply.ProductList.Add(postSupplyProduct);
+                totalMoney += line.TotalMoney;
+            }
+            postSupply.TotalMoney = totalMoney;
+            postSupply.MlMoney = 0;
+            postSupply.RealMoney = totalMoney;
+
+            var credit = totalMoney - pay.Fkje;
+            if (pay.Fkje != 0 || credit == 0)
+            {
+                postSupply.PayList.Add(new PostPay { PayMode = payMode, Money = pay.Fkje });
+            }
+            if (credit != 0)
+            {
+                postSupply.PayList.Add(new PostPay { PayMode = PayModeEnum.SZ.Code, Money = credit });
+            }
+            return postSupply;
+        }
+
+        /// <summary>
+        /// Puts the posted values and the lines (in the order they were posted) into the document
+        /// the server returned, so it can be shown and printed: count is the pieces of the lines by
+        /// package, weight the weight of every line.
+        /// </summary>
+        public void FillSupply(Supply supply, IList<ModifiableSupplyProduct> lines)
+        {
+            supply.DocumentType = DocumentType;
+            supply.CarNo = CarNo;
+            supply.Description = Description;
+            supply.TotalMoney = TotalMoney;
+            supply.RealMoney = RealMoney;
+            supply.MlMoney = MlMoney;
+            supply.PayList = null;
+            supply.PayModes = string.Join(",", PayList.ConvertAll(p => p.PayMode));
+            supply.ActualPaidMoney = 0;
+            foreach (var postPay in PayList)
+            {
+                if (postPay.PayMode != PayModeEnum.SZ.Code)
+                {
+                    supply.ActualPaidMoney += postPay.Money;
+                }
+            }
+            supply.TotalCount = 0;
+            supply.TotalWeight = 0;
+            supply.ProductList = new List<SupplyProduct>(lines.Count);
+            for (var i = 0; i < lines.Count; i++)
+            {
+                var postSupplyProduct = ProductList[i];
+                supply.ProductList.Add(new SupplyProduct
+                {
+                    ProductId = postSupplyProduct.ProductId,
+                    ProductName = lines[i].SupplyProduct.ProductName,
+                    ProductCount = postSupplyProduct.ProductCount,
+                    SupplyWeight = postSupplyProduct.SupplyWeight,
+                    SupplyPrice = postSupplyProduct.SupplyPrice,
+                    SupplyMoney = lines[i].TotalMoney,
+                    RealMoney = lines[i].TotalMoney,
+                    SupplyMode = postSupplyProduct.SupplyMode
+                });
+                supply.TotalCount += postSupplyProduct.ProductCount.GetValueOrDefault();
+                supply.TotalWeight += postSupplyProduct.SupplyWeight.GetValueOrDefault();
+            }
         }
     }
 

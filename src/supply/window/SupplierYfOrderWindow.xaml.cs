@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Input;
 using BririRia.common;
 using BririRia.common.cache;
+using BririRia.common.utils;
 using BririRia.confirm;
 using BririRia.confirm.window;
 using BririRia.main.window;

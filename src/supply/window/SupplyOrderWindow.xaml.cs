@@ -98,6 +98,7 @@ namespace BririRia.supply.window
             // Each row is assumed to be about three font heights tall. For example, a height of
             // 600 with font size 14 gives floor(600 / 42) = 14 rows per page.
             _byPage.PageSize = (int)Math.Floor(SupplyOrderListBox.ActualHeight / (fontSize * 3));
+            PrintCheckBox.IsChecked = PrintConfig.IsPrintFunc("print_jh");
 
             SupplyOrderListBox.ItemsSource = _observedSupplies;
 
@@ -526,7 +527,7 @@ namespace BririRia.supply.window
 
         public bool IsPrint()
         {
-            return false;
+            return PrintCheckBox.IsChecked ?? false;
         }
     }
 }
