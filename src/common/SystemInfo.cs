@@ -60,7 +60,7 @@ namespace BririRia.common
         {
             var url = SystemParam.Get("client_ip_url");
             // A missing or non-http setting skips the request and reports "unknown".
-            if (!url.ToLower().StartsWith("http"))
+            if (url == null || !url.ToLower().StartsWith("http"))
             {
                 return Unknown;
             }

@@ -213,12 +213,12 @@ namespace BririRia.settings.page
                 if (!flag)
                 {
                     new MessageWindow("数据交接失败  请检查网络！", false, false, _settingsWindow, MessageType.Info)
-                        .ShowDialog(showNotOwner: false);
+                        .ShowDialog(false, true, 0);
                     return;
                 }
 
                 new MessageWindow("注销成功  请重新登录！", false, false, _settingsWindow, MessageType.Success)
-                    .ShowDialog(showNotOwner: false);
+                    .ShowDialog(false, true, 0);
                 // The login window is opened before the sale and settings windows close, so a
                 // window stays open throughout.
                 new LoginWindow().Show();

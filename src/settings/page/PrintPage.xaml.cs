@@ -131,7 +131,7 @@ namespace BririRia.settings.page
             if (String.IsNullOrWhiteSpace(PrintConfig.Get("printer_name")))
             {
                 new MessageWindow("请先选择打印机！", false, false, _settingsWindow, MessageType.Info)
-                    .ShowDialog(showNotOwner: false);
+                    .ShowDialog(false, true, 0);
                 return;
             }
 
@@ -336,5 +336,10 @@ namespace BririRia.settings.page
 
 
                 }
+
+        private void PrintHelp_OnClick(object sender, RoutedEventArgs e)
+        {
+            new PrintHelpWindow(_settingsWindow).Show();
+        }
     }
 }

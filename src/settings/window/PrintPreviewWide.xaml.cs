@@ -36,6 +36,8 @@ namespace BririRia.settings.window
             Resources["PrintWmCodeWidth"] = Resources["PrintPageHalfWidth"] = Width * 0.6 * 0.5;
             InitProductList(printSettingsModel);
             ProductListBox.ItemsSource = _observablePrintProduct;
+            PrintSummaryGrid.DataContext = _printSummaryModel;
+            DataContext = printSettingsModel;
         }
 
         private void InitProductList(PrintSettingsModel printSettingsModel)
