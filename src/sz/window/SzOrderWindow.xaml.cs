@@ -8,6 +8,7 @@ using BririRia.app;
 using BririRia.common;
 using BririRia.common.byenum;
 using BririRia.common.cache;
+using BririRia.common.utils;
 using BririRia.confirm.window;
 using BririRia.main.window;
 using BririRia.result;
