@@ -6,8 +6,7 @@ namespace BririRia.print.model
 {
     /// <summary>
     /// Printing settings kept as key/value rows in the t_print_config table. The string constants
-    /// are the keys, and the ConstPrint* values are the stored values. Two key constants hold the
-    /// same string, so they read and write the same row.
+    /// are the keys, and the ConstPrint* values are the stored values.
     /// </summary>
     [ByTable(Table = "t_print_config")]
     public class PrintConfig
@@ -152,7 +151,7 @@ namespace BririRia.print.model
         /// <summary>
         /// 打印盘点
         /// </summary>
-        public const string PrintPd = "print_supplier_js";
+        public const string PrintPd = "print_pd";
 
         /// <summary>
         /// 打印购物篮
