@@ -12,6 +12,7 @@ using BririRia.common.interface1;
 using BririRia.common.interval;
 using BririRia.confirm.window;
 using BririRia.employee.service;
+using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.sale.service;
 using BririRia.system.model;
@@ -146,6 +147,11 @@ namespace BririRia.sale.window
                 App.log.Error(exception.Message);
                 App.log.Error(exception.StackTrace);
             }
+        }
+
+        private void InventoryButton_Click(object sender, RoutedEventArgs e)
+        {
+            new InventoryWindow(this).Show();
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
