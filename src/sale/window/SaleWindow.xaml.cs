@@ -16,6 +16,7 @@ using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.sale.service;
 using BririRia.system.model;
+using BririRia.sz.window;
 using BririRia.tenant.model;
 using BririRia.upgrade;
 using BririRia.vip.model;
@@ -152,6 +153,11 @@ namespace BririRia.sale.window
         private void InventoryButton_Click(object sender, RoutedEventArgs e)
         {
             new InventoryWindow(this).Show();
+        }
+
+        private void SzButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SzWindow(this).Show();
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
