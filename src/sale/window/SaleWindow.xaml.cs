@@ -12,9 +12,11 @@ using BririRia.common.interface1;
 using BririRia.common.interval;
 using BririRia.confirm.window;
 using BririRia.employee.service;
+using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.sale.service;
 using BririRia.system.model;
+using BririRia.sz.window;
 using BririRia.tenant.model;
 using BririRia.upgrade;
 using BririRia.vip.model;
@@ -146,6 +148,16 @@ namespace BririRia.sale.window
                 App.log.Error(exception.Message);
                 App.log.Error(exception.StackTrace);
             }
+        }
+
+        private void InventoryButton_Click(object sender, RoutedEventArgs e)
+        {
+            new InventoryWindow(this).Show();
+        }
+
+        private void SzButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SzWindow(this).Show();
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
