@@ -15,6 +15,7 @@ using BririRia.employee.service;
 using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.sale.service;
+using BririRia.settings.window;
 using BririRia.system.model;
 using BririRia.sz.window;
 using BririRia.tenant.model;
@@ -158,6 +159,11 @@ namespace BririRia.sale.window
         private void SzButton_Click(object sender, RoutedEventArgs e)
         {
             new SzWindow(this).Show();
+        }
+
+        private void SettingsButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SettingsWindow(this).Show();
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
