@@ -422,11 +422,11 @@ namespace BririRia.sz.window
 
                 LoadingWindow.Current.Hide();
 
-                if (result == null || result.Code != "1") return;
+                if (result == null) return;
 
                 var sz = result.Data;
 
-                if (sz == null)
+                if (result.Code != "1" || sz == null)
                 {
                     ByHttpClient.HandleErrorMessage(result, this, false);
                     return;
