@@ -16,6 +16,7 @@ using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.sale.service;
 using BririRia.settings.window;
+using BririRia.supply.window;
 using BririRia.system.model;
 using BririRia.sz.window;
 using BririRia.tenant.model;
@@ -164,6 +165,21 @@ namespace BririRia.sale.window
         private void SettingsButton_Click(object sender, RoutedEventArgs e)
         {
             new SettingsWindow(this).Show();
+        }
+
+        private void SupplierButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplierListWindow(this, SupplierListWindow.FromModeMenu).Show();
+        }
+
+        private void SupplyButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplyWindow(this).Show();
+        }
+
+        private void SupplyOrderButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplyOrderWindow(this).Show();
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
