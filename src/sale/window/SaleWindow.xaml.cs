@@ -12,9 +12,13 @@ using BririRia.common.interface1;
 using BririRia.common.interval;
 using BririRia.confirm.window;
 using BririRia.employee.service;
+using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.sale.service;
+using BririRia.settings.window;
+using BririRia.supply.window;
 using BririRia.system.model;
+using BririRia.sz.window;
 using BririRia.tenant.model;
 using BririRia.upgrade;
 using BririRia.vip.model;
@@ -146,6 +150,36 @@ namespace BririRia.sale.window
                 App.log.Error(exception.Message);
                 App.log.Error(exception.StackTrace);
             }
+        }
+
+        private void InventoryButton_Click(object sender, RoutedEventArgs e)
+        {
+            new InventoryWindow(this).Show();
+        }
+
+        private void SzButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SzWindow(this).Show();
+        }
+
+        private void SettingsButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SettingsWindow(this).Show();
+        }
+
+        private void SupplierButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplierListWindow(this, SupplierListWindow.FromModeMenu).Show();
+        }
+
+        private void SupplyButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplyWindow(this).Show();
+        }
+
+        private void SupplyOrderButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplyOrderWindow(this).Show();
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
