@@ -1,18 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Data.SQLite;
-using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using BririRia.main.window;
 using BririRia.common;
-using BririRia.print;
 using BririRia.print.model;
-using MyLoadingLib;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace BririRia.confirm.window
 {

@@ -264,7 +264,17 @@ namespace BririRia.product.model
         /// 总价
         /// 程序计算得来的价格
         /// </summary>
-        public decimal TotalMoney { get; set; }
+        public decimal TotalMoney
+        {
+            get => _totalMoney;
+            set
+            {
+                _totalMoney = value;
+                OnPropertyChanged(nameof(TotalMoney));
+            }
+        }
+
+        private decimal _totalMoney;
 
         /// <summary>
         /// 销售还是退货

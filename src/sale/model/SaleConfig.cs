@@ -21,6 +21,11 @@ namespace BririRia.sale.model
         public bool AllowFreePrice { get; set; }
 
         /// <summary>
+        /// 允许在销售中设置售价
+        /// </summary>
+        public bool AllowResetPrice { get; set; }
+
+        /// <summary>
         /// 允许扣皮
         /// </summary>
         public bool AllowPeel { get; set; }

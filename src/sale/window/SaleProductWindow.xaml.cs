@@ -39,7 +39,7 @@ namespace BririRia.sale.window
         /// window between this dialog and the caller, and DoClose relies on that chain. Throws when
         /// owner, cartProduct or the confirm callback is null; the close callback is optional.
         /// </summary>
-        public SaleProductWindow(Window owner, Vip vip, CartProduct cartProduct, SaleConfig saleConfig, ConfirmClickEvent confirmClickEvent, CloseClickEvent closeClickEvent)
+        public SaleProductWindow(Window owner, Vip vip, CartProduct cartProduct, SaleConfig saleConfig, ConfirmClickEvent confirmClickEvent, CloseClickEvent closeClickEvent = null)
         {
             if (confirmClickEvent == null || owner == null || cartProduct == null)
             {

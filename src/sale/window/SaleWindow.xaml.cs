@@ -48,12 +48,17 @@ namespace BririRia.sale.window
             ResetEmployeeInfo();
             UpdateTime(TimeInterval.GetInstance().CurrentTime());
             SetNetWorkStatus(TimeInterval.GetInstance().NetWorkStatus);
+            InitTill();
         }
 
         /// <summary>
-        /// 当前选择的会员
+        /// 当前选择的会员, kept on the till's model and from there on the cart
         /// </summary>
-        public Vip Vip { get; set; }
+        public Vip Vip
+        {
+            get => _saleWindowModel.Vip;
+            set => _saleWindowModel.Vip = value;
+        }
 
         /// <summary>
         /// 其他费用的名称
@@ -199,6 +204,7 @@ namespace BririRia.sale.window
                     window.DoClose();
                 }
                 _closableWindows.Clear();
+                StopTill();
                 ClearUtils.IsSaleWindowOn = false;
                 Current = null;
                 Closing -= Window_OnClosing;

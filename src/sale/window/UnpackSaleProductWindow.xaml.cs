@@ -50,7 +50,7 @@ namespace BririRia.sale.window
         //展示拆零库存
         private string _remainUnpackInventory = "0";
 
-        public UnpackSaleProductWindow(Window owner, Vip vip, CartProduct cartProduct, bool allowSaleWhenNegative, bool negativePrompt, SaleProductWindow.ConfirmClickEvent confirmClickEvent, SaleProductWindow.CloseClickEvent closeClickEvent)
+        public UnpackSaleProductWindow(Window owner, Vip vip, CartProduct cartProduct, bool allowSaleWhenNegative, bool negativePrompt, SaleProductWindow.ConfirmClickEvent confirmClickEvent, SaleProductWindow.CloseClickEvent closeClickEvent = null)
         {
             // The close callback and the customer are optional; a null customer shows the
             // temporary-customer label.

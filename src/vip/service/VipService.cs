@@ -44,6 +44,16 @@ namespace BririRia.vip.service
         }
 
         /// <summary>
+        /// 通过会员编号查找会员，"0000" 为默认的临时客户
+        /// </summary>
+        public static Vip SelectVipByCode(string vipCode)
+        {
+            List<Vip> vipList = SqliteHelper.Instance.Query<Vip>("select * from t_vip where vip_code = @vipCode",
+                new SQLiteParameter("@vipCode", vipCode));
+            return vipList != null && vipList.Count > 0 ? vipList[0] : null;
+        }
+
+        /// <summary>
         /// 通过会员ID查询账户余额
         /// </summary>
         /// <param name="vipId"></param>
