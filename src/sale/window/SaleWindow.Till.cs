@@ -13,12 +13,14 @@ using BririRia.common.utils;
 using BririRia.confirm.window;
 using BririRia.pending.model;
 using BririRia.pending.service;
+using BririRia.print.utils;
 using BririRia.product.control;
 using BririRia.product.model;
 using BririRia.product.service;
 using BririRia.product.window;
 using BririRia.sale.model;
 using BririRia.sync.service;
+using BririRia.sz.service;
 using BririRia.vip.model;
 using BririRia.vip.service;
 using BririRia.vip.window;
@@ -738,6 +740,123 @@ namespace BririRia.sale.window
 
         #endregion
 
+        #region 收银
+
+        /// <summary>
+        /// Builds the sale from the cart and opens the cashier, which empties the till once the
+        /// sale is posted.
+        /// </summary>
+        private void PayButton_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.Sale, this)) return;
+
+            var cartModel = _saleWindowModel.CartModel;
+            if (cartModel.ObservedCartProducts.Count == 0)
+            {
+                new MessageWindow("请选择商品！", false, false, this, MessageType.Info).ShowDialog();
+                return;
+            }
+
+            // The limit is inclusive: 9,999,999.99 passes.
+            if (cartModel.TotalMoney > 9999999.99m)
+            {
+                new MessageWindow("金额过大  请分步操作！", false, false, this, MessageType.Info).ShowDialog();
+                return;
+            }
+
+            var sale = new Sale
+            {
+                DocumentType = DocumentTypeEnum.XS.Code,
+                SaleMoney = cartModel.TotalProductMoney,
+                BasketTotalMoney = cartModel.TotalBasketMoney,
+                ExtraTotalMoney = cartModel.TotalExtraMoney,
+                ProductList = new List<SaleProduct>()
+            };
+
+            int peelTotalCount = 0, basketTotalCount = 0, extraTotalCount = 0;
+            decimal peelTotalWeight = 0;
+            foreach (var cartProduct in cartModel.ObservedCartProducts)
+            {
+                var product = cartProduct.Product;
+                // Unpack lines carry the unpack count; whole lines the count, net weight and
+                // their crate, tare and extra fields where switched on.
+                if (cartProduct.IsUnpack)
+                {
+                    sale.ProductList.Add(new SaleProduct
+                    {
+                        ProductId = product.Id,
+                        ProductCode = product.ProductCode,
+                        ProductName = product.ProductName,
+                        ProductPackageName = product.ProductPackageName,
+                        ProductSpec = product.ProductSpec,
+                        ProductPrice = cartProduct.Price,
+                        SaleMoney = cartProduct.TotalMoney,
+                        UnpackFlag = 1,
+                        UnpackMode = product.UnpackMode,
+                        UnpackCount = cartProduct.Count
+                    });
+                    continue;
+                }
+
+                var saleProduct = new SaleProduct
+                {
+                    ProductId = product.Id,
+                    ProductCode = product.ProductCode,
+                    ProductName = product.ProductName,
+                    ProductPackageName = product.ProductPackageName,
+                    ProductSpec = product.ProductSpec,
+                    ProductCount = cartProduct.Count,
+                    ProductWeight = cartProduct.Weight,
+                    ProductPrice = cartProduct.Price,
+                    SaleMode = product.SaleMode,
+                    SaleMoney = cartProduct.TotalMoney,
+                    BasketFlag = cartProduct.EnableBasket ? 1 : 0,
+                    PeelFlag = cartProduct.EnablePeel ? 1 : 0,
+                    ExtraFlag = cartProduct.EnableExtra ? 1 : 0
+                };
+                if (saleProduct.BasketFlag == 1)
+                {
+                    saleProduct.BasketCount = cartProduct.BasketCount;
+                    saleProduct.UnitBasketPrice = cartProduct.UnitBasketPrice;
+                    saleProduct.BasketMoney = cartProduct.BasketMoney;
+                    basketTotalCount += cartProduct.BasketCount;
+                }
+                if (saleProduct.PeelFlag == 1)
+                {
+                    saleProduct.PeelCount = cartProduct.PeelCount;
+                    saleProduct.UnitPeelWeight = cartProduct.UnitPeelWeight;
+                    saleProduct.PeelWeight = cartProduct.PeelWeight;
+                    peelTotalCount += cartProduct.PeelCount;
+                    peelTotalWeight += cartProduct.PeelWeight;
+                }
+                if (saleProduct.ExtraFlag == 1)
+                {
+                    saleProduct.ExtraCount = cartProduct.ExtraCount;
+                    saleProduct.ExtraPrice = cartProduct.ExtraPrice;
+                    saleProduct.ExtraMoney = cartProduct.ExtraMoney;
+                    extraTotalCount += cartProduct.ExtraCount;
+                }
+                sale.ProductList.Add(saleProduct);
+            }
+            sale.BasketTotalCount = basketTotalCount;
+            sale.ExtraTotalCount = extraTotalCount;
+            sale.PeelTotalCount = peelTotalCount;
+            sale.PeelTotalWeight = peelTotalWeight;
+
+            // The member's default expenses are offered again on every checkout.
+            _saleWindowModel.ObservedVipSzItems.Clear();
+            foreach (var vipSzItem in SzService.SelectVipSzItems() ?? new List<VipSzItem>())
+            {
+                _saleWindowModel.ObservedVipSzItems.Add(vipSzItem);
+            }
+            _saleWindowModel.ObservedTyItems.Clear();
+
+            new SaleCashierWindow(this, MakeSaleConfig(), sale, Vip, _saleWindowModel.ObservedVipSzItems,
+                _saleWindowModel.ObservedTyItems, null, false).ShowDialog();
+        }
+
+        #endregion
+
         #region 挂单
 
         /// <summary>
@@ -877,6 +996,11 @@ namespace BririRia.sale.window
                 return;
             }
             SqliteHelper.Instance.Insert(pendingSale.ProductList);
+
+            if (isPrint)
+            {
+                PrintUtils.PrintPendingSale(pendingSale, true);
+            }
 
             Reset();
             RetrievePendingOrders();
