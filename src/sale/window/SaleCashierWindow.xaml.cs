@@ -272,18 +272,19 @@ namespace BririRia.sale.window
                     Print(result);
                 }
 
+                new MessageWindow("收银成功！", false, false, this, MessageType.Success).ShowDialog(false);
+                var owner = Owner;
+                DoClose();
+
                 if (_isPending)
                 {
                     PendingSaleService.DeleteById(_sale.Id);
                     SaleWindow.Current?.RetrievePendingOrders();
                 }
-                else if (Owner is SaleWindow saleWindow)
+                else if (owner is SaleWindow saleWindow)
                 {
                     saleWindow.Reset();
                 }
-
-                new MessageWindow("收银成功！", false, false, this, MessageType.Success).ShowDialog(false);
-                DoClose();
             }
             finally
             {

@@ -321,7 +321,7 @@ namespace BririRia.sale.window
                     {
                         if (!_cartProduct.IsNegativeConfirmed)
                         {
-                            if (_saleProductModel.ProductCount > (_cartProduct.Product.InventoryCount.GetValueOrDefault() + _cartProduct.Product.CurrentUnpackCount))
+                            if (_saleProductModel.ProductCount > (_cartProduct.Product.InventoryCount.GetValueOrDefault() - _cartProduct.Product.CurrentUnpackCount))
                             {
                                 // Unlike the low-stock prompt, only Confirm lets the sale go on.
                                 // Any other way of closing the prompt returns to the field.

@@ -86,7 +86,7 @@ namespace BririRia.vip.window
                           "&pageSize=" + _byPage.PageSize + "&sortField=px&sortType=asc";
                 if (!string.IsNullOrWhiteSpace(_vipListModel.Keyword))
                 {
-                    url += "&kw=" + _vipListModel.Keyword.Trim();
+                    url += "&kw=" + Uri.EscapeDataString(_vipListModel.Keyword.Trim());
                 }
                 LoadingWindow.Current.Show(this);
                 var result = await Task.Run(() =>
