@@ -276,6 +276,9 @@ namespace BririRia.vip.window
 
         private void HistorySzButton_OnClick(object sender, RoutedEventArgs e)
         {
+            // No keyword: the income and expense history of every member.
+            var vipHistorySzListWindow = new VipHistorySzListWindow(this, null);
+            vipHistorySzListWindow.Show();
         }
 
         /// <summary>
