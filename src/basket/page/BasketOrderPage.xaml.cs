@@ -470,7 +470,6 @@ namespace BririRia.basket.page {
             }
 
             postBasket.TotalCount = _isTy ? -totalCountM : totalCountM;
-            postBasket.Description = _observedBasket.Description;
             // The checkout window is not modal. It reports back through ResetAfterModify.
             new BasketCashierWindow(_ownerWindow, this, postBasket, vip, true, null).Show();
         }

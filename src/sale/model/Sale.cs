@@ -72,6 +72,13 @@ namespace BririRia.sale.model
         public int? PeelTotalCount { get; set; }
         public decimal? PeelTotalWeight { get; set; }
 
+        /// <summary>
+        /// 押筐合计: the crates charged on the lines and the crates brought back, net.
+        /// </summary>
+        public int? BasketTotalCount { get; set; }
+        public decimal? BasketTotalMoney { get; set; }
+        public int? ExtraTotalCount { get; set; }
+
         public int? ProductBasketCount { get; set; }
         public decimal? ProductBasketMoney { get; set; }
         public int? BackBasketCount { get; set; }

@@ -1,4 +1,5 @@
 using BririRia.common.model;
+using BririRia.common.utils;
 using Newtonsoft.Json;
 
 namespace BririRia.sale.model
@@ -47,6 +48,16 @@ namespace BririRia.sale.model
         public int? UnpackMode { get; set; }
 
         public bool IsUnpack => UnpackFlag == 1;
+
+        /// <summary>
+        /// SaleMoney from the price and the quantity the line is sold by: the unpack quantity,
+        /// the weight (SaleMode 1) or the count, rounded to 2 places.
+        /// </summary>
+        public void CalculateSaleMoney()
+        {
+            var quantity = IsUnpack ? UnpackCount : SaleMode == 1 ? ProductWeight : ProductCount;
+            SaleMoney = MathCalculateUtil.Round(ProductPrice.GetValueOrDefault() * quantity.GetValueOrDefault(), 2);
+        }
 
         /// <summary>
         /// False for the crate and expense pseudo-lines.

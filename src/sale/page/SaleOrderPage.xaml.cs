@@ -1753,18 +1753,21 @@ namespace BririRia.sale.page
             if (button.Name == "RemoveButton2")
             {
                 modifiableSaleProduct.BasketFlag = false;
+                ResetModifyTotalInfo();
                 return;
             }
 
             if (button.Name == "RemoveButton1")
             {
                 modifiableSaleProduct.PeelFlag = false;
+                ResetModifyTotalInfo();
                 return;
             }
 
             if (button.Name == "RemoveButton3")
             {
                 modifiableSaleProduct.ExtraFlag = false;
+                ResetModifyTotalInfo();
                 return;
             }
 

@@ -407,6 +407,11 @@ namespace BririRia.sale.window
                                       + DateTimeUtils.GetDateStartTimestamp(startTime) + "&et="
                                       + DateTimeUtils.GetDateEndTimestamp(endTime)
                                       + "&pt="+DateTimeUtils.ConvertDateTimeToInt(pageTime);
+                // The refill keeps the list's keyword, or it could bring in another member's row.
+                if (!string.IsNullOrWhiteSpace(_headerModel.Keyword))
+                {
+                    url += "&kw=" + _headerModel.Keyword.Trim();
+                }
                 var result = await Task.Run<Result<List<Sale>>>(() =>
                 {
                     //加载单据

@@ -110,7 +110,7 @@ namespace BririRia.sale.window
 
                 // Statistics, which feeds the paid and discount totals, is read only from this
                 // request, the only one that sends this header.
-                var result = await Task.Run(() => ByHttpClient.Get<List<Sale>>(url, new Dictionary<string, string> { { "Lcyg-Query-Stat", "1" } }));
+                var result = await Task.Run(() => ByHttpClient.Get<List<Sale>>(url, new Dictionary<string, string> { { "Bellanix-Query-Stat", "1" } }));
                 LoadingWindow.Current.Hide();
 
                 if (result.Code == "1")
@@ -410,6 +410,16 @@ namespace BririRia.sale.window
                 // so the totals are left as adjusted above.
                 var url = "/tenant/sales/pay?documentType=HYJS,HYCZ,HYTK&state=1&sortType=desc&pageIndex=1&pageSize=1&st=" +
                           DateTimeUtils.GetDateStartTimestamp(startTime) + "&et=" + DateTimeUtils.GetDateEndTimestamp(endTime) + "&pt=" + DateTimeUtils.ConvertDateTimeToInt(pageTime);
+                // The refill keeps the list's keyword and member, or it could bring in another
+                // member's row.
+                if (!string.IsNullOrWhiteSpace(_headerModel.Keyword))
+                {
+                    url += "&kw=" + _headerModel.Keyword.Trim();
+                }
+                if (!string.IsNullOrWhiteSpace(_vipId))
+                {
+                    url += "&vipId=" + _vipId;
+                }
 
                 var result = await Task.Run(() => ByHttpClient.Get<List<Sale>>(url));
 

@@ -99,7 +99,7 @@ namespace BririRia.vip.model
                     return "";
                 }
                 // Shows the amount still owed. For example, QkMoney 100 with QkPaidMoney 30 shows
-                // 30 formatted.
+                // 70.00.
                 return MathCalculateUtil.RoundAsStringWithDecimalExactly(QkMoney - QkPaidMoney);
             }
         }
