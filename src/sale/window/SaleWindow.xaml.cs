@@ -12,8 +12,12 @@ using BririRia.common.interface1;
 using BririRia.common.interval;
 using BririRia.confirm.window;
 using BririRia.employee.service;
+using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.sale.service;
+using BririRia.settings.window;
+using BririRia.system.model;
+using BririRia.sz.window;
 using BririRia.tenant.model;
 using BririRia.upgrade;
 using BririRia.vip.model;
@@ -147,6 +151,21 @@ namespace BririRia.sale.window
             }
         }
 
+        private void InventoryButton_Click(object sender, RoutedEventArgs e)
+        {
+            new InventoryWindow(this).Show();
+        }
+
+        private void SzButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SzWindow(this).Show();
+        }
+
+        private void SettingsButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SettingsWindow(this).Show();
+        }
+
         private void LockButton_Click(object sender, RoutedEventArgs e)
         {
             new LockWindow(this).ShowDialog();
@@ -181,7 +200,11 @@ namespace BririRia.sale.window
             Dispatcher.Invoke(() =>
             {
                 ClearUtils.StopAll();
+                // The machine's mac is kept, as the tenant login does, so the next login sends it.
+                var mac = SystemParam.Get("mac");
                 SqliteHelper.Instance.DropAllData();
+                ParamCacheUtils.Clear();
+                SystemParam.Set("mac", mac);
                 new LoginWindow().Show();
                 DoLogoutAndClose();
             });
