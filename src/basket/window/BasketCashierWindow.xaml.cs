@@ -92,9 +92,9 @@ namespace BririRia.basket.window
         {
             // The stored choice is applied before the handlers are attached, so restoring it does
             // not write it back.
-            PrintCheckBox.IsChecked = PrintConfig.IsPrintFunc("print_sy");
-            PrintCheckBox.Checked += (o, args) => PrintConfig.Set("print_sy", "1");
-            PrintCheckBox.Unchecked += (o, args) => PrintConfig.Set("print_sy", "0");
+            PrintCheckBox.IsChecked = PrintConfig.IsPrintFunc(PrintConfig.PrintBasket);
+            PrintCheckBox.Checked += (o, args) => PrintConfig.Set(PrintConfig.PrintBasket, "1");
+            PrintCheckBox.Unchecked += (o, args) => PrintConfig.Set(PrintConfig.PrintBasket, "0");
             PayMoneyTextBox.Focus();
         }
 
@@ -252,10 +252,16 @@ namespace BririRia.basket.window
 
                 if (result.Code == "1" && result.Data != null)
                 {
+                    // Where the reply leaves a part out, the posted document fills it in.
                     resultBasket = result.Data;
+                    resultBasket.DocumentType = resultBasket.DocumentType ?? _basket.DocumentType;
+                    resultBasket.BasketItemList = resultBasket.BasketItemList ?? _basket.BasketItemList;
+                    resultBasket.PayList = resultBasket.PayList ?? payList.ConvertAll(p => new Pay {PayMode = p.PayMode, Money = p.Money});
+                    resultBasket.CreatedTime = resultBasket.CreatedTime ?? postBasket.CreatedTime ?? TimeInterval.GetInstance().CurrentTime();
+                    resultBasket.VipName = resultBasket.VipName ?? _vip?.VipName;
                     if (PrintCheckBox.IsChecked == true)
                     {
-                        PrintUtils.PrintBasket(resultBasket, BalanceAfter(payList), true);
+                        PrintUtils.PrintBasket(resultBasket, BalanceAfter(payList, result.Others), true);
                     }
                     _done = true;
                     DoClose();
@@ -297,11 +303,15 @@ namespace BririRia.basket.window
         }
 
         /// <summary>
-        /// The member's balance once this document is paid: balance and credit payments come off
-        /// it (a return's negative payments add back).
+        /// The member's balance once this document is paid, as the server reports it; without
+        /// that, balance and credit payments come off it (a return's negative payments add back).
         /// </summary>
-        private decimal BalanceAfter(List<PostPay> payList)
+        private decimal BalanceAfter(List<PostPay> payList, Dictionary<string, object> others)
         {
+            if (others != null && others.ContainsKey("accountBalance"))
+            {
+                return Convert.ToDecimal(others["accountBalance"]);
+            }
             if (_vip == null)
             {
                 return 0;

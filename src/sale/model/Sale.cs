@@ -73,7 +73,7 @@ namespace BririRia.sale.model
         public decimal? PeelTotalWeight { get; set; }
 
         /// <summary>
-        /// 押筐合计: the crates charged on the lines and the crates brought back, net.
+        /// 押筐合计（商品押筐加退押）和附加费件数
         /// </summary>
         public int? BasketTotalCount { get; set; }
         public decimal? BasketTotalMoney { get; set; }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -82,9 +83,9 @@ namespace BririRia.sale.window
         {
             // The stored choice is applied before the handlers are attached, so restoring it does
             // not write it back.
-            PrintCheckBox.IsChecked = PrintConfig.IsPrintFunc("print_xs");
-            PrintCheckBox.Checked += (o, args) => PrintConfig.Set("print_xs", "1");
-            PrintCheckBox.Unchecked += (o, args) => PrintConfig.Set("print_xs", "0");
+            PrintCheckBox.IsChecked = PrintConfig.IsPrintFunc(PrintConfig.PrintXs);
+            PrintCheckBox.Checked += (o, args) => PrintConfig.Set(PrintConfig.PrintXs, "1");
+            PrintCheckBox.Unchecked += (o, args) => PrintConfig.Set(PrintConfig.PrintXs, "0");
         }
 
         private void Header_MouseDown(object sender, MouseButtonEventArgs e)
@@ -157,8 +158,12 @@ namespace BririRia.sale.window
                 return;
             }
 
+            // Only sales (XS) are edited; returns are refused by the page.
+            _sale.DocumentType = DocumentTypeEnum.XS.Code;
             SaleUtil.RefactorPay(_sale, pay1, pay2);
+            _sale.PayModes = string.Join(",", _sale.PayList.Select(p => p.PayMode));
             _sale.MlMoney = _model.MlMoney;
+            _sale.RealMoney = _sale.SaleMoney.GetValueOrDefault() - _model.MlMoney;
             _sale.TotalSaleMoney = _model.TotalMoney;
             _sale.TotalRealMoney = _model.RealMoney;
             DoSubmit();
@@ -175,13 +180,20 @@ namespace BririRia.sale.window
 
                 if (result.Code == "1" && result.Data != null)
                 {
+                    // Where the reply leaves a part out, the posted sale fills it in.
                     var sale = result.Data;
+                    sale.DocumentType = sale.DocumentType ?? _sale.DocumentType;
+                    sale.ProductList = sale.ProductList ?? _sale.ProductList;
+                    sale.SzList = sale.SzList ?? _sale.SzList;
+                    sale.BasketItemList = sale.BasketItemList ?? _sale.BasketItemList;
+                    sale.PayList = sale.PayList ?? _sale.PayList;
+                    sale.RecordedTime = sale.RecordedTime ?? _sale.RecordedTime;
                     DoClose();
                     // UpdateSale fills in the customer and names before the receipt is printed.
                     _saleOrderPage.UpdateSale(sale, false, false, false);
                     if (PrintCheckBox.IsChecked == true)
                     {
-                        PrintUtils.PrintSale(sale, BalanceAfter(), true);
+                        PrintUtils.PrintSale(sale, BalanceAfter(result.Others), true);
                     }
                     return;
                 }
@@ -219,11 +231,15 @@ namespace BririRia.sale.window
         }
 
         /// <summary>
-        /// The member's balance once the edited sale is paid: balance and credit payments come
-        /// off it.
+        /// The member's balance once the edited sale is paid, as the server reports it; without
+        /// that, balance and credit payments come off the balance the page fetched.
         /// </summary>
-        private decimal BalanceAfter()
+        private decimal BalanceAfter(Dictionary<string, object> others)
         {
+            if (others != null && others.ContainsKey("accountBalance"))
+            {
+                return Convert.ToDecimal(others["accountBalance"]);
+            }
             if (_vip == null)
             {
                 return 0;

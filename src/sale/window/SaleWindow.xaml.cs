@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using BririRia.app;
+using BririRia.basket.window;
 using BririRia.common;
 using BririRia.common.cache;
 using BririRia.common.interface1;
@@ -16,6 +17,7 @@ using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.sale.service;
 using BririRia.settings.window;
+using BririRia.supply.window;
 using BririRia.system.model;
 using BririRia.sz.window;
 using BririRia.tenant.model;
@@ -52,12 +54,17 @@ namespace BririRia.sale.window
             ResetEmployeeInfo();
             UpdateTime(TimeInterval.GetInstance().CurrentTime());
             SetNetWorkStatus(TimeInterval.GetInstance().NetWorkStatus);
+            InitTill();
         }
 
         /// <summary>
-        /// 当前选择的会员
+        /// 当前选择的会员, kept on the till's model and from there on the cart
         /// </summary>
-        public Vip Vip { get; set; }
+        public Vip Vip
+        {
+            get => _saleWindowModel.Vip;
+            set => _saleWindowModel.Vip = value;
+        }
 
         /// <summary>
         /// 其他费用的名称
@@ -166,6 +173,31 @@ namespace BririRia.sale.window
             new SettingsWindow(this).Show();
         }
 
+        private void SupplierButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplierListWindow(this, SupplierListWindow.FromModeMenu).Show();
+        }
+
+        private void SupplyButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplyWindow(this).Show();
+        }
+
+        private void SupplyOrderButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplyOrderWindow(this).Show();
+        }
+
+        private void SaleOrderButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SaleOrderWindow(this).Show();
+        }
+
+        private void BasketButton_Click(object sender, RoutedEventArgs e)
+        {
+            new BasketWindow(this).Show();
+        }
+
         private void LockButton_Click(object sender, RoutedEventArgs e)
         {
             new LockWindow(this).ShowDialog();
@@ -222,6 +254,7 @@ namespace BririRia.sale.window
                     window.DoClose();
                 }
                 _closableWindows.Clear();
+                StopTill();
                 ClearUtils.IsSaleWindowOn = false;
                 Current = null;
                 Closing -= Window_OnClosing;
