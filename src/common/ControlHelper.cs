@@ -14,7 +14,7 @@ namespace BririRia.common
         /// <param name="obj">指定的父节点DependencyObject</param>
         /// <param name="name">可视化对象的名称</param>
         /// <returns>以T类型为列表的可视化对象集合</returns>
-        public static List<T> GetChildObjects<T>(DependencyObject obj, string name) where T : FrameworkElement
+        public static List<T> GetChildObjects<T>(DependencyObject obj, string name = "") where T : FrameworkElement
         {
             DependencyObject child = null;
             List<T> childList = new List<T>();

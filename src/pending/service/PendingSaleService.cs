@@ -48,7 +48,7 @@ namespace BririRia.pending.service {
             if (string.IsNullOrWhiteSpace(id)) {
                 return null;
             }
-            string sql = "select d.*, p.unpack_mode as new_unpack_mode, p.unpack_inventory as product_unpack_inventory, p.inventory_count as product_inventory_count,  p.inventory_weight as product_inventory_weight, p.product_name as new_product_name, p.product_spec, pp.product_package_name from t_pending_sale_product d left join t_product p on d.product_id = p.id left join t_product_package pp on p.product_package_id = pp.id where d.sale_id = @saleId order by d.px asc";
+            string sql = "select d.*, p.unpack_mode as new_unpack_mode, p.unpack_inventory as product_unpack_inventory, p.inventory_count as product_inventory_count,  p.inventory_weight as product_inventory_weight, p.product_name as new_product_name, p.product_spec, p.unpack_spec, pp.product_package_name from t_pending_sale_product d left join t_product p on d.product_id = p.id left join t_product_package pp on p.product_package_id = pp.id where d.sale_id = @saleId order by d.px asc";
             return SqliteHelper.Instance.Query<PendingSaleProduct>(sql, new SQLiteParameter("@saleId", id));
         }
 

@@ -49,7 +49,7 @@ namespace BririRia.pending.window
             InitializeComponent();
             Owner = owner;
 
-            // The page bar starts hidden. Nothing in this window shows it.
+            // The page bar starts hidden; setting Count shows it when there is more than one page.
             _byPage.Show = Visibility.Hidden;
             PageGrid.DataContext = _byPage;
             SaleOrderListBox.ItemsSource = _observedPendingSales;
@@ -1751,9 +1751,9 @@ namespace BririRia.pending.window
                             textBoxList[7].Focus();
                             return;
                         }
-                        else if (textBoxList[7].IsVisible)
+                        else if (textBoxList[9].IsVisible)
                         {
-                            textBoxList[7].Focus();
+                            textBoxList[9].Focus();
                             return;
                         }
                         else

@@ -649,7 +649,7 @@ namespace BririRia.sale.window
             {
 
                 var unpackSaleProductWindow = new UnpackSaleProductWindow(this, _saleWindowModel.Vip, cartProduct, false
-                    , true, DoSelectCartProductAndReCalcCartSale);
+                    , true, DoSelectCartProductAndReCalcCartSale, null);
                 unpackSaleProductWindow.ShowDialog();
             }
             else
@@ -666,7 +666,7 @@ namespace BririRia.sale.window
                                                             AllowExtra = _saleWindowModel.SaleConfig.AllowExtra,
                                                             AllowBasket = _saleWindowModel.SaleConfig.AllowBasket
                                                         }
-                                                       , DoSelectCartProductAndReCalcCartSale);
+                                                       , DoSelectCartProductAndReCalcCartSale, null);
                 productWindow.ShowDialog();
             }
             e.Handled = true;
