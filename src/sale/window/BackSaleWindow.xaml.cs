@@ -649,7 +649,7 @@ namespace BririRia.sale.window
             {
 
                 var unpackSaleProductWindow = new UnpackSaleProductWindow(this, _saleWindowModel.Vip, cartProduct, false
-                    , true, DoSelectCartProductAndReCalcCartSale, null);
+                    , true, DoSelectCartProductAndReCalcCartSale);
                 unpackSaleProductWindow.ShowDialog();
             }
             else
@@ -666,7 +666,7 @@ namespace BririRia.sale.window
                                                             AllowExtra = _saleWindowModel.SaleConfig.AllowExtra,
                                                             AllowBasket = _saleWindowModel.SaleConfig.AllowBasket
                                                         }
-                                                       , DoSelectCartProductAndReCalcCartSale, null);
+                                                       , DoSelectCartProductAndReCalcCartSale);
                 productWindow.ShowDialog();
             }
             e.Handled = true;
