@@ -12,9 +12,13 @@ using BririRia.common.interface1;
 using BririRia.common.interval;
 using BririRia.confirm.window;
 using BririRia.employee.service;
+using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.sale.service;
+using BririRia.settings.window;
+using BririRia.supply.window;
 using BririRia.system.model;
+using BririRia.sz.window;
 using BririRia.tenant.model;
 using BririRia.upgrade;
 using BririRia.vip.model;
@@ -49,12 +53,17 @@ namespace BririRia.sale.window
             ResetEmployeeInfo();
             UpdateTime(TimeInterval.GetInstance().CurrentTime());
             SetNetWorkStatus(TimeInterval.GetInstance().NetWorkStatus);
+            InitTill();
         }
 
         /// <summary>
-        /// 当前选择的会员
+        /// 当前选择的会员, kept on the till's model and from there on the cart
         /// </summary>
-        public Vip Vip { get; set; }
+        public Vip Vip
+        {
+            get => _saleWindowModel.Vip;
+            set => _saleWindowModel.Vip = value;
+        }
 
         /// <summary>
         /// 其他费用的名称
@@ -148,6 +157,36 @@ namespace BririRia.sale.window
             }
         }
 
+        private void InventoryButton_Click(object sender, RoutedEventArgs e)
+        {
+            new InventoryWindow(this).Show();
+        }
+
+        private void SzButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SzWindow(this).Show();
+        }
+
+        private void SettingsButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SettingsWindow(this).Show();
+        }
+
+        private void SupplierButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplierListWindow(this, SupplierListWindow.FromModeMenu).Show();
+        }
+
+        private void SupplyButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplyWindow(this).Show();
+        }
+
+        private void SupplyOrderButton_Click(object sender, RoutedEventArgs e)
+        {
+            new SupplyOrderWindow(this).Show();
+        }
+
         private void LockButton_Click(object sender, RoutedEventArgs e)
         {
             new LockWindow(this).ShowDialog();
@@ -204,6 +243,7 @@ namespace BririRia.sale.window
                     window.DoClose();
                 }
                 _closableWindows.Clear();
+                StopTill();
                 ClearUtils.IsSaleWindowOn = false;
                 Current = null;
                 Closing -= Window_OnClosing;
