@@ -25,7 +25,8 @@ namespace BririRia.sale.window
     /// <summary>
     /// 补单: a sale booked on a past day. It sells from its own catalogue and cart as the till
     /// does, rendered through SaleWindow.Current, and pays through SaleCashierWindow, which books
-    /// the sale on the day of its BdModel. The member is picked in VipListWindow, which sets Vip.
+    /// the sale on the day of its BdModel. The member is picked as on the till; VipListWindow in
+    /// pick mode sets Vip as well.
     /// </summary>
     public partial class BdSaleWindow
     {
@@ -510,7 +511,17 @@ namespace BririRia.sale.window
 
         private void VipButton_OnClick(object sender, RoutedEventArgs e)
         {
-            new VipListWindow(this, VipListWindow.FromModeXs).ShowDialog();
+            var vipListPopupWindow = new VipListPopupWindow(this)
+            {
+                DoSelectVip = DoSelectVip
+            };
+            vipListPopupWindow.ShowDialog();
+        }
+
+        private void DoSelectVip(Vip vip)
+        {
+            Vip = vip;
+            Activate();
         }
 
         private void RemoveVip_OnClick(object sender, RoutedEventArgs e)

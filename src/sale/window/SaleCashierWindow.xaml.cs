@@ -48,8 +48,8 @@ namespace BririRia.sale.window
         private volatile bool _onPay;
 
         /// <summary>
-        /// isPending: the sale is a held order, which is deleted once paid; otherwise a till owner
-        /// empties its cart.
+        /// isPending: the sale is a held order, which is deleted once paid; otherwise a till or
+        /// back-dated sale owner empties its cart.
         /// </summary>
         public SaleCashierWindow(Window owner, SaleConfig saleConfig, Sale sale, Vip vip,
             ObservableCollection<VipSzItem> vipSzItems, ObservableCollection<BasketModel> tyItems, BdModel bdModel, bool isPending)
@@ -284,6 +284,10 @@ namespace BririRia.sale.window
                 else if (owner is SaleWindow saleWindow)
                 {
                     saleWindow.Reset();
+                }
+                else if (owner is BdSaleWindow bdSaleWindow)
+                {
+                    bdSaleWindow.Reset();
                 }
             }
             finally

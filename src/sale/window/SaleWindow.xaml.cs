@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Media;
 using BririRia.app;
 using BririRia.common;
+using BririRia.common.byenum;
 using BririRia.common.cache;
 using BririRia.common.interface1;
 using BririRia.common.interval;
@@ -14,6 +15,7 @@ using BririRia.confirm.window;
 using BririRia.employee.service;
 using BririRia.inventory.window;
 using BririRia.login.window;
+using BririRia.pending.window;
 using BririRia.sale.service;
 using BririRia.settings.window;
 using BririRia.supply.window;
@@ -185,6 +187,26 @@ namespace BririRia.sale.window
         private void SupplyOrderButton_Click(object sender, RoutedEventArgs e)
         {
             new SupplyOrderWindow(this).Show();
+        }
+
+        private void PendingOrderButton_Click(object sender, RoutedEventArgs e)
+        {
+            new PendingSaleOrderWindow(this).Show();
+        }
+
+        /// <summary>
+        /// Returns and back-dated sales keep their own cart, so the till waits until they close.
+        /// </summary>
+        private void BackSaleButton_Click(object sender, RoutedEventArgs e)
+        {
+            new BackSaleWindow(this, _saleWindowModel.SelectedProductTypeId).ShowDialog();
+        }
+
+        private void BdSaleButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.Bd, this)) return;
+
+            new BdSaleWindow(this, _saleWindowModel.SelectedProductTypeId).ShowDialog();
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
