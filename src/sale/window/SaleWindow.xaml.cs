@@ -8,6 +8,7 @@ using System.Windows.Media;
 using BririRia.app;
 using BririRia.basket.window;
 using BririRia.common;
+using BririRia.common.byenum;
 using BririRia.common.cache;
 using BririRia.common.interface1;
 using BririRia.common.interval;
@@ -15,6 +16,7 @@ using BririRia.confirm.window;
 using BririRia.employee.service;
 using BririRia.inventory.window;
 using BririRia.login.window;
+using BririRia.pending.window;
 using BririRia.sale.service;
 using BririRia.settings.window;
 using BririRia.supply.window;
@@ -196,6 +198,26 @@ namespace BririRia.sale.window
         private void BasketButton_Click(object sender, RoutedEventArgs e)
         {
             new BasketWindow(this).Show();
+        }
+
+        private void PendingOrderButton_Click(object sender, RoutedEventArgs e)
+        {
+            new PendingSaleOrderWindow(this).Show();
+        }
+
+        /// <summary>
+        /// Returns and back-dated sales keep their own cart, so the till waits until they close.
+        /// </summary>
+        private void BackSaleButton_Click(object sender, RoutedEventArgs e)
+        {
+            new BackSaleWindow(this, _saleWindowModel.SelectedProductTypeId).ShowDialog();
+        }
+
+        private void BdSaleButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (!PermissionEnum.Check(PermissionEnum.Bd, this)) return;
+
+            new BdSaleWindow(this, _saleWindowModel.SelectedProductTypeId).ShowDialog();
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
