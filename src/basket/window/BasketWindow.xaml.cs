@@ -168,7 +168,7 @@ namespace BririRia.basket.window
                     "&et=" + DateTimeUtils.GetDateEndTimestamp(endTime);
                 Result<List<model.Basket>> result = await Task.Run(() => {
                     return ByHttpClient.Get<List<model.Basket>>(url,
-                        new Dictionary<string, string>(1) { { "Bellanix-Query-Stat", "1" }, { "Bellanix-Request-Items", "pay,basket" } }, true);
+                        new Dictionary<string, string>(1) { { "Lcyg-Query-Stat", "1" }, { "Lcyg-Request-Items", "pay,basket" } }, true);
                 });
 
                 LoadingWindow.Current.Hide();
@@ -286,7 +286,7 @@ namespace BririRia.basket.window
                 LoadingWindow.Current.Show(this);
                 Result<model.Basket> result = await Task.Run(() =>
                     ByHttpClient.Get<model.Basket>("/tenant/baskets/" + basket.Id + "/u",
-                        new Dictionary<string, string> { { "Bellanix-Request-Items", "basket,pay" } }, true)
+                        new Dictionary<string, string> { { "Lcyg-Request-Items", "basket,pay" } }, true)
                 );
                 LoadingWindow.Current.Hide();
                 if (result.Code == "1") {
@@ -326,7 +326,7 @@ namespace BririRia.basket.window
                 LoadingWindow.Current.Show(this);
                 Result<sale.model.Sale> result = await Task.Run(() =>
                     ByHttpClient.Get<sale.model.Sale>("/tenant/sales/" + basket.SaleId + "/u",
-                        new Dictionary<string, string> { { "Bellanix-Request-Items", "product,pay,sz,basket" } }, true)
+                        new Dictionary<string, string> { { "Lcyg-Request-Items", "product,pay,sz,basket" } }, true)
                 );
                 LoadingWindow.Current.Hide();
                 if (result.Code == "1") {

@@ -110,7 +110,7 @@ namespace BririRia.sale.window
 
                 // Statistics, which feeds the paid and discount totals, is read only from this
                 // request, the only one that sends this header.
-                var result = await Task.Run(() => ByHttpClient.Get<List<Sale>>(url, new Dictionary<string, string> { { "Bellanix-Query-Stat", "1" } }));
+                var result = await Task.Run(() => ByHttpClient.Get<List<Sale>>(url, new Dictionary<string, string> { { "Lcyg-Query-Stat", "1" } }));
                 LoadingWindow.Current.Hide();
 
                 if (result.Code == "1")
