@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using BririRia.common.byenum;
 using BririRia.common.model;
 using BririRia.product.model;
 using BririRia.vip.model;
@@ -100,6 +102,94 @@ namespace BririRia.sale.model
                 return true;
             }
             return count <= product.InventoryCount.GetValueOrDefault() - product.CurrentUnpackCount;
+        }
+
+        /// <summary>
+        /// The sale of the cart's lines as the cashier posts it: unpack lines carry the unpack
+        /// count; whole lines the count, net weight and their crate, tare and extra fields where
+        /// switched on.
+        /// </summary>
+        public Sale MakeSale()
+        {
+            var sale = new Sale
+            {
+                DocumentType = DocumentTypeEnum.XS.Code,
+                SaleMoney = TotalProductMoney,
+                BasketTotalMoney = TotalBasketMoney,
+                ExtraTotalMoney = TotalExtraMoney,
+                ProductList = new List<SaleProduct>()
+            };
+
+            int peelTotalCount = 0, basketTotalCount = 0, extraTotalCount = 0;
+            decimal peelTotalWeight = 0;
+            foreach (var cartProduct in ObservedCartProducts)
+            {
+                var product = cartProduct.Product;
+                // Unpack lines carry the unpack count; whole lines the count, net weight and
+                // their crate, tare and extra fields where switched on.
+                if (cartProduct.IsUnpack)
+                {
+                    sale.ProductList.Add(new SaleProduct
+                    {
+                        ProductId = product.Id,
+                        ProductCode = product.ProductCode,
+                        ProductName = product.ProductName,
+                        ProductPackageName = product.ProductPackageName,
+                        ProductSpec = product.ProductSpec,
+                        ProductPrice = cartProduct.Price,
+                        SaleMoney = cartProduct.TotalMoney,
+                        UnpackFlag = 1,
+                        UnpackMode = product.UnpackMode,
+                        UnpackCount = cartProduct.Count
+                    });
+                    continue;
+                }
+
+                var saleProduct = new SaleProduct
+                {
+                    ProductId = product.Id,
+                    ProductCode = product.ProductCode,
+                    ProductName = product.ProductName,
+                    ProductPackageName = product.ProductPackageName,
+                    ProductSpec = product.ProductSpec,
+                    ProductCount = cartProduct.Count,
+                    ProductWeight = cartProduct.Weight,
+                    ProductPrice = cartProduct.Price,
+                    SaleMode = product.SaleMode,
+                    SaleMoney = cartProduct.TotalMoney,
+                    BasketFlag = cartProduct.EnableBasket ? 1 : 0,
+                    PeelFlag = cartProduct.EnablePeel ? 1 : 0,
+                    ExtraFlag = cartProduct.EnableExtra ? 1 : 0
+                };
+                if (saleProduct.BasketFlag == 1)
+                {
+                    saleProduct.BasketCount = cartProduct.BasketCount;
+                    saleProduct.UnitBasketPrice = cartProduct.UnitBasketPrice;
+                    saleProduct.BasketMoney = cartProduct.BasketMoney;
+                    basketTotalCount += cartProduct.BasketCount;
+                }
+                if (saleProduct.PeelFlag == 1)
+                {
+                    saleProduct.PeelCount = cartProduct.PeelCount;
+                    saleProduct.UnitPeelWeight = cartProduct.UnitPeelWeight;
+                    saleProduct.PeelWeight = cartProduct.PeelWeight;
+                    peelTotalCount += cartProduct.PeelCount;
+                    peelTotalWeight += cartProduct.PeelWeight;
+                }
+                if (saleProduct.ExtraFlag == 1)
+                {
+                    saleProduct.ExtraCount = cartProduct.ExtraCount;
+                    saleProduct.ExtraPrice = cartProduct.ExtraPrice;
+                    saleProduct.ExtraMoney = cartProduct.ExtraMoney;
+                    extraTotalCount += cartProduct.ExtraCount;
+                }
+                sale.ProductList.Add(saleProduct);
+            }
+            sale.BasketTotalCount = basketTotalCount;
+            sale.ExtraTotalCount = extraTotalCount;
+            sale.PeelTotalCount = peelTotalCount;
+            sale.PeelTotalWeight = peelTotalWeight;
+            return sale;
         }
     }
 }
