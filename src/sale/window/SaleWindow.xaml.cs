@@ -25,6 +25,7 @@ using BririRia.sz.window;
 using BririRia.tenant.model;
 using BririRia.upgrade;
 using BririRia.vip.model;
+using BririRia.vip.window;
 
 namespace BririRia.sale.window
 {
@@ -218,6 +219,11 @@ namespace BririRia.sale.window
             if (!PermissionEnum.Check(PermissionEnum.Bd, this)) return;
 
             new BdSaleWindow(this, _saleWindowModel.SelectedProductTypeId).ShowDialog();
+        }
+
+        private void VipListButton_Click(object sender, RoutedEventArgs e)
+        {
+            new VipListWindow(this, VipListWindow.FromModeMenu).Show();
         }
 
         private void LockButton_Click(object sender, RoutedEventArgs e)
