@@ -511,17 +511,8 @@ namespace BririRia.sale.window
 
         private void VipButton_OnClick(object sender, RoutedEventArgs e)
         {
-            var vipListPopupWindow = new VipListPopupWindow(this)
-            {
-                DoSelectVip = DoSelectVip
-            };
-            vipListPopupWindow.ShowDialog();
-        }
-
-        private void DoSelectVip(Vip vip)
-        {
-            Vip = vip;
-            Activate();
+            // VipListWindow in pick mode sets Vip on this window and closes.
+            new VipListWindow(this, VipListWindow.FromModeXs).ShowDialog();
         }
 
         private void RemoveVip_OnClick(object sender, RoutedEventArgs e)
