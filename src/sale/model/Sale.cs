@@ -33,6 +33,11 @@ namespace BririRia.sale.model
         /// </summary>
         public string PayModes { get; set; }
 
+        /// <summary>
+        /// 1 when posted back-dated: CreatedTime is then the day it is booked on.
+        /// </summary>
+        public byte? Bd { get; set; }
+
         public byte? State { get; set; }
 
         /// <summary>

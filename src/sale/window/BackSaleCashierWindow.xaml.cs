@@ -85,7 +85,8 @@ namespace BririRia.sale.window
             _sale.MlMoney = 0;
             if (_bdModel != null && _bdModel.IsBd)
             {
-                _sale.RecordedTime = _bdModel.BdTime;
+                _sale.Bd = 1;
+                _sale.CreatedTime = _bdModel.BdTime;
             }
             SaleUtil.RefactorPay(_sale, new PostPay { PayMode = _payMode.Code, Money = _totalMoney }, null);
             _sale.PayModes = _payMode.Code;

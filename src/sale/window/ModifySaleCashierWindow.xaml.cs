@@ -77,6 +77,9 @@ namespace BririRia.sale.window
             PayMode2ComboBox.ItemsSource = payModes;
 
             CashierPanel.DataContext = _model;
+            // Checked here, not in the XAML: its handler needs _model, which InitializeComponent
+            // does not have yet.
+            PayModeXj.IsChecked = true;
         }
 
         private void Window_OnLoaded(object sender, RoutedEventArgs e)

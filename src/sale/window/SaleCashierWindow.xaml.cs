@@ -242,9 +242,12 @@ namespace BririRia.sale.window
             _sale.MlMoney = _cashierModel.MlMoney;
             _sale.RealMoney = _cashierModel.ProductSaleMoney - _cashierModel.MlMoney;
             _sale.TotalRealMoney = _cashierModel.RealMoney;
+            // A back-dated sale is booked on its day as the other back-dated documents are: Bd
+            // with CreatedTime; RecordedTime stays the time of entry.
             if (_bdModel != null && _bdModel.IsBd)
             {
-                _sale.RecordedTime = _bdModel.BdTime;
+                _sale.Bd = 1;
+                _sale.CreatedTime = _bdModel.BdTime;
             }
             SaleUtil.RefactorPay(_sale, pay1, pay2);
             _sale.PayModes = string.Join(",", _sale.PayList.Select(p => p.PayMode));
