@@ -197,6 +197,9 @@ namespace BririRia.settings.page
                         var result = ByHttpClient.Post<List<long?>>("/tenant/shifts", new[] {shift}, null, true);
                         // Any response code other than "1" counts as a failed upload.
                         if (result.Code != "1") return false;
+                        // The shift is on the server now, so the login window that opens next
+                        // must not book it again from login_time (ShiftService.SaveLastShift).
+                        SystemParam.Set("login_time", "");
                     }
 
                     //上传班次数据
