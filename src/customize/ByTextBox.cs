@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Media;
 
 namespace BririRia.customize
@@ -10,7 +12,22 @@ namespace BririRia.customize
     public class ByTextBox : TextBox
     {
         public static readonly DependencyProperty PlaceHolderProperty = DependencyProperty.Register(
-            nameof(PlaceHolder), typeof(string), typeof(ByTextBox), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+            nameof(PlaceHolder), typeof(string), typeof(ByTextBox), new PropertyMetadata(null, (d, e) => ((ByTextBox)d)._hint?.InvalidateVisual()));
+
+        private PlaceHolderAdorner _hint;
+
+        public ByTextBox()
+        {
+            Loaded += (sender, args) =>
+            {
+                var layer = AdornerLayer.GetAdornerLayer(this);
+                if (layer != null && _hint == null)
+                {
+                    _hint = new PlaceHolderAdorner(this);
+                    layer.Add(_hint);
+                }
+            };
+        }
 
         public string PlaceHolder
         {
@@ -21,19 +38,34 @@ namespace BririRia.customize
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
             base.OnTextChanged(e);
-            InvalidateVisual();
+            _hint?.InvalidateVisual();
         }
 
-        protected override void OnRender(DrawingContext drawingContext)
+        /// <summary>
+        /// Draws the hint above the text box, where its template does not paint over it.
+        /// </summary>
+        private sealed class PlaceHolderAdorner : Adorner
         {
-            base.OnRender(drawingContext);
-            if (!string.IsNullOrEmpty(Text) || string.IsNullOrEmpty(PlaceHolder))
+            private readonly ByTextBox _textBox;
+
+            public PlaceHolderAdorner(ByTextBox textBox) : base(textBox)
             {
-                return;
+                _textBox = textBox;
+                IsHitTestVisible = false;
             }
-            var text = new FormattedText(PlaceHolder, System.Globalization.CultureInfo.CurrentCulture, FlowDirection,
-                new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), FontSize, Brushes.Gray);
-            drawingContext.DrawText(text, new Point(Padding.Left + BorderThickness.Left + 2, (ActualHeight - text.Height) / 2));
+
+            protected override void OnRender(DrawingContext drawingContext)
+            {
+                if (!string.IsNullOrEmpty(_textBox.Text) || string.IsNullOrEmpty(_textBox.PlaceHolder) || !_textBox.IsVisible)
+                {
+                    return;
+                }
+                var text = new FormattedText(_textBox.PlaceHolder, CultureInfo.CurrentCulture, _textBox.FlowDirection,
+                    new Typeface(_textBox.FontFamily, _textBox.FontStyle, _textBox.FontWeight, _textBox.FontStretch),
+                    _textBox.FontSize, Brushes.Gray, VisualTreeHelper.GetDpi(_textBox).PixelsPerDip);
+                drawingContext.DrawText(text, new Point(_textBox.Padding.Left + _textBox.BorderThickness.Left + 2,
+                    (_textBox.ActualHeight - text.Height) / 2));
+            }
         }
     }
 }
