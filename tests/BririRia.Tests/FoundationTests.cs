@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using BririRia.common;
 using BririRia.common.byenum;
 using BririRia.common.utils;
@@ -40,6 +43,33 @@ namespace BririRia.Tests
             Assert.Equal(day.Date, DateTimeUtils.ConvertToDateTimeFromMillisecond(start));
             Assert.Equal(day, DateTimeUtils.ConvertToDateTimeFromMillisecond(DateTimeUtils.ConvertDateTimeToInt(day)));
             Assert.Equal(0, DateTimeUtils.ConvertDateTimeToInt(null));
+        }
+
+        [Fact]
+        public void EveryHandlerNamedInTheXamlExists()
+        {
+            // WPF binds the handlers by name when a window loads, so a wrong name builds and
+            // only fails then. The repeats kept out of the build are skipped.
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "BririRia.sln")))
+            {
+                dir = dir.Parent;
+            }
+            var events = new Regex(@"\s((?!Is)(?:[A-Z]\w*)?(?:Click|Changed|Change|Down|Up|Loaded|Closing|Input|Focus|Execute|Executed|Handler|Checked))=""([A-Za-z_]\w*)""");
+            var missing = Directory.GetFiles(Path.Combine(dir.FullName, "src"), "*.xaml", SearchOption.AllDirectories)
+                .Where(x => !x.EndsWith(".2.xaml"))
+                .SelectMany(xaml =>
+                {
+                    var text = File.ReadAllText(xaml);
+                    var cls = Regex.Match(text, @"x:Class=""[\w.]*\.(\w+)""").Groups[1].Value;
+                    var code = string.Concat(Directory.GetFiles(Path.GetDirectoryName(xaml), "*.cs").Select(File.ReadAllText)
+                        .Where(c => Regex.IsMatch(c, @"partial\s+class\s+" + cls + @"\b")));
+                    return events.Matches(text).Cast<Match>().Select(m => m.Groups[2].Value)
+                        .Where(h => !Regex.IsMatch(code, @"void\s+" + h + @"\s*\("))
+                        .Select(h => Path.GetFileName(xaml) + ": " + h);
+                })
+                .ToList();
+            Assert.Empty(missing);
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using BririRia.pay.model;
 using BririRia.product.model;
 using BririRia.sale.model;
@@ -116,41 +114,6 @@ namespace BririRia.Tests
 
             model.ProductCountAsString = "123456";
             Assert.Equal(99999.9m, model.ProductCount);
-        }
-
-        [Theory]
-        [InlineData("src/sale/window/SaleWindow.xaml")]
-        [InlineData("src/sale/window/SaleCashierWindow.xaml")]
-        [InlineData("src/sale/window/SaleProductWindow.xaml")]
-        [InlineData("src/sale/window/UnpackSaleProductWindow.xaml")]
-        [InlineData("src/product/window/SalePriceSettingWindow.xaml")]
-        [InlineData("src/product/control/ProductWidget.xaml")]
-        [InlineData("src/product/control/CartProductWidget.xaml")]
-        [InlineData("src/confirm/window/PendingSaleOrderConfirmWindow.xaml")]
-        [InlineData("src/vip/window/viplistpopupwindow.xaml")]
-        public void EveryHandlerNamedInTheXamlExists(string xaml)
-        {
-            // The handlers are bound by name when the window loads, so a wrong name only shows
-            // then.
-            var path = FindRepoFile(xaml);
-            var code = string.Concat(Directory.GetFiles(Path.GetDirectoryName(path), "*.cs").Select(File.ReadAllText));
-            var handlers = Regex.Matches(File.ReadAllText(path),
-                    @"\b(?:Click|ImageClick|UnpackClick|Change|Loaded|KeyDown|TextChanged|Closing|MouseLeftButtonDown|Executed|CanExecute|Handler)=""(\w+)""")
-                .Cast<Match>().Select(m => m.Groups[1].Value).Distinct().ToList();
-
-            Assert.NotEmpty(handlers);
-            Assert.All(handlers, h => Assert.Matches(@"void\s+" + h + @"\s*\(", code));
-        }
-
-        private static string FindRepoFile(string relative)
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, relative)))
-            {
-                dir = dir.Parent;
-            }
-            Assert.NotNull(dir);
-            return Path.Combine(dir.FullName, relative);
         }
     }
 }
