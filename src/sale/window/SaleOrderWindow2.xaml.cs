@@ -7,15 +7,19 @@ using BririRia.common.interface1;
 using BririRia.confirm.window;
 using BririRia.sale.model;
 using BririRia.sale.page;
+using BririRia.vip.window;
 
 namespace BririRia.sale.window
 {
     /// <summary>
-    /// One sale in a window of its own, opened from the crate list for the crates of a sale. It
-    /// hosts SaleOrderPage, so the sale can be printed, voided and edited here.
+    /// One sale in a window of its own, opened from the crate list for the crates of a sale, and
+    /// over the whole screen (SaleOrderWindowMaximized) from a member's order lists. It hosts
+    /// SaleOrderPage, so the sale can be printed, voided and edited here; after a void or an edit
+    /// a member window that opened it reloads.
     /// </summary>
     public partial class SaleOrderWindow2 : IOrderPageOutInterface<Sale>
     {
+        private readonly Window _owner;
         private Sale _observedSale;
         private readonly SaleOrderPage _saleOrderPage;
         private readonly string _title;
@@ -24,7 +28,7 @@ namespace BririRia.sale.window
         public SaleOrderWindow2(Window owner, Sale sale)
         {
             InitializeComponent();
-            Owner = owner;
+            Owner = _owner = owner;
             var fontSize = (double) Application.Current.Resources["BasicFontSize"];
             Width = fontSize * 60;
             Height = fontSize * 40;
@@ -66,7 +70,12 @@ namespace BririRia.sale.window
 
         private void DoClose()
         {
-            Owner?.Activate();
+            var owner = Owner;
+            if (owner != null)
+            {
+                owner.Activate();
+                owner.Focus();
+            }
             Close();
         }
 
@@ -124,11 +133,13 @@ namespace BririRia.sale.window
         }
 
         /// <summary>
-        /// The window closes first; a reuse then goes to the till once closing is done.
+        /// The window closes and a member window that opened it reloads; a reuse then goes to the
+        /// till once closing is done.
         /// </summary>
         public void ZfSuccess(bool reuse)
         {
             DoClose();
+            RefreshParent();
             if (reuse)
             {
                 var sale = _observedSale;
@@ -140,16 +151,19 @@ namespace BririRia.sale.window
         public void ReloadEntity()
         {
             DoLoadSale();
+            RefreshParent();
         }
 
         public void RemoveCurrentAndReload()
         {
             DoClose();
+            RefreshParent();
         }
 
         public void EntityUpdated(Sale newSale)
         {
             _observedSale = newSale;
+            RefreshParent();
         }
 
         public void IsOnModify(bool modifying)
@@ -163,6 +177,25 @@ namespace BririRia.sale.window
         public bool IsPrint()
         {
             return false;
+        }
+
+        /// <summary>
+        /// Only the member windows that open this one are reloaded.
+        /// </summary>
+        private void RefreshParent()
+        {
+            if (_owner is VipSzWindow vipSzWindow)
+            {
+                vipSzWindow.Reload();
+            }
+            else if (_owner is VipOrderWindow vipOrderWindow)
+            {
+                vipOrderWindow.Reload();
+            }
+            else if (_owner is VipDzWindowOld vipDzWindow)
+            {
+                vipDzWindow.Reload();
+            }
         }
     }
 }
