@@ -29,7 +29,7 @@ namespace BririRia.employee.service
         /// </summary>
         public static List<Employee> SelectAllEmployee()
         {
-            return SqliteHelper.Instance.Query<Employee>("select * from t_employee where enable_flag = 1 order by employee_code");
+            return SqliteHelper.Instance.Query<Employee>("select * from t_employee order by employee_code");
         }
 
         public static int DeleteById(string id)

@@ -163,6 +163,8 @@ namespace BririRia.inventory.window
                 }
                 _observedCartProducts.Clear();
                 DescriptionTextBox.Text = "";
+
+                new MessageWindow("盘点成功！", false, false, this, MessageType.Success).ShowDialog(false, true);
             }
             finally
             {

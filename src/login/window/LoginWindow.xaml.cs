@@ -586,7 +586,7 @@ namespace BririRia.login.window
         /// <summary>
         /// 是否为http/https网址
         /// </summary>
-        private static bool IsWebUrl(string url)
+        internal static bool IsWebUrl(string url)
         {
             Uri uri;
             return Uri.TryCreate(url, UriKind.Absolute, out uri)

@@ -87,8 +87,8 @@ namespace BririRia.product.window
                     return;
                 }
 
-                // The tile shows the new price at once; the push from the server brings the same
-                // values later.
+                // The product takes the new price at once (from the product dialog, the till reloads
+                // it when the dialog returns); the push from the server brings the same values later.
                 var product = _salePriceModel.Product;
                 product.SaleMode = postProduct.SaleMode;
                 product.PackagePrice = postProduct.PackagePrice ?? product.PackagePrice;

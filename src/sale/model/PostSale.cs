@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using BririRia.pay.model;
 
@@ -16,6 +17,10 @@ namespace BririRia.sale.model
         public string DocumentType { get; set; }
 
         public string Description { get; set; }
+
+        public byte? Bd { get; set; }
+
+        public DateTime? CreatedTime { get; set; }
 
         public long? St { get; set; }
 

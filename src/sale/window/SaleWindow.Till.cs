@@ -482,6 +482,12 @@ namespace BririRia.sale.window
         {
             _isProductWindowOpening = true;
             new SaleProductWindow(this, Vip, cartProduct, MakeSaleConfig(), DoSaleProductWindowConfirmed, DoSaleProductWindowClosed).ShowDialog();
+            // 售价设置 in the dialog sets the price after the close callback has reloaded the
+            // catalogue, so an empty cart reloads once more to show it.
+            if (_saleWindowModel.CartModel.ObservedCartProducts.Count == 0)
+            {
+                ResetWithoutVip();
+            }
         }
 
         /// <summary>

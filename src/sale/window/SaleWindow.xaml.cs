@@ -17,6 +17,7 @@ using BririRia.employee.service;
 using BririRia.inventory.window;
 using BririRia.login.window;
 using BririRia.pending.window;
+using BririRia.print.utils;
 using BririRia.sale.service;
 using BririRia.settings.window;
 using BririRia.supply.window;
@@ -41,8 +42,6 @@ namespace BririRia.sale.window
         /// Windows opened from here that must close when the employee logs out.
         /// </summary>
         private readonly List<IClosableWindow> _closableWindows = new List<IClosableWindow>();
-
-        private UpgradeInfo _upgradeInfo;
 
         public SaleWindow()
         {
@@ -131,28 +130,39 @@ namespace BririRia.sale.window
         }
 
         /// <summary>
-        /// A new version is out: the upgrade button shows and opens its download page.
+        /// A new version is out: above 256 the minimum version forces the upgrade, a newer version
+        /// only asks. Either way its download page opens and the program closes, as at login.
         /// </summary>
         public void ShowUpgradeInfo(UpgradeInfo upgradeInfo)
         {
-            Dispatcher.BeginInvoke(new Action(() =>
+            if (upgradeInfo == null) return;
+            if (upgradeInfo.Muv > Convert.ToInt32("256"))
             {
-                _upgradeInfo = upgradeInfo;
-                UpgradeButton.Content = "新版本 " + upgradeInfo.VersionName;
-                UpgradeButton.Visibility = Visibility.Visible;
-            }));
+                Dispatcher.Invoke(delegate
+                {
+                    new MessageWindow("发现新版本，请升级！", false, false, this, MessageType.Info).ShowDialog(true, true);
+                    OpenUpgradeAndClose(upgradeInfo);
+                });
+            }
+            else if (upgradeInfo.VersionCode > Convert.ToInt32("256"))
+            {
+                Dispatcher.Invoke(delegate
+                {
+                    var messageWindow = new MessageWindow("发现新版本，是否升级！", true, false, this, MessageType.Info);
+                    messageWindow.ConfirmButtonClick += () => OpenUpgradeAndClose(upgradeInfo);
+                    messageWindow.ShowDialog(true, true);
+                });
+            }
         }
 
-        private void UpgradeButton_Click(object sender, RoutedEventArgs e)
+        private void OpenUpgradeAndClose(UpgradeInfo upgradeInfo)
         {
-            if (_upgradeInfo == null || !Uri.TryCreate(_upgradeInfo.AppPath, UriKind.Absolute, out var uri)
-                || uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
-            {
-                return;
-            }
             try
             {
-                Process.Start(_upgradeInfo.AppPath);
+                Process.Start(LoginWindow.IsWebUrl(upgradeInfo.AppPath) ? upgradeInfo.AppPath : "https://www.pos-vendor.example");
+                ClearUtils.StopAll();
+                Closing -= Window_OnClosing;
+                Application.Current.Shutdown();
             }
             catch (Exception exception)
             {
@@ -169,6 +179,14 @@ namespace BririRia.sale.window
         private void SzButton_Click(object sender, RoutedEventArgs e)
         {
             new SzWindow(this).Show();
+        }
+
+        /// <summary>
+        /// 重打: prints the last slip again.
+        /// </summary>
+        private void RepeatPrintButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (PrintUtils.CanPrint(this)) PrintUtils.RepeatPrint();
         }
 
         private void SettingsButton_Click(object sender, RoutedEventArgs e)
@@ -233,22 +251,8 @@ namespace BririRia.sale.window
 
         private void EmployeeResetButton_Click(object sender, RoutedEventArgs e)
         {
-            new EmployeeResetWindow(this, TenantInfoCache.Employee.EmployeeCode, EmployeeService.SelectAllEmployee()).ShowDialog();
-        }
-
-        /// <summary>
-        /// The employee logs out: the background work stops and the login window opens.
-        /// </summary>
-        private void LogoutButton_Click(object sender, RoutedEventArgs e)
-        {
-            var messageWindow = new MessageWindow("您确定要退出登录吗？", true, true, this, MessageType.Choice);
-            messageWindow.ConfirmButtonClick += delegate
-            {
-                ClearUtils.StopAll();
-                new LoginWindow().Show();
-                DoLogoutAndClose();
-            };
-            messageWindow.ShowDialog();
+            var employees = EmployeeService.SelectAllEmployee().Where(employee => employee.EnableFlag == 1).ToList();
+            new EmployeeResetWindow(this, TenantInfoCache.Employee.EmployeeCode, employees).ShowDialog();
         }
 
         /// <summary>
@@ -265,8 +269,10 @@ namespace BririRia.sale.window
                 SqliteHelper.Instance.DropAllData();
                 ParamCacheUtils.Clear();
                 SystemParam.Set("mac", mac);
-                new LoginWindow().Show();
+                var loginWindow = new LoginWindow();
+                loginWindow.Show();
                 DoLogoutAndClose();
+                new MessageWindow("账户已清空  请重新登录！", false, false, loginWindow, MessageType.Info).ShowDialog(true, true);
             });
         }
 

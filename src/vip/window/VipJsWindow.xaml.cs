@@ -44,6 +44,9 @@ namespace BririRia.vip.window
             // The server keeps a debt as a negative balance; the model works on the debt itself,
             // so -120 gives a debt of 120 and a payment of 120.00 to start with.
             _vipJsModel.AccountBalance = -vip.AccountBalance.GetValueOrDefault();
+            // The settlement day cannot go back past the member's last balance clear.
+            _vipJsModel.InitStartTime(vip.LastBalanceClearTime);
+            _vipJsModel.IsBdDatePickerVisible = _vipJsModel.IsBdDatePickerEnabled;
 
             _selectPayModeButton = PayModeXj;
             _selectPayModeButton.BorderBrush = SelectedBorderBrush;
@@ -139,6 +142,11 @@ namespace BririRia.vip.window
                     Description = StringUtils.GetNullIfNullOrWhiteSpaceAndTrim(desc),
                     PayList = postPayList
                 };
+                if (_vipJsModel.Bd)
+                {
+                    postSale.Bd = 1;
+                    postSale.CreatedTime = _vipJsModel.BdTime;
+                }
 
                 LoadingWindow.Current.Show(this);
                 var result = await Task.Run(() => ByHttpClient.Post<Sale>("/tenant/sales", postSale));
