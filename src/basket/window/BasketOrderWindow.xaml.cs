@@ -7,12 +7,15 @@ using BririRia.basket.page;
 using BririRia.common;
 using BririRia.common.interface1;
 using BririRia.confirm.window;
+using BririRia.vip.window;
 
 namespace BririRia.basket.window
 {
     /// <summary>
-    /// One crate document, opened from the crate list. It hosts BasketOrderPage and keeps the
-    /// list's row and totals in step after a void or an edit.
+    /// One crate document, opened from the crate list, and over the whole screen
+    /// (BasketOrderWindowMaximized) from a member's order lists. It hosts BasketOrderPage and keeps
+    /// the list's row and totals in step after a void or an edit; a member window that opened it
+    /// reloads instead.
     /// </summary>
     public partial class BasketOrderWindow : IOrderPageOutInterface<Basket>
     {
@@ -68,12 +71,13 @@ namespace BririRia.basket.window
         private void DoClose()
         {
             _owner.Activate();
+            _owner.Focus();
             Close();
         }
 
         /// <summary>
         /// Reloads the document from the server; one voided meanwhile closes the window and leaves
-        /// the list.
+        /// the list. A member window that opened this one was reloaded by ReloadEntity already.
         /// </summary>
         private async void DoLoadBasket()
         {
@@ -106,7 +110,14 @@ namespace BririRia.basket.window
                         return;
                     }
 
-                    EntityUpdated(basket);
+                    if (_owner is BasketWindow)
+                    {
+                        EntityUpdated(basket);
+                    }
+                    else
+                    {
+                        _observedBasket = basket;
+                    }
                     _basketOrderPage.InitBasket(basket);
                 }
                 else
@@ -120,7 +131,14 @@ namespace BririRia.basket.window
                 _onOpenDetail = false;
                 if (voided)
                 {
-                    RemoveCurrentAndReload();
+                    if (_owner is BasketWindow)
+                    {
+                        RemoveCurrentAndReload();
+                    }
+                    else
+                    {
+                        DoClose();
+                    }
                 }
             }
         }
@@ -133,6 +151,7 @@ namespace BririRia.basket.window
         public void ReloadEntity()
         {
             DoLoadBasket();
+            RefreshParent();
         }
 
         public void RemoveCurrentAndReload()
@@ -142,6 +161,7 @@ namespace BririRia.basket.window
             {
                 basketWindow.RemoveAndReload(_observedBasket);
             }
+            RefreshParent();
         }
 
         /// <summary>
@@ -155,6 +175,7 @@ namespace BririRia.basket.window
                 basketWindow.ReplaceBasket(_observedBasket.Id, newBasket);
             }
             _observedBasket = newBasket;
+            RefreshParent();
         }
 
         public void IsOnModify(bool modifying)
@@ -168,6 +189,25 @@ namespace BririRia.basket.window
         public bool IsPrint()
         {
             return false;
+        }
+
+        /// <summary>
+        /// Only the member windows that open this one are reloaded.
+        /// </summary>
+        private void RefreshParent()
+        {
+            if (_owner is VipSzWindow vipSzWindow)
+            {
+                vipSzWindow.Reload();
+            }
+            else if (_owner is VipOrderWindow vipOrderWindow)
+            {
+                vipOrderWindow.Reload();
+            }
+            else if (_owner is VipDzWindowOld vipDzWindow)
+            {
+                vipDzWindow.Reload();
+            }
         }
     }
 }
