@@ -481,13 +481,10 @@ namespace BririRia.sale.window
         private void OpenSaleProductWindow(CartProduct cartProduct)
         {
             _isProductWindowOpening = true;
-            new SaleProductWindow(this, Vip, cartProduct, MakeSaleConfig(), DoSaleProductWindowConfirmed, DoSaleProductWindowClosed).ShowDialog();
-            // 售价设置 in the dialog sets the price after the close callback has reloaded the
-            // catalogue, so an empty cart reloads once more to show it.
-            if (_saleWindowModel.CartModel.ObservedCartProducts.Count == 0)
-            {
-                ResetWithoutVip();
-            }
+            new SaleProductWindow(this, Vip, cartProduct, MakeSaleConfig(), DoSaleProductWindowConfirmed).ShowDialog();
+            // Runs once the dialog returns rather than as its close callback: 售价设置 in the dialog
+            // sets the price only after the dialog has closed, and the reload must come after it.
+            DoSaleProductWindowClosed();
         }
 
         /// <summary>
