@@ -362,9 +362,9 @@ namespace BririRia.basket.window
                     outCount = statistics.ContainsKey("syCount") ? Convert.ToInt32(statistics["syCount"]) : 0;
                 }
                 _byPage.TotalSrMoney = srTotalMoney;
-                // The refund total is always shown as zero or negative, whatever sign the server
-                // returns: 120 and -120 both become -120.
-                _byPage.TotalZcMoney = -Math.Abs(zcTotalMoney);
+                // The refund total is always kept as zero or positive, whatever sign the server
+                // returns: 120 and -120 both become 120.
+                _byPage.TotalZcMoney = Math.Abs(zcTotalMoney);
                 _byPage.InCount = inCount;
                 _byPage.OutCount = outCount;
             } catch (Exception exception) {
