@@ -388,8 +388,8 @@ internal static class ByHttpClient {
 		if(result.Code == "login.000000") {
 			// 判断是否需要重新登录
 			if(isCheckToken) {
-				// The relogin itself goes through Post, so if login replies login.000000 again
-				// this can call itself again.
+				// The relogin itself goes through Post with isCheckToken false, so a second
+				// login.000000 reply does not start another relogin.
 				return DoLoginWhenSessionTimeout<T>(url, obj, headers, "POST");
 			}
 		}
@@ -738,8 +738,8 @@ internal static class ByHttpClient {
 		// The device string is "P@" followed by the stored mac value.
 		auth.Device = "P@" + SystemParam.Get("mac");
 		
-		// Passing true lets this login itself go through the relogin path if it gets login.000000.
-		var result2 = Post<TenantLoginRes>("/tenant/client/employee/login", auth, null, true);
+		// Passing false keeps this login out of the relogin path if it gets login.000000.
+		var result2 = Post<TenantLoginRes>("/tenant/client/employee/login", auth, null, false);
 
 		if(result2.Code == "1") {
             // 上报班次信息
