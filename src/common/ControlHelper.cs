@@ -35,7 +35,7 @@ namespace BririRia.common
                     }
                 }
 
-                childList.AddRange(GetChildObjects<T>(child, ""));
+                childList.AddRange(GetChildObjects<T>(child, name));
             }
             return childList;
         }
