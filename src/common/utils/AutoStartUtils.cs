@@ -59,12 +59,12 @@ namespace BririRia.common.utils
         /// <param name="keyName">应用程序的名称（自定义）.</param>
         public static bool IsExistKey(string keyName)
         {
-            // Any error, such as lacking rights to HKLM, is reported as "not present".
+            // Any error is reported as "not present".
             try
             {
                 bool retFlag = false;
                 var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                var key = hklm.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+                var key = hklm.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", false);
                 if (key == null)
                 {
                     key = hklm.CreateSubKey("SOFTWARE")
