@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Printing;
+using System.Security;
 using BririRia.app;
 using BririRia.basket.model;
 using BririRia.common.utils;
@@ -42,7 +43,7 @@ namespace BririRia.print.utils {
 
                 // A null RecordedTime prints as DateTime.MinValue, i.e. "0001-01-01 00:00:00",
                 // rather than failing.
-                var body = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:" + sale.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") + "<LineBreak/>单号:" + sale.SaleCode + "<LineBreak/>职员:" + sale.EmployeeName + "<LineBreak/>客户:" + sale.VipName + "</Paragraph>";
+                var body = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:" + sale.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") + "<LineBreak/>单号:" + SecurityElement.Escape(sale.SaleCode) + "<LineBreak/>职员:" + SecurityElement.Escape(sale.EmployeeName) + "<LineBreak/>客户:" + SecurityElement.Escape(sale.VipName) + "</Paragraph>";
                 template = template.Replace("#{Header}", body);
 
                 // 商品列表
@@ -84,7 +85,7 @@ namespace BririRia.print.utils {
                             if (!string.IsNullOrWhiteSpace(extraInfo)) {
                                 extraInfo += "<LineBreak/>";
                             }
-                            extraInfo += extraName + "(" + saleProduct.ProductName + "):<LineBreak/>" +
+                            extraInfo += extraName + "(" + SecurityElement.Escape(saleProduct.ProductName) + "):<LineBreak/>" +
                                          PrintTemplate.WrapperByLargeFontSizeRun(Math.Abs(saleProduct.ExtraCount ?? 0) + "×" +
                                                                                  MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(saleProduct.ExtraPrice ?? 0), 2) + "=" +
                                                                                  MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(saleProduct.ExtraMoney ?? 0), 2));
@@ -94,7 +95,7 @@ namespace BririRia.print.utils {
                             if (!string.IsNullOrWhiteSpace(basketInfo)) {
                                 basketInfo += "<LineBreak/>";
                             }
-                            basketInfo += backName + "(" + saleProduct.ProductName + "):<LineBreak/>" +
+                            basketInfo += backName + "(" + SecurityElement.Escape(saleProduct.ProductName) + "):<LineBreak/>" +
                                           PrintTemplate.WrapperByLargeFontSizeRun(Math.Abs(saleProduct.BasketCount ?? 0) + "×" +
                                                                                   MathCalculateUtil.RoundAsStringWithDecimalExactly(
                                                                                       Math.Abs(saleProduct.UnitBasketPrice ?? 0),
@@ -161,7 +162,7 @@ namespace BririRia.print.utils {
                             : PrintTemplate.WrapperByLargeFontSizeRun(
                                 MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(saleProduct.SaleMoney ?? 0), 2));
 
-                        var line1 = saleProduct.ProductName;
+                        var line1 = SecurityElement.Escape(saleProduct.ProductName);
 
                         // Gross weight is peel weight plus net weight. For example, peel 1.5 and
                         // weight 10 prints 毛重:11.5 皮重:1.5.
@@ -216,7 +217,7 @@ namespace BririRia.print.utils {
                             if (!string.IsNullOrWhiteSpace(extraInfo)) {
                                 extraInfo += "<LineBreak/>";
                             }
-                            extraInfo += extraName + "(" + saleProduct.ProductName + "):" +
+                            extraInfo += extraName + "(" + SecurityElement.Escape(saleProduct.ProductName) + "):" +
                                          Math.Abs(saleProduct.ExtraCount ?? 0) + "×" +
                                          MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(saleProduct.ExtraPrice ?? 0),
                                              2) + "=" +
@@ -228,7 +229,7 @@ namespace BririRia.print.utils {
                             if (!string.IsNullOrWhiteSpace(basketInfo)) {
                                 basketInfo += "<LineBreak/>";
                             }
-                            basketInfo += backName + "(" + saleProduct.ProductName + "):" +
+                            basketInfo += backName + "(" + SecurityElement.Escape(saleProduct.ProductName) + "):" +
                                           Math.Abs(saleProduct.BasketCount ?? 0) + "×" +
                                           MathCalculateUtil.RoundAsStringWithDecimalExactly(
                                               Math.Abs(saleProduct.UnitBasketPrice ?? 0), 2) + "=" +
@@ -300,7 +301,7 @@ namespace BririRia.print.utils {
                                 "<TableRow>\n" +
                                 "                                <TableCell ColumnSpan='4'>\n" +
                                 "                                    <Paragraph TextAlignment='Left'>" +
-                                saleProduct.ProductName + extra +
+                                SecurityElement.Escape(saleProduct.ProductName) + extra +
                                 "</Paragraph>\n" +
                                 "                                </TableCell>\n" +
                                 "                            </TableRow>\n";
@@ -325,7 +326,7 @@ namespace BririRia.print.utils {
                                 "<TableRow>\n" +
                                 "                                <TableCell>\n" +
                                 "                                    <Paragraph TextAlignment='Left'>" +
-                                saleProduct.ProductName + "</Paragraph>\n" +
+                                SecurityElement.Escape(saleProduct.ProductName) + "</Paragraph>\n" +
                                 "                                </TableCell>\n" +
                                 "                                <TableCell>\n" +
                                 "                                    <Paragraph TextAlignment='Right'>" + productCount +
@@ -583,7 +584,7 @@ namespace BririRia.print.utils {
                 // 备注 作废
                 var descStr = "";
                 {
-                    var desc = sale.Description;
+                    var desc = SecurityElement.Escape(sale.Description);
                     if (!string.IsNullOrWhiteSpace(desc)) {
                         descStr += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>备注:" + desc;
                     }
@@ -597,8 +598,8 @@ namespace BririRia.print.utils {
                             descStr += "<LineBreak/>作废:";
                         }
                         // A null RejectedTime prints as "01-01 00:00".
-                        descStr += "(" + sale.RejectedEmployeeName + " " +
-                                   sale.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + sale.RejectedDescription;
+                        descStr += "(" + SecurityElement.Escape(sale.RejectedEmployeeName) + " " +
+                                   sale.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + SecurityElement.Escape(sale.RejectedDescription);
                     }
 
                     if (descStr != "") {
