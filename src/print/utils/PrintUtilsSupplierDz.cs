@@ -949,14 +949,15 @@ namespace BririRia.print.utils
             // String.Split always returns at least one entry, so the length check below always
             // passes.
             string[] payModeList = supply.PayModes.Split(',');
+            bool paidCounted = false;
             if (payModeList.Length > 0)
             {
                 foreach (string payMode in payModeList)
                 {
-                    // Every non-discount payment row shows the full ActualPaidMoney, and only the
-                    // YH code shows PayDiscountMoney instead; with two non-discount codes the paid
-                    // amount is therefore subtracted twice from the running balance.
-                    decimal tempMoney = supply.ActualPaidMoney.GetValueOrDefault();
+                    // The first non-discount payment row shows the full ActualPaidMoney, later
+                    // non-discount rows show nothing, and only the YH code shows PayDiscountMoney
+                    // instead, so the paid amount is subtracted once from the running balance.
+                    decimal tempMoney = paidCounted ? 0 : supply.ActualPaidMoney.GetValueOrDefault();
                     // 翻译付款方式
                     if (payMode.Equals("XJ"))
                     {
@@ -987,7 +988,11 @@ namespace BririRia.print.utils
                     }
                     // The four goods columns stay empty in a payment row; the amount sits in 结算金额
                     // and the balance in the last column.
-                    WideItem tempWide = new WideItem() { CreatedTime = createdTime, DocumentType = documentType, ProductName = moneyText, JsMoney = MathCalculateUtil.RoundAsStringWithDecimalExactly(tempMoney, 2) };
+                    WideItem tempWide = new WideItem() { CreatedTime = createdTime, DocumentType = documentType, ProductName = moneyText, JsMoney = (paidCounted && !payMode.Equals("YH")) ? String.Empty : MathCalculateUtil.RoundAsStringWithDecimalExactly(tempMoney, 2) };
+                    if (!payMode.Equals("YH"))
+                    {
+                        paidCounted = true;
+                    }
                     dqJe -= tempMoney;
                     tempWide.Lj = MathCalculateUtil.RoundAsStringWithDecimalExactly(dqJe, 2);
                     list.Add(tempWide);
