@@ -342,8 +342,11 @@ namespace BririRia.sale.page
                         return;
                     }
                 }
-                catch (Exception)
+                catch (Exception exception)
                 {
+                    App.log.Error(exception.Message);
+                    App.log.Error(exception.StackTrace);
+                    return;
                 }
                 finally
                 {
