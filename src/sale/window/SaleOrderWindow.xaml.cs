@@ -114,19 +114,19 @@ namespace BririRia.sale.window
             if (!string.IsNullOrWhiteSpace(keyword))
                 url += $"&kw={keyword.Trim()}";
 
-            LoadingWindow.Current.Show(this);
-            var pageSales = await Task.Run(() => ByHttpClient.Get<List<Sale>>(url, new Dictionary<string, string>
-            {
-                {"Bellanix-Query-Stat", "0"},
-                {"Bellanix-Query-Count", "1"}
-            }, true));
-
             // If a later page comes back empty, the index steps back one page and the fetch runs
             // again. That fetch starts in finally, after _loading is cleared, because the guard
             // above would otherwise stop it.
             var needLoadLast = false;
             try
             {
+                LoadingWindow.Current.Show(this);
+                var pageSales = await Task.Run(() => ByHttpClient.Get<List<Sale>>(url, new Dictionary<string, string>
+                {
+                    {"Bellanix-Query-Stat", "0"},
+                    {"Bellanix-Query-Count", "1"}
+                }, true));
+
                 LoadingWindow.Current.Hide();
                 if (pageSales.Code == "1")
                 {
@@ -314,7 +314,7 @@ namespace BririRia.sale.window
             {
                 var sale = (Sale)SaleOrderListBox.SelectedItem;
                 // A click on the sale already shown does not reload it.
-                if (_selectedObservedSale.Id == sale.Id)
+                if (sale == null || _selectedObservedSale?.Id == sale.Id)
                     return;
                 _selectedObservedSale = sale;
                 SelectSale();
