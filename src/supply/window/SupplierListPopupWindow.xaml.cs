@@ -92,7 +92,7 @@ namespace BririRia.supply.window
 
                 if (!string.IsNullOrWhiteSpace(_supplierListModel.Keyword))
                 {
-                    url += "&kw=" + _supplierListModel.Keyword.Trim();
+                    url += "&kw=" + Uri.EscapeDataString(_supplierListModel.Keyword.Trim());
                 }
                 LoadingWindow.Current.Show(this);
                 var result = await Task.Run(() => ByHttpClient.Get<List<Supplier>>(url, new Dictionary<string, string>(1) { { "Lcyg-Query-Count", "1" } }, true));
