@@ -74,7 +74,7 @@ namespace BririRia.supply.window {
                 // PageIndex is 0-based but the query's pageIndex is 1-based; e.g. PageIndex 2
                 // sends pageIndex=3.
                 string url = "/tenant/suppliers?enableFlag=1&pageIndex=" + (_byPage.PageIndex + 1) + "&pageSize=" + _byPage.PageSize + "&sortField=px&sortType=asc";
-                if (!String.IsNullOrWhiteSpace(_supplierListModel.Keyword)) url += "&kw=" + _supplierListModel.Keyword.Trim();
+                if (!String.IsNullOrWhiteSpace(_supplierListModel.Keyword)) url += "&kw=" + Uri.EscapeDataString(_supplierListModel.Keyword.Trim());
                 if (_fromMode == FromModeMenu) url += "&withDefault=0";
                 LoadingWindow.Current.Show(this);
                 var t = await Task.Run(() => ByHttpClient.Get<List<Supplier>>(url, new Dictionary<string,string>{{ "Lcyg-Query-Stat", "1" }}, true));
