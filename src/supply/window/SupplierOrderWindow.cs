@@ -449,7 +449,7 @@ namespace BririRia.supply.window
                         {"Bellanix-Query-Stat", "1"}
                     };
                 var url = "/tenant/supplies/dz?state=1&sortType=asc&pageSize=" + 10000 + "&supplierId=" +
-                          _supplier.Id + "&dzType=2";
+                          _supplier.Id + "&dzType=3";
                 url += "&st=" + _st;
                 url += "&et=" + _et;
                 var result = await Task.Run(() => ByHttpClient.Get<List<Supply>>(url, header));
