@@ -417,6 +417,16 @@ namespace BririRia.supply.window
             {
                 var url = "/tenant/supplies/pay?documentType=GSJS,GSYF,GSTK&state=1&sortType=desc&pageIndex=1&pageSize=1&st=" + DateTimeUtils.GetDateStartTimestamp(startTime) + "&et=" + DateTimeUtils.GetDateEndTimestamp(endTime) + "&pt=" + DateTimeUtils.ConvertDateTimeToInt(pageTime);
 
+                if (!string.IsNullOrWhiteSpace(_headerModel.Keyword))
+                {
+                    url += "&kw=" + Uri.EscapeDataString(_headerModel.Keyword.Trim());
+                }
+
+                if (!string.IsNullOrWhiteSpace(_supplierId))
+                {
+                    url += "&supplierId=" + _supplierId;
+                }
+
                 var result = await Task.Run(() => ByHttpClient.Get<List<Supply>>(url, null, true));
 
                 if ("1" == result.Code)
