@@ -331,6 +331,10 @@ namespace BririRia.supply.window
                 {
                     RetrieveSupplyOrders(_startTime, _endTime, _keyword);
                 }
+                else
+                {
+                    SelectFirst();
+                }
             }
             else
             {
