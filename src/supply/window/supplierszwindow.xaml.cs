@@ -493,7 +493,7 @@ namespace BririRia.supply.window
                 _bySalePage.SelectedSaleWeight -= supply.TotalWeight.GetValueOrDefault();
                 _bySalePage.SelectedCount -= 1;
             }
-            if (_bySalePage.SelectedCount == _bySalePage.Count)
+            if (_bySalePage.SelectedCount == recordCount)
             {
                 SelectAllCheckBox.IsChecked = true;
             }
@@ -689,12 +689,14 @@ namespace BririRia.supply.window
         }
 
         /// <summary>
-        /// Clears the tick, the selected count and the selected money before a fresh load.
+        /// Clears the tick, the selected count, quantity, weight and money before a fresh load.
         /// </summary>
         private void ResetCheckAll()
         {
             SelectAllCheckBox.IsChecked = false;
             _bySalePage.SelectedCount = 0;
+            _bySalePage.SelectedSaleCount = 0;
+            _bySalePage.SelectedSaleWeight = 0;
             _bySalePage.SelectedQkMoney = 0;
         }
 
