@@ -54,6 +54,7 @@ namespace BririRia.vip.window
                 if(result.Code!="1")
                 {
                     ByHttpClient.HandleErrorMessage(result, this);
+                    DataContext = _addVipModel;
                     return;
                 }
                 _addVipModel.VipCode = result.Data;
