@@ -39,7 +39,13 @@ namespace BririRia.vip.window
         public string AccountBalanceAsString
         {
             get { return this._accountBalanceAsString; }
-            set { this._accountBalanceAsString = value; }
+            set
+            {
+                if (this._accountBalanceAsString == value)
+                    return;
+                this._accountBalanceAsString = value;
+                this.OnPropertyChanged("AccountBalanceAsString");
+            }
         }
 
         private PayModeEnum _payMode = PayModeEnum.XJ;
