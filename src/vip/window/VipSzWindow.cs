@@ -679,7 +679,7 @@ namespace BririRia.vip.window
                 _bySalePage.SelectedCount--;
             }
 
-            if (_bySalePage.SelectedCount == _bySalePage.Count)
+            if (_bySalePage.SelectedCount == recordCount)
             {
                 SelectAllCheckBox.IsChecked = true;
             }
@@ -892,6 +892,10 @@ namespace BririRia.vip.window
         {
             SelectAllCheckBox.IsChecked = false;
             _bySalePage.SelectedCount = 0;
+            _bySalePage.SelectedSaleCount = 0;
+            _bySalePage.SelectedSaleWeight = 0;
+            _bySalePage.SelectedUnpackSaleCount = 0;
+            _bySalePage.SelectedUnpackSaleWeight = 0;
             _bySalePage.SelectedQkMoney = 0;
         }
 
