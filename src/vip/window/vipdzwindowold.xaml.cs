@@ -272,7 +272,7 @@ namespace BririRia.vip.window
                             observerableObj.Index = ++index;
                             var dzSale = observerableObj;
                             if (sale.DocumentType == "HYJS" || sale.DocumentType == "HYCZ"
-                                || sale.DocumentType == "HYTK")
+                                || sale.DocumentType == "HYTK" || sale.DocumentType == "HYXDJS")
                             {
                                 // The paid figure includes the discount. For example, 95 received
                                 // and 5 discount show 100.00. The item lines then list the
