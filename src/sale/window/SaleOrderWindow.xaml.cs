@@ -112,7 +112,7 @@ namespace BririRia.sale.window
             // The server counts pages from 1, while _byPage.PageIndex counts from 0.
             var url = $"/tenant/sales?documentType=XS,XT&state=1&sortType=desc&pageIndex={_byPage.PageIndex + 1}&pageSize={_byPage.PageSize}&st={DateTimeUtils.GetDateStartTimestamp(startTime)}&et={DateTimeUtils.GetDateEndTimestamp(endTime)}";
             if (!string.IsNullOrWhiteSpace(keyword))
-                url += $"&kw={keyword.Trim()}";
+                url += $"&kw={Uri.EscapeDataString(keyword.Trim())}";
 
             // If a later page comes back empty, the index steps back one page and the fetch runs
             // again. That fetch starts in finally, after _loading is cleared, because the guard
@@ -273,7 +273,7 @@ namespace BririRia.sale.window
                 // creation timestamp. This refills the page after one row was removed.
                 var url = $"/tenant/sales?documentType=XS,XT&state=1&sortType=desc&pageIndex={1}&pageSize={1}&st={DateTimeUtils.GetDateStartTimestamp(_startTime)}&et={DateTimeUtils.GetDateEndTimestamp(_endTime)}&pt={pt}";
                 if (!string.IsNullOrWhiteSpace(_keyword))
-                    url += $"&kw={_keyword.Trim()}";
+                    url += $"&kw={Uri.EscapeDataString(_keyword.Trim())}";
 
                 LoadingWindow.Current.Show(this);
                 var rest = await Task.Run(() => ByHttpClient.Get<List<Sale>>(url, null, true));

@@ -106,7 +106,7 @@ namespace BririRia.sale.window
 
                 if (!string.IsNullOrWhiteSpace(_headerModel.Keyword))
                 {
-                    url += "&kw=" + _headerModel.Keyword.Trim();
+                    url += "&kw=" + Uri.EscapeDataString(_headerModel.Keyword.Trim());
                 }
 
                 var result = await Task.Run<Result<List<Sale>>>(() =>
@@ -410,7 +410,7 @@ namespace BririRia.sale.window
                 // The refill keeps the list's keyword, or it could bring in another member's row.
                 if (!string.IsNullOrWhiteSpace(_headerModel.Keyword))
                 {
-                    url += "&kw=" + _headerModel.Keyword.Trim();
+                    url += "&kw=" + Uri.EscapeDataString(_headerModel.Keyword.Trim());
                 }
                 var result = await Task.Run<Result<List<Sale>>>(() =>
                 {

@@ -101,7 +101,7 @@ namespace BririRia.sale.window
                           "&et=" + DateTimeUtils.GetDateEndTimestamp(endTime);
                 if (!string.IsNullOrWhiteSpace(_headerModel.Keyword))
                 {
-                    url += "&kw=" + _headerModel.Keyword.Trim();
+                    url += "&kw=" + Uri.EscapeDataString(_headerModel.Keyword.Trim());
                 }
                 if (!string.IsNullOrWhiteSpace(_vipId))
                 {
@@ -414,7 +414,7 @@ namespace BririRia.sale.window
                 // member's row.
                 if (!string.IsNullOrWhiteSpace(_headerModel.Keyword))
                 {
-                    url += "&kw=" + _headerModel.Keyword.Trim();
+                    url += "&kw=" + Uri.EscapeDataString(_headerModel.Keyword.Trim());
                 }
                 if (!string.IsNullOrWhiteSpace(_vipId))
                 {

@@ -151,7 +151,7 @@ namespace BririRia.supply.window
                       $"&st={DateTimeUtils.GetDateStartTimestamp(startTime)}&et={DateTimeUtils.GetDateEndTimestamp(endTime)}";
             if (!string.IsNullOrWhiteSpace(keyword))
             {
-                url += $"&kw={keyword.Trim()}";
+                url += $"&kw={Uri.EscapeDataString(keyword.Trim())}";
             }
 
             bool reload = false;
@@ -369,7 +369,7 @@ namespace BririRia.supply.window
                       $"&pageIndex=1&pageSize=1&st={DateTimeUtils.GetDateStartTimestamp(_startTime)}&et={DateTimeUtils.GetDateEndTimestamp(_endTime)}&pt={pt}";
             if (!string.IsNullOrWhiteSpace(_keyword))
             {
-                url += $"&kw={_keyword.Trim()}";
+                url += $"&kw={Uri.EscapeDataString(_keyword.Trim())}";
             }
 
             try
