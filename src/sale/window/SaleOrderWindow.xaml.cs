@@ -374,7 +374,7 @@ namespace BririRia.sale.window
         /// <summary>
         /// There are three cases. If all results fit on one page, only the count and the selection
         /// change. On the last page, a reload happens only when the page has become empty, and
-        /// RetrieveSales then steps back a page. On an earlier page, the next row is fetched to
+        /// RetrieveSales then steps back a page; otherwise the first row is selected. On an earlier page, the next row is fetched to
         /// keep the page full, or the previous page is opened if this one is now empty.
         /// </summary>
         public void RemoveCurrentAndReload()
@@ -392,6 +392,8 @@ namespace BririRia.sale.window
                 --_byPage.Count;
                 if (_observedSales.Count == 0 && _byPage.PageIndex >= 0L)
                     RetrieveSales(_startTime, _endTime, _keyword);
+                else
+                    SelectFirst();
             }
             else
             {
