@@ -260,7 +260,10 @@ namespace BririRia.basket.page {
                             return;
                         }
                     }
-                    catch (Exception) {
+                    catch (Exception exception) {
+                        App.log.Error(exception.Message);
+                        App.log.Error(exception.StackTrace);
+                        return;
                     }
                     finally {
                         LoadingWindow.Current.Hide();
