@@ -1035,10 +1035,10 @@ namespace BririRia.print.utils
 
         public static string MakeTenantInfoWide(string template, double width)
         {
-            // The width parameter is not used. Address and phone are inserted without escaping,
-            // directly from the cached store info.
-            template = template.Replace("#{TenantAddress}", TenantInfoCache.TenantInfo.Address);
-            template = template.Replace("#{TenantPhone}", TenantInfoCache.TenantInfo.TelPhone);
+            // The width parameter is not used. Address and phone are inserted escaped, directly
+            // from the cached store info.
+            template = template.Replace("#{TenantAddress}", SecurityElement.Escape(TenantInfoCache.TenantInfo.Address));
+            template = template.Replace("#{TenantPhone}", SecurityElement.Escape(TenantInfoCache.TenantInfo.TelPhone));
             return template;
         }
 
@@ -1071,7 +1071,7 @@ namespace BririRia.print.utils
                              "                                    <Paragraph TextAlignment='Center'>" + pro.ProductCode + "</Paragraph>\n" +
                              "                                </TableCell>\n" +
                              "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
-                             "                                    <Paragraph TextAlignment='Center'>" + pro.ProductName + "</Paragraph>\n" +
+                             "                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(pro.ProductName) + "</Paragraph>\n" +
                              "                                </TableCell>\n" +
                              "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
                              "                                    <Paragraph TextAlignment='Right'>" + pro.ProductCount + "</Paragraph>\n" +
@@ -1112,7 +1112,7 @@ namespace BririRia.print.utils
                               "                                    <Paragraph TextAlignment='Center'>" + pro.ProductCode + "</Paragraph>\n" +
                               "                                </TableCell>\n" +
                               "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
-                              "                                    <Paragraph TextAlignment='Center'>" + pro.ProductName + "</Paragraph>\n" +
+                              "                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(pro.ProductName) + "</Paragraph>\n" +
                               "                                </TableCell>\n" +
                               "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
                               "                                    <Paragraph TextAlignment='Right'>" + pro.ProductCount + "</Paragraph>\n" +
@@ -1139,7 +1139,7 @@ namespace BririRia.print.utils
                               "                                    <Paragraph TextAlignment='Center'>" + pro.ProductCode + "</Paragraph>\n" +
                               "                                </TableCell>\n" +
                               "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
-                              "                                    <Paragraph TextAlignment='Center'>" + pro.ProductName + "</Paragraph>\n" +
+                              "                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(pro.ProductName) + "</Paragraph>\n" +
                               "                                </TableCell>\n" +
                               "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
                               "                                    <Paragraph TextAlignment='Right'>" + pro.ProductCount + "</Paragraph>\n" +
@@ -1166,7 +1166,7 @@ namespace BririRia.print.utils
                               "                                    <Paragraph TextAlignment='Center'>" + pro.ProductCode + "</Paragraph>\n" +
                               "                                </TableCell>\n" +
                               "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
-                              "                                    <Paragraph TextAlignment='Center'>" + pro.ProductName + "</Paragraph>\n" +
+                              "                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(pro.ProductName) + "</Paragraph>\n" +
                               "                                </TableCell>\n" +
                               "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
                               "                                    <Paragraph TextAlignment='Right'>" + pro.ProductCount + "</Paragraph>\n" +
@@ -1193,7 +1193,7 @@ namespace BririRia.print.utils
                               "                                    <Paragraph TextAlignment='Center'>" + pro.ProductCode + "</Paragraph>\n" +
                               "                                </TableCell>\n" +
                               "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
-                              "                                    <Paragraph TextAlignment='Center'>" + pro.ProductName + "</Paragraph>\n" +
+                              "                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(pro.ProductName) + "</Paragraph>\n" +
                               "                                </TableCell>\n" +
                               "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
                               "                                    <Paragraph TextAlignment='Right'></Paragraph>\n" +
@@ -1230,7 +1230,7 @@ namespace BririRia.print.utils
                         "                                    <Paragraph TextAlignment='Center'>小计</Paragraph>\n" +
                         "                                </TableCell>\n" +
                         "                                <TableCell Style='{StaticResource BorderedCell}' ColumnSpan='5'>\n" +
-                        "                                    <Paragraph TextAlignment='Right'>" + productInfo.ExtraAndZcInfo + "</Paragraph>\n" +
+                        "                                    <Paragraph TextAlignment='Right'>" + SecurityElement.Escape(productInfo.ExtraAndZcInfo) + "</Paragraph>\n" +
                         "                                </TableCell>\n" +
                         "                            </TableRow>\n";
             }
@@ -1301,7 +1301,7 @@ namespace BririRia.print.utils
                           "                                    <Paragraph TextAlignment='Center'>" + pro.ProductCode + "</Paragraph>\n" +
                           "                                </TableCell>\n" +
                           "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
-                          "                                    <Paragraph TextAlignment='Center'>" + pro.ProductName + "</Paragraph>\n" +
+                          "                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(pro.ProductName) + "</Paragraph>\n" +
                           "                                </TableCell>\n" +
                           "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
                           (pro.ProductCount == "/" ? "<Paragraph TextAlignment='Center'>" + pro.ProductCount + "</Paragraph>\n" : "<Paragraph TextAlignment='Right'>" + pro.ProductCount + "</Paragraph>\n") +
@@ -1339,7 +1339,7 @@ namespace BririRia.print.utils
                 bz = bz + " 作废:" + zfbz;
             }
 
-            template = template.Replace("#{DescriptionRow}", "备注:" + bz);
+            template = template.Replace("#{DescriptionRow}", "备注:" + SecurityElement.Escape(bz));
             return template;
         }
 
@@ -1401,11 +1401,11 @@ namespace BririRia.print.utils
                 nick = "客户:" + noticeOrder.VipName;
             }
 
-            // Customer-supplied fields go through SecurityElement.Escape so that characters like
-            // "<" or "&" do not break the XAML parse. The employee name and order code are
-            // inserted as they are.
+            // Customer-supplied fields and the employee name go through SecurityElement.Escape so
+            // that characters like "<" or "&" do not break the XAML parse. The order code is
+            // inserted as it is.
             template = template.Replace("#{VipName}", SecurityElement.Escape(nick))
-                .Replace("#{EmployeeInfo}", "职员:" + TenantInfoCache.Employee.EmployeeName)
+                .Replace("#{EmployeeInfo}", "职员:" + SecurityElement.Escape(TenantInfoCache.Employee.EmployeeName))
                 .Replace("#{VipMobilePhone}", "手机:" + SecurityElement.Escape(noticeOrder.VipMobilePhone))
                 .Replace("#{OrderCode}", "单号:" + noticeOrder.OrderCode)
                 .Replace("#{CreatedTime}", "接收:" + noticeOrder.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
@@ -1486,7 +1486,7 @@ namespace BririRia.print.utils
                        "                                    <Paragraph TextAlignment='Center'>" + (szOrderOrder.DocumentType == "SR" || szOrderOrder.DocumentType == "SRFJ" ? "收入名称" : "支出名称") + "</Paragraph>\n" +
                        "                                </TableCell>\n" +
                        "                                <TableCell Style='{StaticResource BorderedCell}' ColumnSpan='2'>\n" +
-                       "                                    <Paragraph TextAlignment='Center'>" + szOrderOrder.SzTypeName + "</Paragraph>\n" +
+                       "                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(szOrderOrder.SzTypeName) + "</Paragraph>\n" +
                        "                                </TableCell>\n" +
                        "                            </TableRow>\n" +
                        "<TableRow>\n" +
@@ -1520,7 +1520,7 @@ namespace BririRia.print.utils
         // 盘点 宽版
         public static string MakeInventoryTitle(string template, Inventory inventory, bool isDirectly)
         {
-            template = template.Replace("#{EmployeeInfo}", "职员:" + inventory.EmployeeName)
+            template = template.Replace("#{EmployeeInfo}", "职员:" + SecurityElement.Escape(inventory.EmployeeName))
                 .Replace("#{CreatedTime}", "录入:" + inventory.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
                 .Replace("#{OrderCode}", "单号:" + inventory.InventoryCode)
                 .Replace("#{PrintTime}", "打印:" + (isDirectly ? inventory.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") : TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss")));
@@ -1590,7 +1590,7 @@ namespace BririRia.print.utils
                             "                                    <Paragraph TextAlignment='Center'>" + item.ProductCode + "</Paragraph>\n" +
                             "                                </TableCell>\n" +
                             "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
-                            "                                    <Paragraph TextAlignment='Center'>" + item.ProductName + "</Paragraph>\n" +
+                            "                                    <Paragraph TextAlignment='Center'>" + SecurityElement.Escape(item.ProductName) + "</Paragraph>\n" +
                             "                                </TableCell>\n" +
                             "                                <TableCell Style='{StaticResource BorderedCell}'>\n" +
                             "                                    <Paragraph TextAlignment='Right'>" + MathCalculateUtil.ToString(item.InventoryBefore, "0.##") + item.Unit + "</Paragraph>\n" +
@@ -1711,17 +1711,17 @@ namespace BririRia.print.utils
             string tenantInfoText = "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
             if (isPrintTenantMobilePhone)
             {
-                tenantInfoText += "手机:" + tenantInfo.MobilePhone + "<LineBreak/>";
+                tenantInfoText += "手机:" + SecurityElement.Escape(tenantInfo.MobilePhone) + "<LineBreak/>";
             }
 
             if (isPrintTenantTelephone)
             {
-                tenantInfoText += "电话:" + tenantInfo.TelPhone + "<LineBreak/>";
+                tenantInfoText += "电话:" + SecurityElement.Escape(tenantInfo.TelPhone) + "<LineBreak/>";
             }
 
             if (isPrintTenantAddress)
             {
-                tenantInfoText += "地址:" + tenantInfo.Address;
+                tenantInfoText += "地址:" + SecurityElement.Escape(tenantInfo.Address);
             }
 
             tenantInfoText += "</Paragraph>";

@@ -61,7 +61,7 @@ namespace BririRia.print.utils {
 
                 var extraInfo = "";
                 var basketInfo = "";
-                var extraName = TenantConfig.GetExtraName();
+                var extraName = EscapeText(TenantConfig.GetExtraName());
                 // Return documents ("XT" and "XTFJ") label per-product crates as returned instead
                 // of deposited. The summary and the per-product lines both use this label.
                 var backName = "押筐";
@@ -392,7 +392,7 @@ namespace BririRia.print.utils {
                         if (!string.IsNullOrWhiteSpace(zcInfo)) {
                             zcInfo += "<LineBreak/>";
                         }
-                        zcInfo += szItem.SzTypeName + ":" +
+                        zcInfo += EscapeText(szItem.SzTypeName) + ":" +
                                   MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(szItem.SzMoney ?? 0), 2);
                     }
                 }

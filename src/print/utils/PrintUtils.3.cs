@@ -114,8 +114,8 @@ namespace BririRia.print.utils
                 var haveVip = basket.VipCode != "0000";
                 var header = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:" + basket.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")
                              + "<LineBreak/>单号:" + basket.BasketCode
-                             + "<LineBreak/>职员:" + basket.EmployeeName
-                             + (haveVip ? "<LineBreak/>客户:" + basket.VipName : "")
+                             + "<LineBreak/>职员:" + EscapeText(basket.EmployeeName)
+                             + (haveVip ? "<LineBreak/>客户:" + EscapeText(basket.VipName) : "")
                              + "</Paragraph>";
                 template = template.Replace("#{Header}", header);
 
@@ -200,7 +200,7 @@ namespace BririRia.print.utils
 
                 productStr = "";
                 {
-                    var description = basket.Description;
+                    var description = EscapeText(basket.Description);
                     // The remark and the voided note share one paragraph. Whichever part comes
                     // first opens it, and the closing tag is added only if something was written.
                     if (!String.IsNullOrWhiteSpace(description))
@@ -221,8 +221,8 @@ namespace BririRia.print.utils
                             productStr += "<LineBreak/>作废:";
                         }
 
-                        productStr += "(" + basket.RejectedEmployeeName +
-                            " " + basket.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + basket.RejectedDescription;
+                        productStr += "(" + EscapeText(basket.RejectedEmployeeName) +
+                            " " + basket.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeText(basket.RejectedDescription);
                     }
 
                     // When there is no remark and the document is not voided, the Description slot
@@ -279,8 +279,8 @@ namespace BririRia.print.utils
                              
                 var header = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:" + pendingSale.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")
                             + "<LineBreak/>单号:" + pendingSale.SaleCode
-                            + "<LineBreak/>职员:" + pendingSale.EmployeeName
-                            + "<LineBreak/>客户:" + pendingSale.VipName
+                            + "<LineBreak/>职员:" + EscapeText(pendingSale.EmployeeName)
+                            + "<LineBreak/>客户:" + EscapeText(pendingSale.VipName)
                             + "</Paragraph>";
                 template = template.Replace("#{Header}", header);
 
@@ -295,7 +295,7 @@ namespace BririRia.print.utils
 
                 var extraInfo = "";
                 var basketInfo = "";
-                var extraName = TenantConfig.GetExtraName();
+                var extraName = EscapeText(TenantConfig.GetExtraName());
                 // These totals collect unpacked quantities by package and by weight. They are
                 // added only while counts are visible, and they feed the count and weight in the
                 // summary.
@@ -318,7 +318,7 @@ namespace BririRia.print.utils
                                 extraInfo += "<LineBreak/>";
                             }
 
-                            extraInfo += extraName + "(" + p.ProductName + "):<LineBreak/>" + PrintTemplate.WrapperByLargeFontSizeRun(Math.Abs(p.ExtraCount.GetValueOrDefault()) + "×" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.ExtraPrice.GetValueOrDefault()), 2) + "=" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.ExtraMoney.GetValueOrDefault()), 2));
+                            extraInfo += extraName + "(" + EscapeText(p.ProductName) + "):<LineBreak/>" + PrintTemplate.WrapperByLargeFontSizeRun(Math.Abs(p.ExtraCount.GetValueOrDefault()) + "×" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.ExtraPrice.GetValueOrDefault()), 2) + "=" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.ExtraMoney.GetValueOrDefault()), 2));
                         }
 
                         if (p.BasketCount.GetValueOrDefault() != 0)
@@ -328,7 +328,7 @@ namespace BririRia.print.utils
                                 basketInfo += "<LineBreak/>";
                             }
 
-                            basketInfo += "押筐(" + p.ProductName + "):<LineBreak/>" + PrintTemplate.WrapperByLargeFontSizeRun(Math.Abs(p.BasketCount.GetValueOrDefault()) + "×" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.UnitBasketPrice.GetValueOrDefault()), 2) + "=" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.BasketMoney.GetValueOrDefault()), 2));
+                            basketInfo += "押筐(" + EscapeText(p.ProductName) + "):<LineBreak/>" + PrintTemplate.WrapperByLargeFontSizeRun(Math.Abs(p.BasketCount.GetValueOrDefault()) + "×" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.UnitBasketPrice.GetValueOrDefault()), 2) + "=" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.BasketMoney.GetValueOrDefault()), 2));
                         }
 
 
@@ -413,7 +413,7 @@ namespace BririRia.print.utils
                             productSaleMoney = PrintTemplate.WrapperByLargeFontSizeRun(MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.SaleMoney.GetValueOrDefault()), 2));
                         }
 
-                        productStr += p.ProductName ;
+                        productStr += EscapeText(p.ProductName) ;
                         if (p.PeelFlag == 1)
                         {
                             // Gross weight is shown as tare plus net weight. For example, tare 1.2
@@ -456,7 +456,7 @@ namespace BririRia.print.utils
 
                             // The table layout prints extras and baskets on one line each. The
                             // stacked layout puts the figures on a new line in the large font.
-                            extraInfo += extraName + "(" + p.ProductName +
+                            extraInfo += extraName + "(" + EscapeText(p.ProductName) +
                                     "):" + Math.Abs(p.ExtraCount.GetValueOrDefault()) + "×" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.ExtraPrice.GetValueOrDefault()), 2) + "=" + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.ExtraMoney.GetValueOrDefault()), 2);                         
                         }
 
@@ -467,7 +467,7 @@ namespace BririRia.print.utils
                                 basketInfo += "<LineBreak/>";
                             }
 
-                            basketInfo += "押筐(" + p.ProductName + "):" +  Math.Abs(p.BasketCount.GetValueOrDefault()) + "×" 
+                            basketInfo += "押筐(" + EscapeText(p.ProductName) + "):" +  Math.Abs(p.BasketCount.GetValueOrDefault()) + "×" 
                                 + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.UnitBasketPrice.GetValueOrDefault()), 2) + "=" 
                                 + MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(p.BasketMoney.GetValueOrDefault()), 2);
                         }
@@ -543,7 +543,7 @@ namespace BririRia.print.utils
                             // cells.
                             strtr += "<TableRow>\n" +
                     "                                <TableCell ColumnSpan='4'>\n" +
-                    "                                    <Paragraph TextAlignment='Left'>" + p.ProductName + peelDesc + "</Paragraph>\n" +
+                    "                                    <Paragraph TextAlignment='Left'>" + EscapeText(p.ProductName) + peelDesc + "</Paragraph>\n" +
                     "                                </TableCell>\n" +
                     "                            </TableRow>\n";
 
@@ -563,7 +563,7 @@ namespace BririRia.print.utils
                         {
                             strtr += "<TableRow>\n" +
                     "                                <TableCell>\n" +
-                    "                                    <Paragraph TextAlignment='Left'>" + p.ProductName + "</Paragraph>\n" +
+                    "                                    <Paragraph TextAlignment='Left'>" + EscapeText(p.ProductName) + "</Paragraph>\n" +
                     "                                </TableCell>\n" +
                     "                                <TableCell>\n" +
                     "                                    <Paragraph TextAlignment='Right'>" + productCountDesc + "</Paragraph>\n" +
@@ -779,7 +779,7 @@ namespace BririRia.print.utils
 
                 productStr = "";
                 {
-                    var description = pendingSale.Description;
+                    var description = EscapeText(pendingSale.Description);
                     if (!String.IsNullOrWhiteSpace(description))
                     {
                         productStr += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>备注:" + description;
@@ -796,8 +796,8 @@ namespace BririRia.print.utils
                             productStr += "<LineBreak/>作废:";
                         }
 
-                        productStr += "(" + pendingSale.RejectedEmployeeName +
-                            " " + pendingSale.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + pendingSale.RejectedDescription;
+                        productStr += "(" + EscapeText(pendingSale.RejectedEmployeeName) +
+                            " " + pendingSale.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeText(pendingSale.RejectedDescription);
                     }
 
                     if (productStr != "")

@@ -85,8 +85,8 @@ namespace BririRia.print.utils
                     string header =
                         "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:" + sale.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") +
                         "<LineBreak/>单号:" + sale.SaleCode +
-                        "<LineBreak/>职员:" + sale.EmployeeName +
-                        "<LineBreak/>客户:" + sale.VipName +
+                        "<LineBreak/>职员:" + EscapeText(sale.EmployeeName) +
+                        "<LineBreak/>客户:" + EscapeText(sale.VipName) +
                         "</Paragraph>";
                     vipJsTemplate = vipJsTemplate.Replace("#{Header}", header);
 
@@ -159,8 +159,8 @@ namespace BririRia.print.utils
                             }
                             // A null rejection time prints as the DateTime default rather than
                             // failing.
-                            description += "作废:(" + sale.RejectedEmployeeName + " " + sale.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" +
-                                     sale.RejectedDescription;
+                            description += "作废:(" + EscapeText(sale.RejectedEmployeeName) + " " + sale.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" +
+                                     EscapeText(sale.RejectedDescription);
                         }
                         description += "</Paragraph>";
                     }
@@ -215,8 +215,8 @@ namespace BririRia.print.utils
                     string header =
                         "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:" + supplyOrder.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") +
                         "<LineBreak/>单号:" + supplyOrder.SupplyCode +
-                        "<LineBreak/>职员:" + supplyOrder.EmployeeName +
-                        "<LineBreak/>供商:" + supplyOrder.SupplierName +
+                        "<LineBreak/>职员:" + EscapeText(supplyOrder.EmployeeName) +
+                        "<LineBreak/>供商:" + EscapeText(supplyOrder.SupplierName) +
                         "</Paragraph>";
                     supplierJsTemplate = supplierJsTemplate.Replace("#{Header}", header);
 
@@ -267,7 +267,7 @@ namespace BririRia.print.utils
                                 "TextAlignment='Left'>";
                         if (!string.IsNullOrWhiteSpace(saleDescription))
                         {
-                            description += "备注:" + saleDescription;
+                            description += "备注:" + EscapeText(saleDescription);
                         }
                         if (isZf)
                         {
@@ -275,8 +275,8 @@ namespace BririRia.print.utils
                             {
                                 description += "<LineBreak />";
                             }
-                            description += "作废:(" + supplyOrder.RejectedEmployeeName + " " + supplyOrder.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" +
-                                     supplyOrder.RejectedDescription;
+                            description += "作废:(" + EscapeText(supplyOrder.RejectedEmployeeName) + " " + supplyOrder.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" +
+                                     EscapeText(supplyOrder.RejectedDescription);
                         }
                         description += "</Paragraph>";
                     }
@@ -328,9 +328,9 @@ namespace BririRia.print.utils
                         "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:" +
                         supply.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") +
                         "<LineBreak/>单号:" + supply.SupplyCode +
-                        "<LineBreak/>职员:" + supply.EmployeeName +
-                        "<LineBreak/>供商:" + supply.SupplierName +
-                        (string.IsNullOrWhiteSpace(supply.CarNo) ? "" : "<LineBreak/>车号:" + supply.CarNo)    +
+                        "<LineBreak/>职员:" + EscapeText(supply.EmployeeName) +
+                        "<LineBreak/>供商:" + EscapeText(supply.SupplierName) +
+                        (string.IsNullOrWhiteSpace(supply.CarNo) ? "" : "<LineBreak/>车号:" + EscapeText(supply.CarNo))    +
                         "</Paragraph>";
                     supplyTemplate = supplyTemplate.Replace("#{Header}", header);
 
@@ -357,7 +357,7 @@ namespace BririRia.print.utils
                             {
                                 product += "<Paragraph BorderBrush='#888' Padding='0 5 0 0' TextAlignment='Left'>";
                             }
-                            product += p.ProductName;
+                            product += EscapeText(p.ProductName);
                             // Mode 2 prints the piece count, then a slash and the weight when the
                             // weight is non-zero, for example "3件/12.5kg". Every other mode prints
                             // only the weight.
@@ -432,7 +432,7 @@ namespace BririRia.print.utils
 
                             tableRow += "<TableRow>\n" +
                             "                                <TableCell>\n" +
-                            "                                    <Paragraph TextAlignment='Left'>" + p.ProductName +
+                            "                                    <Paragraph TextAlignment='Left'>" + EscapeText(p.ProductName) +
                             "</Paragraph>\n" +
                             "                                </TableCell>\n" +
                             "                                <TableCell>\n" +
@@ -547,7 +547,7 @@ namespace BririRia.print.utils
                     if (!string.IsNullOrWhiteSpace(supplyDescription))
                     {
                         description += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' " +
-                                        "TextAlignment='Left'>备注:" + supplyDescription;
+                                        "TextAlignment='Left'>备注:" + EscapeText(supplyDescription);
                     }
                     // A void line shares the note paragraph when a note exists. Otherwise it opens
                     // its own paragraph.
@@ -562,9 +562,9 @@ namespace BririRia.print.utils
                         {
                             description += "<LineBreak/>作废:";
                         }
-                        description += "(" + supply.RejectedEmployeeName + " " +
+                        description += "(" + EscapeText(supply.RejectedEmployeeName) + " " +
                                             supply.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" +
-                                            supply.RejectedDescription;
+                                            EscapeText(supply.RejectedDescription);
                     }
 
                     // The paragraph is closed only if one was opened, which keeps the markup

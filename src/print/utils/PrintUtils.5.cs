@@ -59,11 +59,11 @@ namespace BririRia.print.utils
                 SaveLastPrint(inventory);
                 String template = PrintTemplate.InventoryTemplate;
 
-                template = template.Replace("#{TenantName}", "<Paragraph TextAlignment='Center' FontSize='#{FontSizeTitle}'>" + TenantInfoCache.TenantInfo.TenantName + "(盘点单)</Paragraph>");
+                template = template.Replace("#{TenantName}", "<Paragraph TextAlignment='Center' FontSize='#{FontSizeTitle}'>" + EscapeText(TenantInfoCache.TenantInfo.TenantName) + "(盘点单)</Paragraph>");
                     
                   String headerTemplate = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:"
                 + inventory.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")
-                + "<LineBreak/>单号:" + inventory.InventoryCode + "<LineBreak/>职员:" + inventory.EmployeeName + "</Paragraph>";
+                + "<LineBreak/>单号:" + inventory.InventoryCode + "<LineBreak/>职员:" + EscapeText(inventory.EmployeeName) + "</Paragraph>";
 
                     template = template.Replace("#{Header}", headerTemplate);
                     
@@ -100,7 +100,7 @@ namespace BririRia.print.utils
                              c = "+";
                             }
                             
-                          productTemplate = productTemplate + item.ProductName + "<LineBreak/>原库存:" +
+                          productTemplate = productTemplate + EscapeText(item.ProductName) + "<LineBreak/>原库存:" +
                           MathCalculateUtil.ToString(item.InventoryBefore.GetValueOrDefault(), "0.##") 
                           + item.Unit + "<LineBreak/>现库存:" + 
                           MathCalculateUtil.ToString(item.InventoryAfter.GetValueOrDefault(), "0.##") 
@@ -140,7 +140,7 @@ namespace BririRia.print.utils
                           productLineTemplate += "" +
                            "<TableRow>\n" +
                            "                                <TableCell>\n" +
-                           "                                    <Paragraph TextAlignment='Left'>" + item.ProductName + "</Paragraph>\n" +
+                           "                                    <Paragraph TextAlignment='Left'>" + EscapeText(item.ProductName) + "</Paragraph>\n" +
                            "                                </TableCell>\n" +
                            "                                <TableCell>\n" +
                            "                                    <Paragraph TextAlignment='Right'>" + MathCalculateUtil.ToString(item.InventoryBefore.GetValueOrDefault(), "0.##") + item.Unit + "</Paragraph>\n" +
@@ -298,7 +298,7 @@ namespace BririRia.print.utils
                     // replaced with nothing.
                     if (!string.IsNullOrWhiteSpace(description))
                     {
-                        descriptionTemplate = descriptionTemplate + "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>备注:" + description + "</Paragraph>";
+                        descriptionTemplate = descriptionTemplate + "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>备注:" + EscapeText(description) + "</Paragraph>";
                     }
                     template = template.Replace("#{Description}", descriptionTemplate);
                 
@@ -348,7 +348,7 @@ namespace BririRia.print.utils
                     //表头信息
                     String headerTemplate = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:"
                     + szOrder.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")
-                    + "<LineBreak/>单号:" + szOrder.SzCode + "<LineBreak/>职员:" + szOrder.EmployeeName + "</Paragraph>";
+                    + "<LineBreak/>单号:" + szOrder.SzCode + "<LineBreak/>职员:" + EscapeText(szOrder.EmployeeName) + "</Paragraph>";
 
                     template = template.Replace("#{Header}", headerTemplate);
 
@@ -357,7 +357,7 @@ namespace BririRia.print.utils
                     Boolean isZC = (szOrder.DocumentType == DocumentTypeEnum.ZC.Code || szOrder.DocumentType == DocumentTypeEnum.ZCFJ.Code);
 
                     jsInfoTemplate = "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>" +
-                    (isZC == true ? "支出名称:" : "收入名称:") + szOrder.SzTypeName + "<LineBreak/>" +
+                    (isZC == true ? "支出名称:" : "收入名称:") + EscapeText(szOrder.SzTypeName) + "<LineBreak/>" +
                      (isZC == true ? "支出金额:" : "收入金额:") + PrintTemplate.WrapperByLargeFontSizeRun(szOrder.PayMoneyAsString) + "<LineBreak/>" +
                     "支付方式:" + szOrder.ZFFS + "</Paragraph>";
                     // Income and expense slips have no balance section, so that placeholder is
@@ -376,7 +376,7 @@ namespace BririRia.print.utils
                         jsInfoTemplate = jsInfoTemplate + "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>";
                         if (!string.IsNullOrWhiteSpace(description))
                         {
-                            jsInfoTemplate = jsInfoTemplate + "备注:" + description;
+                            jsInfoTemplate = jsInfoTemplate + "备注:" + EscapeText(description);
                         }
                         if (isZf == true)
                         {
@@ -388,7 +388,7 @@ namespace BririRia.print.utils
                             }
                             // This builds the same text as MakeZfBz: employee, short time, then
                             // the void reason.
-                            jsInfoTemplate = jsInfoTemplate + "作废:(" + szOrder.RejectedEmployeeName + " " + szOrder.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + szOrder.RejectedDescription;
+                            jsInfoTemplate = jsInfoTemplate + "作废:(" + EscapeText(szOrder.RejectedEmployeeName) + " " + szOrder.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeText(szOrder.RejectedDescription);
                         }
                         jsInfoTemplate += "</Paragraph>";
                     }
@@ -574,7 +574,7 @@ namespace BririRia.print.utils
         private static String MakeTenantName(String documentType,Boolean isWide)
         {
             // A placeholder shop name is used when none is set, so the title is never blank.
-            String name = String.IsNullOrWhiteSpace(TenantInfoCache.TenantInfo.TenantName) ? "未设置店铺名称" : TenantInfoCache.TenantInfo.TenantName;
+            String name = String.IsNullOrWhiteSpace(TenantInfoCache.TenantInfo.TenantName) ? "未设置店铺名称" : EscapeText(TenantInfoCache.TenantInfo.TenantName);
             if (isWide)
             {
                 // The wide title adds the document type's print name in brackets. GD and DD get no
@@ -630,10 +630,10 @@ namespace BririRia.print.utils
                 
                 template = template.Replace("#{TenantName}","示例商行(销售单)");
                 
-                template = template.Replace("#{VipInfo}", "客户:" + sale.VipName)
-                    .Replace("#{VipMobilePhone}", "手机:" + sale.VipMobilePhone)
+                template = template.Replace("#{VipInfo}", "客户:" + EscapeText(sale.VipName))
+                    .Replace("#{VipMobilePhone}", "手机:" + EscapeText(sale.VipMobilePhone))
                     .Replace("#{CreatedTime}", "录入:" + sale.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
-                    .Replace("#{EmployeeInfo}", "职员:" + sale.EmployeeName)
+                    .Replace("#{EmployeeInfo}", "职员:" + EscapeText(sale.EmployeeName))
                     .Replace("#{OrderCode}", "单号:" + sale.SaleCode)
                     .Replace("#{PrintTime}", "打印:" + BririRia.common.TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss"));
 

@@ -46,7 +46,7 @@ namespace BririRia.print.utils
                 template = vipInfoTemp
                     .Replace("#{CreatedTime}",
                         "录入:" + basket.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
-                    .Replace("#{EmployeeInfo}", "职员:" + basket.EmployeeName)
+                    .Replace("#{EmployeeInfo}", "职员:" + EscapeText(basket.EmployeeName))
                     .Replace("#{OrderCode}", "单号:" + basket.BasketCode);
                 //打印时间
                 template = template.Replace("#{PrintTime}",
@@ -151,14 +151,14 @@ namespace BririRia.print.utils
                 template = template.Replace("#{TenantName}", MakeTenantName(sale.DocumentType, true));
                 //会员信息
                 string vipInfoTemp = template
-                    .Replace("#{VipInfo}", "客户:" + sale.VipName)
-                    .Replace("#{VipMobilePhone}", "手机:" + sale.VipMobilePhone);
+                    .Replace("#{VipInfo}", "客户:" + EscapeText(sale.VipName))
+                    .Replace("#{VipMobilePhone}", "手机:" + EscapeText(sale.VipMobilePhone));
                 
                 //订单信息
                 template = vipInfoTemp
                     .Replace("#{CreatedTime}",
                         "录入:" + sale.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
-                    .Replace("#{EmployeeInfo}", "职员:" + sale.EmployeeName)
+                    .Replace("#{EmployeeInfo}", "职员:" + EscapeText(sale.EmployeeName))
                     .Replace("#{OrderCode}", "单号:" + sale.SaleCode);
                 //打印时间
                 template = template.Replace("#{PrintTime}",

@@ -66,10 +66,10 @@ namespace BririRia.print.utils
                 bool isZf = IsZf(pendingSale.DocumentType);
                 string template = PrintTemplate.SaleTemplateWide
                     .Replace("#{TenantName}", MakeTenantName(pendingSale.DocumentType, true))
-                    .Replace("#{VipInfo}", "客户:" + pendingSale.VipName)
-                    .Replace("#{VipMobilePhone}", "手机:" + pendingSale.VipMobilePhone)
+                    .Replace("#{VipInfo}", "客户:" + EscapeText(pendingSale.VipName))
+                    .Replace("#{VipMobilePhone}", "手机:" + EscapeText(pendingSale.VipMobilePhone))
                     .Replace("#{CreatedTime}", "录入:" + pendingSale.CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
-                    .Replace("#{EmployeeInfo}", "职员:" + pendingSale.EmployeeName)
+                    .Replace("#{EmployeeInfo}", "职员:" + EscapeText(pendingSale.EmployeeName))
                     .Replace("#{OrderCode}", "单号:" + pendingSale.SaleCode)
                     .Replace("#{PrintTime}", "打印:" + MakePrintTime(isDirectly, pendingSale.CreatedTime.GetValueOrDefault(), isZf, pendingSale.RejectedTime.GetValueOrDefault()));
 
@@ -219,10 +219,10 @@ namespace BririRia.print.utils
                 bool isZf = IsZf(sale.DocumentType);
                 string template = PrintTemplate.JsTemplateWide
                     .Replace("#{TenantName}", MakeTenantName(sale.DocumentType, true))
-                    .Replace("#{VipOrSupplierInfo}", "客户:" + sale.VipName)
-                    .Replace("#{VipOrSupplierMobilePhone}", "手机:" + sale.VipMobilePhone)
+                    .Replace("#{VipOrSupplierInfo}", "客户:" + EscapeText(sale.VipName))
+                    .Replace("#{VipOrSupplierMobilePhone}", "手机:" + EscapeText(sale.VipMobilePhone))
                     .Replace("#{CreatedTime}", "录入:" + sale.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
-                    .Replace("#{EmployeeInfo}", "职员:" + sale.EmployeeName)
+                    .Replace("#{EmployeeInfo}", "职员:" + EscapeText(sale.EmployeeName))
                     .Replace("#{OrderCode}", "单号:" + sale.SaleCode)
                     .Replace("#{PrintTime}", "打印:" + MakePrintTime(isDirectly, sale.RecordedTime.GetValueOrDefault(), isZf, sale.RejectedTime.GetValueOrDefault()));
 
@@ -286,10 +286,10 @@ namespace BririRia.print.utils
                 bool isZf = IsZf(supplyOrder.DocumentType);
                 string template = PrintTemplate.JsTemplateWide
                     .Replace("#{TenantName}", MakeTenantName(supplyOrder.DocumentType, true))
-                    .Replace("#{VipOrSupplierInfo}", "供商:" + supplyOrder.SupplierName)
-                    .Replace("#{VipOrSupplierMobilePhone}", "手机:" + supplyOrder.SupplierMobilePhone)
+                    .Replace("#{VipOrSupplierInfo}", "供商:" + EscapeText(supplyOrder.SupplierName))
+                    .Replace("#{VipOrSupplierMobilePhone}", "手机:" + EscapeText(supplyOrder.SupplierMobilePhone))
                     .Replace("#{CreatedTime}", "录入:" + supplyOrder.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
-                    .Replace("#{EmployeeInfo}", "职员:" + supplyOrder.EmployeeName)
+                    .Replace("#{EmployeeInfo}", "职员:" + EscapeText(supplyOrder.EmployeeName))
                     .Replace("#{OrderCode}", "单号:" + supplyOrder.SupplyCode)
                     .Replace("#{PrintTime}", "打印:" + MakePrintTime(isDirectly, supplyOrder.RecordedTime.GetValueOrDefault(), isZf, supplyOrder.RejectedTime.GetValueOrDefault()));
 
@@ -347,10 +347,10 @@ namespace BririRia.print.utils
                 bool isZf = IsZf(supply.DocumentType);
                 string template = PrintTemplate.SupplyTemplateWide
                     .Replace("#{TenantName}", MakeTenantName(supply.DocumentType, true))
-                    .Replace("#{SupplierInfo}", "供商:" + supply.SupplierName)
-                    .Replace("#{BatchNo}", string.IsNullOrWhiteSpace(supply.CarNo) ? "" : "车号:" + supply.CarNo)
+                    .Replace("#{SupplierInfo}", "供商:" + EscapeText(supply.SupplierName))
+                    .Replace("#{BatchNo}", string.IsNullOrWhiteSpace(supply.CarNo) ? "" : "车号:" + EscapeText(supply.CarNo))
                     .Replace("#{CreatedTime}", "录入:" + supply.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
-                    .Replace("#{EmployeeInfo}", "职员:" + supply.EmployeeName)
+                    .Replace("#{EmployeeInfo}", "职员:" + EscapeText(supply.EmployeeName))
                     .Replace("#{OrderCode}", "单号:" + supply.SupplyCode)
                     .Replace("#{PrintTime}", "打印:" + MakePrintTime(isDirectly, supply.RecordedTime.GetValueOrDefault(), isZf, supply.RejectedTime.GetValueOrDefault()));
 
@@ -455,7 +455,7 @@ namespace BririRia.print.utils
 
                 string template = PrintTemplate.SzTemplateWide
                     .Replace("#{TenantName}", MakeTenantName(szOrder.DocumentType, true))
-                    .Replace("#{EmployeeInfo}", "职员:" + szOrder.EmployeeName)
+                    .Replace("#{EmployeeInfo}", "职员:" + EscapeText(szOrder.EmployeeName))
                     .Replace("#{CreatedTime}", "录入:" + szOrder.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss"))
                     .Replace("#{OrderCode}", "单号:" + szOrder.SzCode)
                     .Replace("#{PrintTime}", "打印:" + MakePrintTime(isDirectly, szOrder.RecordedTime.GetValueOrDefault(), IsZf(szOrder.DocumentType), szOrder.RejectedTime.GetValueOrDefault()));
