@@ -8,6 +8,7 @@ using BririRia.supply.model;
 using BririRia.tenant.model;
 using System;
 using System.Collections.Generic;
+using System.Security;
 
 namespace BririRia.print.utils
 {
@@ -33,13 +34,13 @@ namespace BririRia.print.utils
             string tenantName = String.IsNullOrWhiteSpace(TenantInfoCache.TenantInfo.TenantName) ? "未设置店铺名称" : TenantInfoCache.TenantInfo.TenantName;
             // The doubled braces print a literal #{FontSizeTitle} placeholder, which stays in the
             // output for a later replacement step.
-            doc = doc.Replace("#{TenantName}", $"<Paragraph TextAlignment='Center' FontSize='#{{FontSizeTitle}}'>{tenantName}(结算-进货单明细)</Paragraph>"); // #{TenantName}
+            doc = doc.Replace("#{TenantName}", $"<Paragraph TextAlignment='Center' FontSize='#{{FontSizeTitle}}'>{SecurityElement.Escape(tenantName)}(结算-进货单明细)</Paragraph>"); // #{TenantName}
 
             // 不同形态的进货单，打印格式设置
             string header = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>" +
                 $"时间:{supply.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}" +
                 $"<LineBreak/>结算单号:{supply.SupplyCode}" +
-                $"<LineBreak/>供商:{supply.SupplierName}" +
+                $"<LineBreak/>供商:{SecurityElement.Escape(supply.SupplierName)}" +
                 "</Paragraph>";
             doc = doc.Replace("#{Header}", header); // #{Header}
 
@@ -69,11 +70,11 @@ namespace BririRia.print.utils
             string doc = Template;
 
             string tenantName = String.IsNullOrWhiteSpace(TenantInfoCache.TenantInfo.TenantName) ? "未设置店铺名称" : TenantInfoCache.TenantInfo.TenantName;
-            doc = doc.Replace("#{TenantName}", $"<Paragraph TextAlignment='Center' FontSize='#{{FontSizeTitle}}'>{tenantName}(对账)</Paragraph>"); // #{TenantName}
+            doc = doc.Replace("#{TenantName}", $"<Paragraph TextAlignment='Center' FontSize='#{{FontSizeTitle}}'>{SecurityElement.Escape(tenantName)}(对账)</Paragraph>"); // #{TenantName}
 
             // 不同形态的进货单，打印格式设置
             string header = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>" +
-                $"供商:{supplier.SupplierName}" +
+                $"供商:{SecurityElement.Escape(supplier.SupplierName)}" +
                 $"<LineBreak/>欠款:{MathCalculateUtil.RoundAsStringWithDecimalExactly(supplier.TimeAccountBalance.GetValueOrDefault(), 2)}";
             // The total balance line appears only when it differs from the period balance.
             if (supplier.AccountBalance.GetValueOrDefault() != supplier.TimeAccountBalance.GetValueOrDefault())
@@ -108,11 +109,11 @@ namespace BririRia.print.utils
             string doc = Template;
 
             string tenantName = String.IsNullOrWhiteSpace(TenantInfoCache.TenantInfo.TenantName) ? "未设置店铺名称" : TenantInfoCache.TenantInfo.TenantName;
-            doc = doc.Replace("#{TenantName}", $"<Paragraph TextAlignment='Center' FontSize='#{{FontSizeTitle}}'>{tenantName}(全部账单)</Paragraph>"); // #{TenantName}
+            doc = doc.Replace("#{TenantName}", $"<Paragraph TextAlignment='Center' FontSize='#{{FontSizeTitle}}'>{SecurityElement.Escape(tenantName)}(全部账单)</Paragraph>"); // #{TenantName}
 
             // 不同形态的进货单，打印格式设置
             string header = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>" +
-                $"供商:{supplier.SupplierName}" +
+                $"供商:{SecurityElement.Escape(supplier.SupplierName)}" +
                 $"<LineBreak/>开始时间:{supplyList[0].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}" +
                 $"<LineBreak/>结束时间:{supplyList[supplyList.Count - 1].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}" +
                 "</Paragraph>";
@@ -137,12 +138,12 @@ namespace BririRia.print.utils
             string doc = Template;
 
             string tenantName = String.IsNullOrWhiteSpace(TenantInfoCache.TenantInfo.TenantName) ? "未设置店铺名称" : TenantInfoCache.TenantInfo.TenantName;
-            doc = doc.Replace("#{TenantName}", $"<Paragraph TextAlignment='Center' FontSize='#{{FontSizeTitle}}'>{tenantName}(赊欠账单)</Paragraph>"); // #{TenantName}
+            doc = doc.Replace("#{TenantName}", $"<Paragraph TextAlignment='Center' FontSize='#{{FontSizeTitle}}'>{SecurityElement.Escape(tenantName)}(赊欠账单)</Paragraph>"); // #{TenantName}
             
 
             // 不同形态的进货单，打印格式设置
             string header = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>" +
-                $"供商:{supplier.SupplierName}" +
+                $"供商:{SecurityElement.Escape(supplier.SupplierName)}" +
                 $"<LineBreak/>开始时间:{supplyList[0].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}" +
                 $"<LineBreak/>结束时间:{supplyList[supplyList.Count - 1].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}"+
                 $"<LineBreak/>打印时间:{TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss")}" +
@@ -369,7 +370,7 @@ namespace BririRia.print.utils
 
             return $"<TableRow>\n" +
                         $"                                <TableCell>\n" +
-                            $"                                    <Paragraph TextAlignment='Left'>{supplyProduct.ProductName}</Paragraph>\n" +
+                            $"                                    <Paragraph TextAlignment='Left'>{SecurityElement.Escape(supplyProduct.ProductName)}</Paragraph>\n" +
                         $"                                </TableCell>\n" +
                         $"                                <TableCell>\n" +
                             $"                                    <Paragraph TextAlignment='Right'>{productCount}</Paragraph>\n" +
@@ -434,8 +435,8 @@ namespace BririRia.print.utils
             {
                 controlVariable += "   总欠款:" + MathCalculateUtil.RoundAsStringWithDecimalExactly(supplier.AccountBalance.GetValueOrDefault(), 2);
             }
-            doc = doc.Replace("#{TenantName}", $"{tenantName}(对账)")
-                            .Replace("#{SupplierName}", $"供商:{supplier.SupplierName}{controlVariable}") // #{SupplierName}供商
+            doc = doc.Replace("#{TenantName}", $"{SecurityElement.Escape(tenantName)}(对账)")
+                            .Replace("#{SupplierName}", $"供商:{SecurityElement.Escape(supplier.SupplierName)}{controlVariable}") // #{SupplierName}供商
                             .Replace("#{StartTime}",$"开始时间:{supplyList[0].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}")
                             .Replace("#{EndTime}",$"结束时间:{supplyList[supplyList.Count - 1].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}")
                             .Replace("#{PrintTime}",$"打印时间:{TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss")}")
@@ -544,8 +545,8 @@ namespace BririRia.print.utils
                 col5Width = "75"; col6Width = "75";
             }
 
-            doc = doc.Replace("#{TenantName}", $"{tenantName}(结算-进货单明细)")
-                            .Replace("#{SupplierName}", $"结算编号:{supplyPay.SupplyCode}   供商:{supplyPay.SupplierName}") // #{SupplierName}供商
+            doc = doc.Replace("#{TenantName}", $"{SecurityElement.Escape(tenantName)}(结算-进货单明细)")
+                            .Replace("#{SupplierName}", $"结算编号:{supplyPay.SupplyCode}   供商:{SecurityElement.Escape(supplyPay.SupplierName)}") // #{SupplierName}供商
                             .Replace("#{StartTime}", $"开始时间:{supplyList[0].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}")
                             .Replace("#{EndTime}", $"结束时间:{supplyList[supplyList.Count - 1].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}")
                             .Replace("#{PrintTime}", $"打印时间:{TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss")}")
@@ -641,8 +642,8 @@ namespace BririRia.print.utils
                 col5Width = "50"; col6Width = "45"; col7Width = "55"; col8Width = "55";
             }
 
-            doc = doc.Replace("#{TenantName}", $"{tenantName}(全部账单)")
-                            .Replace("#{SupplierName}", $"供商:{supplier.SupplierName}") // #{SupplierName}供商
+            doc = doc.Replace("#{TenantName}", $"{SecurityElement.Escape(tenantName)}(全部账单)")
+                            .Replace("#{SupplierName}", $"供商:{SecurityElement.Escape(supplier.SupplierName)}") // #{SupplierName}供商
                             .Replace("#{StartTime}", $"开始时间:{supplyList[0].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}")
                             .Replace("#{EndTime}", $"结束时间:{supplyList[supplyList.Count - 1].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}")
                             .Replace("#{PrintTime}", $"打印时间:{TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss")}")
@@ -742,8 +743,8 @@ namespace BririRia.print.utils
                 col1Width = "55"; col2Width = "65"; col3Width = "100"; col4Width = "50"; col5Width = "55"; col6Width = "55"; col7Width = "60";
             }
 
-            doc = doc.Replace("#{TenantName}", $"{tenantName}(赊欠账单)")
-                            .Replace("#{SupplierName}", $"供商:{supplier.SupplierName}") // #{SupplierName}供商
+            doc = doc.Replace("#{TenantName}", $"{SecurityElement.Escape(tenantName)}(赊欠账单)")
+                            .Replace("#{SupplierName}", $"供商:{SecurityElement.Escape(supplier.SupplierName)}") // #{SupplierName}供商
                             .Replace("#{StartTime}", $"开始时间:{supplyList[0].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}")
                             .Replace("#{EndTime}", $"结束时间:{supplyList[supplyList.Count - 1].CreatedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss")}")
                             .Replace("#{PrintTime}", $"打印时间:{TimeInterval.GetInstance().CurrentTime().ToString("yyyy-MM-dd HH:mm:ss")}")
@@ -843,7 +844,7 @@ namespace BririRia.print.utils
                     {
                         CreatedTime = createdTime,
                         DocumentType = documentType,
-                        ProductName = supplyProduct.ProductName,
+                        ProductName = SecurityElement.Escape(supplyProduct.ProductName),
                         ProductCount = DecimalToString(supplyProduct.ProductCount.GetValueOrDefault(), true),
                         ProductWeight = DecimalToString(supplyProduct.SupplyWeight.GetValueOrDefault(), true),
                         ProductPrice = MathCalculateUtil.RoundAsStringWithDecimalExactly(supplyProduct.SupplyPrice.GetValueOrDefault(), 2),

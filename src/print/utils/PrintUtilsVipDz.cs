@@ -132,7 +132,7 @@ namespace BririRia.print.utils
             {
                 // 汇总里为零或为空的附加费、收押、退押、杂费、欠款不打印
                 content += $"<LineBreak/>件数:{dzSummaryInfo.ProductCountAsString}  重量:{dzSummaryInfo.ProductWeightAsString}<LineBreak/>金额:{Money(dzSummaryInfo.ProductMoney)}" +
-                           (dzSummaryInfo.ExtraMoney == 0 ? "" : $"<LineBreak/>{dzSummaryInfo.ExtraName}:{Money(dzSummaryInfo.ExtraMoney)}") +
+                           (dzSummaryInfo.ExtraMoney == 0 ? "" : $"<LineBreak/>{SecurityElement.Escape(dzSummaryInfo.ExtraName)}:{Money(dzSummaryInfo.ExtraMoney)}") +
                            (string.IsNullOrWhiteSpace(dzSummaryInfo.SyInfo) ? "" : $"<LineBreak/>收押:{dzSummaryInfo.SyInfo}") +
                            (string.IsNullOrWhiteSpace(dzSummaryInfo.TyInfo) ? "" : $"<LineBreak/>退押:{dzSummaryInfo.TyInfo}") +
                            (dzSummaryInfo.ZcMoney == 0 ? "" : $"<LineBreak/>杂费:{Money(dzSummaryInfo.ZcMoney)}") +
@@ -267,7 +267,7 @@ namespace BririRia.print.utils
                     }
                     AddOther(list, "押筐", sale.ProductBasketCount, sale.ProductBasketMoney);
                     AddOther(list, "来筐", sale.BackBasketCount, sale.BackBasketMoney);
-                    AddOther(list, TenantConfig.GetExtraName(), null, sale.ExtraTotalMoney);
+                    AddOther(list, SecurityElement.Escape(TenantConfig.GetExtraName()), null, sale.ExtraTotalMoney);
                     AddOther(list, "支出", null, sale.SzTotalMoney);
                     break;
                 case "HYJS":
@@ -380,7 +380,7 @@ namespace BririRia.print.utils
 
         private static string TenantName()
         {
-            return string.IsNullOrWhiteSpace(TenantInfoCache.TenantInfo.TenantName) ? "未设置店铺名称" : TenantInfoCache.TenantInfo.TenantName;
+            return string.IsNullOrWhiteSpace(TenantInfoCache.TenantInfo.TenantName) ? "未设置店铺名称" : SecurityElement.Escape(TenantInfoCache.TenantInfo.TenantName);
         }
 
         private static string Time(DateTime? time)
