@@ -47,6 +47,18 @@ namespace BririRia.Tests
         }
 
         [Fact]
+        public void WideSaleRowsEscapeAProductNameAndANote()
+        {
+            var info = new ProductInfo { ZfBzInfo = new ZfBzInfo { Bz = "早到&晚走" } };
+            info.PrintProductList.Add(new PrintProduct { ProductCode = "01", ProductName = "苹果&梨", ProductCount = "1", UnitPrice = "3.00", TotalMoney = "3.00" });
+
+            var text = PrintTemplate.MakeSaleProductListWide("#{ProductListRow}|#{DescriptionRow}", info, 0);
+
+            Assert.Contains(">苹果&amp;梨<", text);
+            Assert.EndsWith("|备注:早到&amp;晚走", text);
+        }
+
+        [Fact]
         public void WideSupplyCentresTheSlashOfAMissingCount()
         {
             var info = new ProductInfo { SummaryInfo = "金额:12.00", ZfBzInfo = new ZfBzInfo() };
