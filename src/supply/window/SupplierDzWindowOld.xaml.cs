@@ -465,7 +465,7 @@ namespace BririRia.supply.window
             }
         }
 
-        private void Mmm_Click(object sender, RoutedEventArgs e)
+        private void Detail_Click(object sender, RoutedEventArgs e)
         {
             var dzSupply = (sender as Button).Tag as DzSupply;
             if (dzSupply == null) return;

@@ -545,7 +545,7 @@ namespace BririRia.supply.window
             RetrieveOrders(null);
         }
 
-        private void Mmm_Click(object sender, RoutedEventArgs routedEventArgs)
+        private void Detail_Click(object sender, RoutedEventArgs routedEventArgs)
         {
             var btn = sender as Button;
             // The button's Tag carries the row's DzSupply.

@@ -700,7 +700,7 @@ namespace BririRia.supply.window
             _bySalePage.SelectedQkMoney = 0;
         }
 
-        private void Mmm_Click(object sender, RoutedEventArgs routedEventArgs)
+        private void Detail_Click(object sender, RoutedEventArgs routedEventArgs)
         {
             var button = (Button)sender;
             if (!(button.Tag is DzSupply dzSupply))

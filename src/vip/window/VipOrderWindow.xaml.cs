@@ -1019,7 +1019,7 @@ namespace BririRia.vip.window
             RetrieveOrders(null);
         }
 
-        private void Mmm_Click(object sender, RoutedEventArgs e)
+        private void Detail_Click(object sender, RoutedEventArgs e)
         {
             var jsEntity = ((Button) sender).Tag as DzSale;
             if (jsEntity == null)

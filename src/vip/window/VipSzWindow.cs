@@ -899,7 +899,7 @@ namespace BririRia.vip.window
             _bySalePage.SelectedQkMoney = 0;
         }
 
-        private void Mmm_Click(object sender, RoutedEventArgs routedEventArgs)
+        private void Detail_Click(object sender, RoutedEventArgs routedEventArgs)
         {
             if (!(((Button) sender).Tag is DzSale dz))
             {

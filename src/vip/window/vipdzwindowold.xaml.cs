@@ -824,7 +824,7 @@ namespace BririRia.vip.window
             RetrieveOrders(sale.Id);
         }
 
-        private void Mmm_Click(object sender, RoutedEventArgs e)
+        private void Detail_Click(object sender, RoutedEventArgs e)
         {
             var recentOrder2 = ((Button)sender).Tag as DzSale;
 
