@@ -108,7 +108,7 @@ namespace BririRia.confirm.window
                 LoadingWindow.Current.Hide();
                 if (result.Code == "1" && result.Data != null)
                 {
-                    var employee = (Employee)result.Data;
+                    var employee = result.Data;
                     if (string.IsNullOrEmpty(employee.Password))
                     {
                         return;

@@ -62,8 +62,8 @@ namespace BririRia.product.window
             {
                 Id = _salePriceModel.Product.Id,
                 SaleMode = byPackage ? 2 : 1,
-                PackagePrice = _salePriceModel.PackagePrice != 0 ? _salePriceModel.PackagePrice : (decimal?)null,
-                WeightPrice = _salePriceModel.WeightPrice != 0 ? _salePriceModel.WeightPrice : (decimal?)null
+                PackagePrice = _salePriceModel.PackagePrice != 0 ? _salePriceModel.PackagePrice : null,
+                WeightPrice = _salePriceModel.WeightPrice != 0 ? _salePriceModel.WeightPrice : null
             };
             DoSave(postProduct);
         }

@@ -447,8 +447,8 @@ namespace BririRia.sale.page
                                     ProductName = "来筐",
                                     ProductCount = basketItem.BasketCount == null ? (Decimal?) null : -basketItem.BasketCount,
                                     ProductPrice = basketItem.UnitBasketPrice,
-                                    SaleMoney = basketItem.BasketMoney == null ? (Decimal?) null : -basketItem.BasketMoney,
-                                    RealMoney = basketItem.BasketMoney == null ? (Decimal?) null : -basketItem.BasketMoney
+                                    SaleMoney = basketItem.BasketMoney == null ? null : -basketItem.BasketMoney,
+                                    RealMoney = basketItem.BasketMoney == null ? null : -basketItem.BasketMoney
                                 }, null, true, true));
                         }
                     }

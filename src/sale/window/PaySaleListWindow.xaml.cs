@@ -183,7 +183,7 @@ namespace BririRia.sale.window
                                         Index = i,
                                         Name = basketItem.BasketCount.GetValueOrDefault() > 0 ? "押筐" : "来筐",
                                         Count =
-                                            MathCalculateUtil.ToString((decimal) basketItem.BasketCount.GetValueOrDefault(),
+                                            MathCalculateUtil.ToString(basketItem.BasketCount.GetValueOrDefault(),
                                                 "0.##"),
                                         Price =
                                             MathCalculateUtil.RoundAsStringWithDecimalExactly(
@@ -344,7 +344,7 @@ namespace BririRia.sale.window
                                         dzSaleItem.Index = i;
                                         dzSaleItem.Name = "来筐";
                                         dzSaleItem.Count =
-                                            MathCalculateUtil.ToString((decimal) basketItem.BasketCount.GetValueOrDefault(),
+                                            MathCalculateUtil.ToString(basketItem.BasketCount.GetValueOrDefault(),
                                                 "0.##");
                                         dzSaleItem.Price = MathCalculateUtil.RoundAsStringWithDecimalExactly(
                                             basketItem.UnitBasketPrice.GetValueOrDefault(), 2);

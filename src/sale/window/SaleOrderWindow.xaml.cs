@@ -453,10 +453,10 @@ namespace BririRia.sale.window
         {
             BackButton_Click(null, null);
             if (reuse)
-                Dispatcher.BeginInvoke((Action) (() =>
+                Dispatcher.BeginInvoke(() =>
                 {
                     SaleWindow.Current.SetProductAndVipAfterOrderRejected(_selectedObservedSale);
-                }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
+                }, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
         }
 
         public void ReloadEntity()

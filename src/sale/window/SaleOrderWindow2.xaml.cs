@@ -143,7 +143,7 @@ namespace BririRia.sale.window
             if (reuse)
             {
                 var sale = _observedSale;
-                Dispatcher.BeginInvoke((System.Action) (() => SaleWindow.Current.SetProductAndVipAfterOrderRejected(sale)),
+                Dispatcher.BeginInvoke(() => SaleWindow.Current.SetProductAndVipAfterOrderRejected(sale),
                     System.Windows.Threading.DispatcherPriority.ApplicationIdle);
             }
         }

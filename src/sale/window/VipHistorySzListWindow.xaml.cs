@@ -78,10 +78,10 @@ namespace BririRia.sale.window
             // windows. Routing it through Task.Run lets this handler return first.
             Task.Run(() =>
             {
-                Dispatcher.Invoke((Action)(() =>
+                Dispatcher.Invoke(() =>
                 {
                     RetrieveRechargeOrders(_headerModel.StartTime, _headerModel.EndTime);
-                }));
+                });
             });
         }
 
@@ -226,12 +226,12 @@ namespace BririRia.sale.window
                         return;
                     }
 
-                    Dispatcher.BeginInvoke((Action) (() =>
+                    Dispatcher.BeginInvoke(() =>
                     {
                         // Copies the fetched fields into the listed row so the row shows the
                         // server's current state.
                         BeanUtils.CopyProperties(result.Data, vipPay);
-                    }));
+                    });
 
                     //取款业务
                     if (DocumentTypeEnum.HYQK.Code == result.Data.DocumentType)

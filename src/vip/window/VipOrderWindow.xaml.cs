@@ -313,7 +313,7 @@ namespace BririRia.vip.window
                                         Index = i,
                                         Name = basketItem.BasketCount.GetValueOrDefault() > 0 ? "押筐" : "来筐",
                                         Count = MathCalculateUtil.ToString(
-                                            (decimal) basketItem.BasketCount.GetValueOrDefault(), "0.##"),
+                                            basketItem.BasketCount.GetValueOrDefault(), "0.##"),
                                         Price = MathCalculateUtil.RoundAsStringWithDecimalExactly(
                                             basketItem.UnitBasketPrice.GetValueOrDefault(), 2),
                                         Money =
@@ -480,7 +480,7 @@ namespace BririRia.vip.window
                                             Index = index2,
                                             Name = "来筐",
                                             Count = MathCalculateUtil.ToString(
-                                                (decimal) basketItem.BasketCount.GetValueOrDefault(), "0.##"),
+                                                basketItem.BasketCount.GetValueOrDefault(), "0.##"),
                                             Price = MathCalculateUtil.RoundAsStringWithDecimalExactly(
                                                 basketItem.UnitBasketPrice.GetValueOrDefault(), 2),
                                             Money =

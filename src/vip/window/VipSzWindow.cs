@@ -1065,7 +1065,7 @@ namespace BririRia.vip.window
                     {
                         // Here the voided state is taken from OrderStateEnum.Rejected. Only HYQK
                         // documents are opened, and they open modally.
-                        if (value.State == (int)OrderStateEnum.Rejected.Code)
+                        if (value.State == OrderStateEnum.Rejected.Code)
                         {
                             new MessageWindow("该单据已作废！", false, false, this).ShowDialog();
                             needRefresh = true;

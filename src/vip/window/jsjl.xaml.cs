@@ -65,7 +65,7 @@ namespace BririRia.vip.window
                 var dt1 = CurrentTime;
                 // The time of day is dropped so that whole days are counted between midnights.
                 var dt2 = DateTime.Parse(((DateTime)dateTime).ToString("yyyy-MM-dd"));
-                var cha = (int)dt1.Subtract(dt2).Days;//计算结果以Day为单位
+                var cha = dt1.Subtract(dt2).Days;//计算结果以Day为单位
                 if (cha < jsRejectTime) jsRejectTime = cha;
             }
             // StartTime is the earliest charge date allowed, which defaults to 100 days before

@@ -327,7 +327,7 @@ namespace BririRia.vip.window
                                         {
                                             Index = spIndex,
                                             Name = (basketItem.BasketCount ?? 0) > 0 ? "押筐" : "来筐",
-                                            Count = MathCalculateUtil.ToString((decimal)(basketItem.BasketCount ?? 0), "0.##"),
+                                            Count = MathCalculateUtil.ToString(basketItem.BasketCount ?? 0, "0.##"),
                                             Price = MathCalculateUtil.RoundAsStringWithDecimalExactly(basketItem.UnitBasketPrice ?? 0, 2),
                                             Money = MathCalculateUtil.RoundAsStringWithDecimalExactly(basketItem.BasketMoney ?? 0, 2),
                                         };
@@ -481,7 +481,7 @@ namespace BririRia.vip.window
                                             {
                                                 Index = spIndex,
                                                 Name = "来筐",
-                                                Count = MathCalculateUtil.ToString((decimal)(basketItem.BasketCount ?? 0), "0.##"),
+                                                Count = MathCalculateUtil.ToString(basketItem.BasketCount ?? 0, "0.##"),
                                                 Price = MathCalculateUtil.RoundAsStringWithDecimalExactly(basketItem.UnitBasketPrice ?? 0, 2),
                                                 Money = MathCalculateUtil.RoundAsStringWithDecimalExactly(basketItem.BasketMoney ?? 0, 2),
                                             };
