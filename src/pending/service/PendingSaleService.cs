@@ -35,8 +35,8 @@ namespace BririRia.pending.service {
         /// Newest first. The employee join is a left join, so tickets whose creator is not in
         /// t_employee are still listed, with empty employee fields.
         /// </summary>
-        public static List<PendingSale> SelectPendingSales(long pageIndex = 0, long pageSize = 13) {
-            return SqliteHelper.Instance.Query<PendingSale>("select s.*, e.employee_code, e.employee_name from t_pending_sale s left join t_employee e on s.created_user = e.id where s.state = 1 order by s.created_timestamp desc limit @start, @PageSize", new SQLiteParameter("@start", pageIndex), new SQLiteParameter("@PageSize", pageSize));
+        public static List<PendingSale> SelectPendingSales(long start = 0, long pageSize = 13) {
+            return SqliteHelper.Instance.Query<PendingSale>("select s.*, e.employee_code, e.employee_name from t_pending_sale s left join t_employee e on s.created_user = e.id where s.state = 1 order by s.created_timestamp desc limit @start, @PageSize", new SQLiteParameter("@start", start), new SQLiteParameter("@PageSize", pageSize));
         }
 
         /// <summary>
