@@ -829,7 +829,7 @@ namespace BririRia.sale.page
             // the loop.
             var xh = 0;
 
-            var szSzie = _selectedObservedSale.SzList == null ? 0 : _selectedObservedSale.SzList.Count;
+            var szSize = _selectedObservedSale.SzList == null ? 0 : _selectedObservedSale.SzList.Count;
 
             var basketSize = 0;
 
@@ -844,13 +844,13 @@ namespace BririRia.sale.page
                 }
             }
 
-            // modifyNothingFlag is true when the edit differs from the loaded sale. The edit list
+            // modifiedFlag is true when the edit differs from the loaded sale. The edit list
             // was built from ProductList, SzList and the basket items without a ProductId, so a
             // different row count already means rows were added or removed. Example: 3 products, 1
             // expense and 1 returned-crate item give 5 rows; deleting a product leaves 4 and marks
             // a change.
-            var modifyNothingFlag = _observedModifiableSaleProducts.Count !=
-                                    _selectedObservedSale.ProductList.Count + szSzie + basketSize;
+            var modifiedFlag = _observedModifiableSaleProducts.Count !=
+                                    _selectedObservedSale.ProductList.Count + szSize + basketSize;
 
             foreach (var modifiableSaleProduct in _observedModifiableSaleProducts)
             {
@@ -861,13 +861,13 @@ namespace BririRia.sale.page
                         return;
                     }
 
-                    if (!modifyNothingFlag)
+                    if (!modifiedFlag)
                     {
                         // An expense row counts as changed when its money differs from the
                         // RealMoney it was loaded with.
                         if (modifiableSaleProduct.TotalMoney != modifiableSaleProduct.SaleProduct.RealMoney.GetValueOrDefault())
                         {
-                            modifyNothingFlag = true;
+                            modifiedFlag = true;
                         }
                     }
 
@@ -880,13 +880,13 @@ namespace BririRia.sale.page
                         return;
                     }
 
-                    if (!modifyNothingFlag)
+                    if (!modifiedFlag)
                     {
                         // The count is compared with the positive value shown, because the row was
                         // built with the stored count negated.
                         if (modifiableSaleProduct.ProductCount != modifiableSaleProduct.SaleProduct.ProductCount.GetValueOrDefault())
                         {
-                            modifyNothingFlag = true;
+                            modifiedFlag = true;
                         }
                     }
 
@@ -909,11 +909,11 @@ namespace BririRia.sale.page
                         return;
                     }
 
-                    if (!modifyNothingFlag)
+                    if (!modifiedFlag)
                     {
                         if (modifiableSaleProduct.ProductPrice != modifiableSaleProduct.SaleProduct.ProductPrice.GetValueOrDefault())
                         {
-                            modifyNothingFlag = true;
+                            modifiedFlag = true;
                         }
                     }
 
@@ -933,7 +933,7 @@ namespace BririRia.sale.page
                                     modifiableSaleProduct.SaleProduct.UnpackMode == 21 &&
                                     modifiableSaleProduct.SaleProduct.UnpackMode != null;
 
-                    if (!modifyNothingFlag)
+                    if (!modifiedFlag)
                     {
                         // Flags are compared as 1 or 0 against the stored ints. A missing stored
                         // flag counts as 0.
@@ -941,7 +941,7 @@ namespace BririRia.sale.page
                             (modifiableSaleProduct.BasketFlag ? 1 : 0) != modifiableSaleProduct.SaleProduct.BasketFlag.GetValueOrDefault() ||
                             (modifiableSaleProduct.ExtraFlag ? 1 : 0) != modifiableSaleProduct.SaleProduct.ExtraFlag.GetValueOrDefault())
                         {
-                            modifyNothingFlag = true;
+                            modifiedFlag = true;
                         }
                     }
 
@@ -1259,11 +1259,11 @@ namespace BririRia.sale.page
                     // to the next row.
                     xh++;
 
-                    if (!modifyNothingFlag)
+                    if (!modifiedFlag)
                     {
                         if (modifiableSaleProduct.SaleProduct.ProductPrice != modifiableSaleProduct.ProductPrice)
                         {
-                            modifyNothingFlag = true;
+                            modifiedFlag = true;
                         }
                         else
                         {
@@ -1271,14 +1271,14 @@ namespace BririRia.sale.page
                             {
                                 if (modifiableSaleProduct.SaleProduct.UnpackCount.GetValueOrDefault() != modifiableSaleProduct.ProductCount)
                                 {
-                                    modifyNothingFlag = true;
+                                    modifiedFlag = true;
                                 }
                             }
                             else if (zheng)
                             {
                                 if (modifiableSaleProduct.SaleProduct.UnpackCount.GetValueOrDefault() != modifiableSaleProduct.ProductWeight)
                                 {
-                                    modifyNothingFlag = true;
+                                    modifiedFlag = true;
                                 }
                             }
                             else
@@ -1296,7 +1296,7 @@ namespace BririRia.sale.page
                                             modifiableSaleProduct.UnitPeelWeight !=
                                             modifiableSaleProduct.SaleProduct.UnitPeelWeight.GetValueOrDefault())
                                         {
-                                            modifyNothingFlag = true;
+                                            modifiedFlag = true;
                                             // continue skips the remaining comparisons once a
                                             // change is found. The flag never goes back to false.
                                             continue;
@@ -1310,7 +1310,7 @@ namespace BririRia.sale.page
                                             modifiableSaleProduct.ExtraPrice !=
                                             modifiableSaleProduct.SaleProduct.ExtraPrice.GetValueOrDefault())
                                         {
-                                            modifyNothingFlag = true;
+                                            modifiedFlag = true;
                                             continue;
                                         }
                                     }
@@ -1322,14 +1322,14 @@ namespace BririRia.sale.page
                                             modifiableSaleProduct.UnitBasketPrice !=
                                             modifiableSaleProduct.SaleProduct.UnitBasketPrice.GetValueOrDefault())
                                         {
-                                            modifyNothingFlag = true;
+                                            modifiedFlag = true;
                                             continue;
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    modifyNothingFlag = true;
+                                    modifiedFlag = true;
                                 }
                             }
                         }
@@ -1337,7 +1337,7 @@ namespace BririRia.sale.page
                 }
             }
 
-            if (!modifyNothingFlag)
+            if (!modifiedFlag)
             {
                 new MessageWindow("销售信息无修改！", false, false, _ownerWindow, MessageType.Info).ShowDialog(false, true, 0d);
                 return;
@@ -1346,7 +1346,7 @@ namespace BririRia.sale.page
             // These amounts are parsed back from the summary TextBlocks. They carry the same
             // 2-decimal rounding the user sees, and they are only current if ResetModifyTotalInfo
             // has run since the last edit. Convert.ToDecimal parses with the current culture.
-            var productMoneyProductMoney = Convert.ToDecimal(ModifyTotalProductMoney.Text);
+            var productMoney = Convert.ToDecimal(ModifyTotalProductMoney.Text);
 
             var basketMoney = Convert.ToDecimal(ModifyTotalBasketMoney1.Text) +
                               Convert.ToDecimal(ModifyTotalBasketMoney2.Text);
@@ -1537,7 +1537,7 @@ namespace BririRia.sale.page
                 }
             }
 
-            modifiedSale.SaleMoney = productMoneyProductMoney;
+            modifiedSale.SaleMoney = productMoney;
             // basketMoney already combines product deposits and returned crates, taken from the
             // two basket summary fields.
             modifiedSale.BasketTotalMoney = basketMoney;
