@@ -259,18 +259,17 @@ namespace BririRia.vip.window
 
                         foreach (var sale in list)
                         {
-                            var observerableObj = new DzSale(sale, _vip);
+                            var dzSale = new DzSale(sale, _vip);
 
-                            observerableObj.DocumentTypeAsString = DocumentTypeEnum.FromCode(sale.DocumentType).Name;
-                            observerableObj.OrderCode = sale.SaleCode;
-                            observerableObj.CreatedTime = sale.CreatedTime.GetValueOrDefault().ToString("MM-dd HH:mm:ss");
-                            observerableObj.QkMoney = sale.QkMoney.GetValueOrDefault();
-                            observerableObj.QkPaidMoney = sale.QkPaidMoney.GetValueOrDefault();
+                            dzSale.DocumentTypeAsString = DocumentTypeEnum.FromCode(sale.DocumentType).Name;
+                            dzSale.OrderCode = sale.SaleCode;
+                            dzSale.CreatedTime = sale.CreatedTime.GetValueOrDefault().ToString("MM-dd HH:mm:ss");
+                            dzSale.QkMoney = sale.QkMoney.GetValueOrDefault();
+                            dzSale.QkPaidMoney = sale.QkPaidMoney.GetValueOrDefault();
 
 
-                            observerableObj.DzSaleItemList = new List<DzSaleItem>();
-                            observerableObj.Index = ++index;
-                            var dzSale = observerableObj;
+                            dzSale.DzSaleItemList = new List<DzSaleItem>();
+                            dzSale.Index = ++index;
                             if (sale.DocumentType == "HYJS" || sale.DocumentType == "HYCZ"
                                 || sale.DocumentType == "HYTK" || sale.DocumentType == "HYXDJS")
                             {
