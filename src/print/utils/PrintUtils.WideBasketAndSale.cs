@@ -60,7 +60,7 @@ namespace BririRia.print.utils
                     dw = "来筐";
                 }
                 //页面高度计算参数（包含租户信息）height 176.21
-                double height = 176.21;
+                double height = PrintTemplate.SaleBaseHeight;
 
                 //步骤 2. 商品明细 和 补打、作废信息
                 ProductInfo productInfo = new ProductInfo();
@@ -96,7 +96,7 @@ namespace BririRia.print.utils
                 template = template.Replace("#{ProductListHeaderRow}", zcTableHeader);
                 //商品清单
                 int totalCount = basket.BasketItemList.Count;
-                height += ((totalCount <= 3 ? 3 : totalCount) * 24.11);
+                height += ((totalCount <= 3 ? 3 : totalCount) * PrintTemplate.TableRowHeight);
                 foreach (var basketItem in basket.BasketItemList)
                 {
                     string weight = "";
@@ -566,7 +566,7 @@ namespace BririRia.print.utils
 
 
                 //页面高度计算参数（设置打印商品明细高度）
-                double height = 176.21 + (productLine * 24.11); //换一行需要24.11
+                double height = PrintTemplate.SaleBaseHeight + (productLine * PrintTemplate.TableRowHeight); //换一行需要24.11
 
                 //步骤 3. 商品明细
                 template = PrintTemplate.MakeSaleProductListWide(template, productInfo, 0);
