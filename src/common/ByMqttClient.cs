@@ -4,6 +4,7 @@ using System.Text;
 using BririRia.app;
 using BririRia.product.model;
 using BririRia.common.cache;
+using BririRia.common.model;
 using Newtonsoft.Json;
 using uPLibrary.Networking.M2Mqtt;
 using uPLibrary.Networking.M2Mqtt.Messages;
@@ -218,16 +219,16 @@ namespace BririRia.common
                             }
                             foreach (Vip vip in list)
                             {
-                                if ((vip.DelFlag != null && vip.DelFlag == 1) || (vip.MqttOptType != null && vip.MqttOptType == 3))
+                                if ((vip.DelFlag != null && vip.DelFlag == 1) || (vip.MqttOptType != null && vip.MqttOptType == MqttOptTypeEnum.Delete))
                                 {
                                     VipService.DeleteById(vip.Id);
                                     continue;
                                 }
-                                if (vip.MqttOptType != null && vip.MqttOptType == 1)
+                                if (vip.MqttOptType != null && vip.MqttOptType == MqttOptTypeEnum.Add)
                                 {
                                     SqliteHelper.Instance.Insert(vip);
                                 }
-                                else if (vip.MqttOptType != null && vip.MqttOptType == 2)
+                                else if (vip.MqttOptType != null && vip.MqttOptType == MqttOptTypeEnum.Modify)
                                 {
                                     SqliteHelper.Instance.Update(vip);
                                     PendingSaleService.UpdateVipByVipId(vip.Id, vip.VipName, vip.MobilePhone);
@@ -247,16 +248,16 @@ namespace BririRia.common
                             }
                             foreach (Supplier supplier in list)
                             {
-                                if ((supplier.DelFlag != null && supplier.DelFlag == 1) || (supplier.MqttOptType != null && supplier.MqttOptType == 3))
+                                if ((supplier.DelFlag != null && supplier.DelFlag == 1) || (supplier.MqttOptType != null && supplier.MqttOptType == MqttOptTypeEnum.Delete))
                                 {
                                     SupplierService.DeleteById(supplier.Id);
                                     continue;
                                 }
-                                if (supplier.MqttOptType != null && supplier.MqttOptType == 1)
+                                if (supplier.MqttOptType != null && supplier.MqttOptType == MqttOptTypeEnum.Add)
                                 {
                                     SqliteHelper.Instance.Insert(supplier);
                                 }
-                                else if (supplier.MqttOptType != null && supplier.MqttOptType == 2)
+                                else if (supplier.MqttOptType != null && supplier.MqttOptType == MqttOptTypeEnum.Modify)
                                 {
                                     SqliteHelper.Instance.Update(supplier);
                                 }
@@ -275,17 +276,17 @@ namespace BririRia.common
                             }
                             foreach (Employee employee in list)
                             {
-                                if ((employee.DelFlag != null && employee.DelFlag == 1) || (employee.MqttOptType != null && employee.MqttOptType == 3))
+                                if ((employee.DelFlag != null && employee.DelFlag == 1) || (employee.MqttOptType != null && employee.MqttOptType == MqttOptTypeEnum.Delete))
                                 {
                                     EmployeeService.DeleteById(employee.Id);
                                 }
                                 else
                                 {
-                                    if (employee.MqttOptType != null && employee.MqttOptType == 1)
+                                    if (employee.MqttOptType != null && employee.MqttOptType == MqttOptTypeEnum.Add)
                                     {
                                         SqliteHelper.Instance.Insert(employee);
                                     }
-                                    else if (employee.MqttOptType != null && employee.MqttOptType == 2)
+                                    else if (employee.MqttOptType != null && employee.MqttOptType == MqttOptTypeEnum.Modify)
                                     {
                                         SqliteHelper.Instance.Update(employee);
                                     }
@@ -316,16 +317,16 @@ namespace BririRia.common
                             }
                             foreach (ProductType productType in list)
                             {
-                                if ((productType.DelFlag != null && productType.DelFlag == 1) || (productType.MqttOptType != null && productType.MqttOptType == 3))
+                                if ((productType.DelFlag != null && productType.DelFlag == 1) || (productType.MqttOptType != null && productType.MqttOptType == MqttOptTypeEnum.Delete))
                                 {
                                     ProductService.DeleteProductTypeById(productType.Id);
                                     continue;
                                 }
-                                if (productType.MqttOptType != null && productType.MqttOptType == 1)
+                                if (productType.MqttOptType != null && productType.MqttOptType == MqttOptTypeEnum.Add)
                                 {
                                     SqliteHelper.Instance.Insert(productType);
                                 }
-                                else if (productType.MqttOptType != null && productType.MqttOptType == 2)
+                                else if (productType.MqttOptType != null && productType.MqttOptType == MqttOptTypeEnum.Modify)
                                 {
                                     SqliteHelper.Instance.Update(productType);
                                 }
@@ -344,16 +345,16 @@ namespace BririRia.common
                             }
                             foreach (ProductPackage productPackage in list)
                             {
-                                if ((productPackage.DelFlag != null && productPackage.DelFlag == 1) || (productPackage.MqttOptType != null && productPackage.MqttOptType == 3))
+                                if ((productPackage.DelFlag != null && productPackage.DelFlag == 1) || (productPackage.MqttOptType != null && productPackage.MqttOptType == MqttOptTypeEnum.Delete))
                                 {
                                     ProductService.DeleteProductPackageById(productPackage.Id);
                                     continue;
                                 }
-                                if (productPackage.MqttOptType != null && productPackage.MqttOptType == 1)
+                                if (productPackage.MqttOptType != null && productPackage.MqttOptType == MqttOptTypeEnum.Add)
                                 {
                                     SqliteHelper.Instance.Insert(productPackage);
                                 }
-                                else if (productPackage.MqttOptType != null && productPackage.MqttOptType == 2)
+                                else if (productPackage.MqttOptType != null && productPackage.MqttOptType == MqttOptTypeEnum.Modify)
                                 {
                                     SqliteHelper.Instance.Update(productPackage);
                                 }
@@ -372,17 +373,17 @@ namespace BririRia.common
                             }
                             foreach (Product product in list)
                             {
-                                if ((product.DelFlag != null && product.DelFlag == 1) || (product.MqttOptType != null && product.MqttOptType == 3))
+                                if ((product.DelFlag != null && product.DelFlag == 1) || (product.MqttOptType != null && product.MqttOptType == MqttOptTypeEnum.Delete))
                                 {
                                     ProductService.DeleteById(product.Id);
                                     continue;
                                 }
-                                if (product.MqttOptType != null && product.MqttOptType == 1)
+                                if (product.MqttOptType != null && product.MqttOptType == MqttOptTypeEnum.Add)
                                 {
                                     SyncService.DownloadImage(product.ImageUrl, "Resources/images/");
                                     SqliteHelper.Instance.Insert(product);
                                 }
-                                else if (product.MqttOptType != null && product.MqttOptType == 2)
+                                else if (product.MqttOptType != null && product.MqttOptType == MqttOptTypeEnum.Modify)
                                 {
                                     SyncService.DownloadImage(product.ImageUrl, "Resources/images/");
                                     SqliteHelper.Instance.Update(product);
@@ -403,16 +404,16 @@ namespace BririRia.common
                             }
                             foreach (SzType szType in list)
                             {
-                                if ((szType.DelFlag != null && szType.DelFlag == 1) || (szType.MqttOptType != null && szType.MqttOptType == 3))
+                                if ((szType.DelFlag != null && szType.DelFlag == 1) || (szType.MqttOptType != null && szType.MqttOptType == MqttOptTypeEnum.Delete))
                                 {
                                     SzService.DeleteSzTypeById(szType.Id);
                                     continue;
                                 }
-                                if (szType.MqttOptType != null && szType.MqttOptType == 1)
+                                if (szType.MqttOptType != null && szType.MqttOptType == MqttOptTypeEnum.Add)
                                 {
                                     SqliteHelper.Instance.Insert(szType);
                                 }
-                                else if (szType.MqttOptType != null && szType.MqttOptType == 2)
+                                else if (szType.MqttOptType != null && szType.MqttOptType == MqttOptTypeEnum.Modify)
                                 {
                                     SqliteHelper.Instance.Update(szType);
                                 }

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using BririRia.common;
 using BririRia.common.byenum;
 using BririRia.common.cache;
+using BririRia.common.model;
 using BririRia.common.utils;
 using BririRia.confirm.window;
 using BririRia.pending.model;
@@ -211,7 +212,7 @@ namespace BririRia.sale.window
                 }
 
                 var fresh = stored.FirstOrDefault(p => p.Id == product.Id);
-                if (fresh == null || product.DelFlag == 1 || product.MqttOptType == 3)
+                if (fresh == null || product.DelFlag == 1 || product.MqttOptType == MqttOptTypeEnum.Delete)
                 {
                     continue;
                 }
@@ -235,7 +236,7 @@ namespace BririRia.sale.window
 
             foreach (var productPackage in productPackages)
             {
-                var deleted = productPackage.DelFlag == 1 || productPackage.MqttOptType == 3;
+                var deleted = productPackage.DelFlag == 1 || productPackage.MqttOptType == MqttOptTypeEnum.Delete;
                 if (deleted)
                 {
                     model.ProductPackageByIdMap.Remove(productPackage.Id);
@@ -261,7 +262,7 @@ namespace BririRia.sale.window
 
             foreach (var productType in productTypes)
             {
-                if (productType.DelFlag == 1 || productType.MqttOptType == 3)
+                if (productType.DelFlag == 1 || productType.MqttOptType == MqttOptTypeEnum.Delete)
                 {
                     model.ProductTypeByIdMap.Remove(productType.Id);
                     model.ProductsByTypeIdMap.Remove(productType.Id);
@@ -304,7 +305,7 @@ namespace BririRia.sale.window
 
             foreach (var vip in vips.Where(v => v.Id == model.Vip.Id))
             {
-                if (vip.DelFlag == 1 || vip.MqttOptType == 3)
+                if (vip.DelFlag == 1 || vip.MqttOptType == MqttOptTypeEnum.Delete)
                 {
                     model.Vip = null;
                     return;
