@@ -5,6 +5,7 @@ using System.Windows.Input;
 using BririRia.basket.model;
 using BririRia.basket.page;
 using BririRia.common;
+using BririRia.common.byenum;
 using BririRia.common.interface1;
 using BririRia.confirm.window;
 using BririRia.vip.window;
@@ -103,7 +104,7 @@ namespace BririRia.basket.window
                         return;
                     }
 
-                    if (basket.State == 0)
+                    if (basket.State == OrderStateEnum.Rejected.Code)
                     {
                         new MessageWindow("该单据已作废！", false, false, this).ShowDialog(false, true);
                         voided = true;

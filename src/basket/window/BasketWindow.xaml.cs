@@ -294,7 +294,7 @@ namespace BririRia.basket.window
                     if (data != null) {
                         // State 0 means the order was voided; it is dropped from the list and
                         // totals instead of being opened.
-                        if (data.State == 0) {
+                        if (data.State == OrderStateEnum.Rejected.Code) {
                             new MessageWindow("该单据已作废！", false, false, this).ShowDialog();
                             RemoveAndReload(basket);
                             return;
@@ -332,7 +332,7 @@ namespace BririRia.basket.window
                 if (result.Code == "1") {
                     sale.model.Sale data = result.Data;
                     if (data != null) {
-                        if (data.State == 0) {
+                        if (data.State == OrderStateEnum.Rejected.Code) {
                             new MessageWindow("该单据已作废！", false, false, this).ShowDialog();
                             RemoveAndReload(basket);
                             return;

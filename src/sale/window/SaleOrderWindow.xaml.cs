@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using BririRia.common;
+using BririRia.common.byenum;
 using BririRia.common.interface1;
 using BririRia.common.model;
 using BririRia.common.utils;
@@ -204,7 +205,7 @@ namespace BririRia.sale.window
                     var sale = result.Data;
                     if (sale == null)
                         return;
-                    if (sale.State == 0)
+                    if (sale.State == OrderStateEnum.Rejected.Code)
                     {
                         // The flag is cleared before RemoveCurrentAndReload, because it may start
                         // RetrieveSales or GetOneAndAddToObserved. Both of those return at once

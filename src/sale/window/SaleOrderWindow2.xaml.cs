@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using BririRia.common;
+using BririRia.common.byenum;
 using BririRia.common.interface1;
 using BririRia.confirm.window;
 using BririRia.sale.model;
@@ -106,7 +107,7 @@ namespace BririRia.sale.window
                         return;
                     }
 
-                    if (sale.State == 0)
+                    if (sale.State == OrderStateEnum.Rejected.Code)
                     {
                         new MessageWindow("该单据已作废！", false, false, this).ShowDialog(false, true);
                         voided = true;

@@ -503,7 +503,7 @@ namespace BririRia.supply.window
                     if (loaded == null) return;
                     // A voided document is not opened. The list is reloaded in finally so the row
                     // drops out or is refreshed.
-                    if (loaded.State == 0)
+                    if (loaded.State == OrderStateEnum.Rejected.Code)
                     {
                         var messageWindow = new MessageWindow("该单据已作废！", false, false, this, MessageType.Info);
                         messageWindow.ShowDialog(false);

@@ -510,7 +510,7 @@ namespace BririRia.supply.window
                     if (orderSupply == null) return;
                     // State 0 is shown as voided. The list asks only for state=1, so a reload
                     // drops the row.
-                    if (orderSupply.State == 0)
+                    if (orderSupply.State == OrderStateEnum.Rejected.Code)
                     {
                         new MessageWindow("该单据已作废！", false, false, this, MessageType.Info).ShowDialog();
                         needReload = true;

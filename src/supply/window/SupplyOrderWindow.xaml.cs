@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using BririRia.common;
+using BririRia.common.byenum;
 using BririRia.common.interface1;
 using BririRia.common.model;
 using BririRia.common.utils;
@@ -264,7 +265,7 @@ namespace BririRia.supply.window
 
                     // A state of 0 marks a voided document. It is dropped from the list rather
                     // than shown.
-                    if (result.Data.State != null && result.Data.State == 0)
+                    if (result.Data.State != null && result.Data.State == OrderStateEnum.Rejected.Code)
                     {
                         new MessageWindow("该单据已作废！", false, false, this, MessageType.Info).ShowDialog(false, true);
 

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using JetBrains.Annotations;
 using BririRia.common;
+using BririRia.common.byenum;
 using BririRia.common.interface1;
 using BririRia.confirm.window;
 using BririRia.print.model;
@@ -163,7 +164,7 @@ namespace BririRia.supply.window {
 
                     // A slip with state 0 is reported as voided. The window is then closed in the
                     // finally block, after the loading window is hidden.
-                    if (supply.State == 0) {
+                    if (supply.State == OrderStateEnum.Rejected.Code) {
                         new MessageWindow("该单据已作废！", false, false, this).ShowDialog(false, true);
                         jumpLable = true;
                         return;

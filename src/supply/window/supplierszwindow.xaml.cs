@@ -747,7 +747,7 @@ namespace BririRia.supply.window
                         return;
                     }
 
-                    if (data.State == 0)
+                    if (data.State == OrderStateEnum.Rejected.Code)
                     {
                         new MessageWindow("该单据已作废！", false, false, this, MessageType.Info).ShowDialog(false, true);
                         reFresh = true;

@@ -528,7 +528,7 @@ namespace BririRia.sz.window
                     if (resultOrder != null)
                     {
                         // State 0 means the entry was voided, so it is taken out of the list.
-                        if (resultOrder.State == 0)
+                        if (resultOrder.State == OrderStateEnum.Rejected.Code)
                         {
                             new MessageWindow("该单据已作废！", false, false, this, MessageType.Info).ShowDialog(false, true);
                             RemoveAndReload(szOrder);

@@ -800,7 +800,7 @@ namespace BririRia.vip.window
                     // A voided document shows a message and reloads the list instead of opening. A
                     // returned id that differs from the row's id also triggers a reload after the
                     // detail window opens.
-                    if (data.State == 0)
+                    if (data.State == OrderStateEnum.Rejected.Code)
                     {
                         new MessageWindow("该单据已作废！", false, false, this).ShowDialog(false, true, 0);
                         needRefresh = true;
@@ -857,7 +857,7 @@ namespace BririRia.vip.window
                     Basket data = result.Data;
                     if (data != null)
                     {
-                        if (data.State == 0)
+                        if (data.State == OrderStateEnum.Rejected.Code)
                         {
                             new MessageWindow("该单据已作废！", false, false, this).ShowDialog(false, true, 0);
                             needRefresh = true;

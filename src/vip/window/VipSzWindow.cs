@@ -943,7 +943,7 @@ namespace BririRia.vip.window
                     {
                         // A voided document is not opened. The list is reloaded in the finally
                         // block because it asks only for state=1.
-                        if (value.State == 0)
+                        if (value.State == OrderStateEnum.Rejected.Code)
                         {
                             new MessageWindow("该单据已作废！", false, false, this).ShowDialog();
                             needRefresh = true;
@@ -1005,7 +1005,7 @@ namespace BririRia.vip.window
 
                     if (value != null)
                     {
-                        if (value.State == 0)
+                        if (value.State == OrderStateEnum.Rejected.Code)
                         {
                             new MessageWindow("该单据已作废！", false, false, this).ShowDialog();
                             needRefresh = true;

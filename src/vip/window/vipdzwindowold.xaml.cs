@@ -894,7 +894,7 @@ namespace BririRia.vip.window
                     }
                     // A voided document is not opened. dataChanged makes the finally block reload
                     // the statement from the first page, because the list is out of date.
-                    if (saleModel.State == 0)
+                    if (saleModel.State == OrderStateEnum.Rejected.Code)
                     {
                         new MessageWindow("该单据已作废！", false, false, Self, MessageType.Info).ShowDialog(false, true, 0d);
                         dataChanged = true;
@@ -975,7 +975,7 @@ namespace BririRia.vip.window
                     var saleModel = result.Data;
                     if (saleModel != null)
                     {
-                        if (saleModel.State == 0)
+                        if (saleModel.State == OrderStateEnum.Rejected.Code)
                         {
                             new MessageWindow("该单据已作废！", false, false, Self, MessageType.Info).ShowDialog(false, true, 0d);
                             dataChanged = true;
