@@ -209,7 +209,7 @@ namespace BririRia.sale.window
 
                     // A voided order is only discovered when its detail is fetched; it is dropped
                     // from the list and the page totals are adjusted instead of opening a dialog.
-                    if (Convert.ToInt32(OrderStateEnum.Rejected.Code) == result.Data.State)
+                    if (OrderStateEnum.Rejected.Code == result.Data.State)
                     {
                         new MessageWindow("该单据已作废！", false, false, this).ShowDialog(false);
                         RemoveAndReload(vipPay);
