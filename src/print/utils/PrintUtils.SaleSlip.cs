@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Printing;
-using System.Security;
 using BririRia.app;
 using BririRia.basket.model;
 using BririRia.common.utils;
@@ -43,7 +42,7 @@ namespace BririRia.print.utils {
 
                 // A null RecordedTime prints as DateTime.MinValue, i.e. "0001-01-01 00:00:00",
                 // rather than failing.
-                var body = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:" + sale.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") + "<LineBreak/>单号:" + SecurityElement.Escape(sale.SaleCode) + "<LineBreak/>职员:" + SecurityElement.Escape(sale.EmployeeName) + "<LineBreak/>客户:" + SecurityElement.Escape(sale.VipName) + "</Paragraph>";
+                var body = "<Paragraph Margin='0 5 0 0' TextAlignment='Left'>时间:" + sale.RecordedTime.GetValueOrDefault().ToString("yyyy-MM-dd HH:mm:ss") + "<LineBreak/>单号:" + EscapeText(sale.SaleCode) + "<LineBreak/>职员:" + EscapeText(sale.EmployeeName) + "<LineBreak/>客户:" + EscapeText(sale.VipName) + "</Paragraph>";
                 template = template.Replace("#{Header}", body);
 
                 // 商品列表
@@ -85,7 +84,7 @@ namespace BririRia.print.utils {
                             if (!string.IsNullOrWhiteSpace(extraInfo)) {
                                 extraInfo += "<LineBreak/>";
                             }
-                            extraInfo += extraName + "(" + SecurityElement.Escape(saleProduct.ProductName) + "):<LineBreak/>" +
+                            extraInfo += extraName + "(" + EscapeText(saleProduct.ProductName) + "):<LineBreak/>" +
                                          PrintTemplate.WrapperByLargeFontSizeRun(Math.Abs(saleProduct.ExtraCount ?? 0) + "×" +
                                                                                  MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(saleProduct.ExtraPrice ?? 0), 2) + "=" +
                                                                                  MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(saleProduct.ExtraMoney ?? 0), 2));
@@ -95,7 +94,7 @@ namespace BririRia.print.utils {
                             if (!string.IsNullOrWhiteSpace(basketInfo)) {
                                 basketInfo += "<LineBreak/>";
                             }
-                            basketInfo += backName + "(" + SecurityElement.Escape(saleProduct.ProductName) + "):<LineBreak/>" +
+                            basketInfo += backName + "(" + EscapeText(saleProduct.ProductName) + "):<LineBreak/>" +
                                           PrintTemplate.WrapperByLargeFontSizeRun(Math.Abs(saleProduct.BasketCount ?? 0) + "×" +
                                                                                   MathCalculateUtil.RoundAsStringWithDecimalExactly(
                                                                                       Math.Abs(saleProduct.UnitBasketPrice ?? 0),
@@ -162,7 +161,7 @@ namespace BririRia.print.utils {
                             : PrintTemplate.WrapperByLargeFontSizeRun(
                                 MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(saleProduct.SaleMoney ?? 0), 2));
 
-                        var line1 = SecurityElement.Escape(saleProduct.ProductName);
+                        var line1 = EscapeText(saleProduct.ProductName);
 
                         // Gross weight is peel weight plus net weight. For example, peel 1.5 and
                         // weight 10 prints 毛重:11.5 皮重:1.5.
@@ -217,7 +216,7 @@ namespace BririRia.print.utils {
                             if (!string.IsNullOrWhiteSpace(extraInfo)) {
                                 extraInfo += "<LineBreak/>";
                             }
-                            extraInfo += extraName + "(" + SecurityElement.Escape(saleProduct.ProductName) + "):" +
+                            extraInfo += extraName + "(" + EscapeText(saleProduct.ProductName) + "):" +
                                          Math.Abs(saleProduct.ExtraCount ?? 0) + "×" +
                                          MathCalculateUtil.RoundAsStringWithDecimalExactly(Math.Abs(saleProduct.ExtraPrice ?? 0),
                                              2) + "=" +
@@ -229,7 +228,7 @@ namespace BririRia.print.utils {
                             if (!string.IsNullOrWhiteSpace(basketInfo)) {
                                 basketInfo += "<LineBreak/>";
                             }
-                            basketInfo += backName + "(" + SecurityElement.Escape(saleProduct.ProductName) + "):" +
+                            basketInfo += backName + "(" + EscapeText(saleProduct.ProductName) + "):" +
                                           Math.Abs(saleProduct.BasketCount ?? 0) + "×" +
                                           MathCalculateUtil.RoundAsStringWithDecimalExactly(
                                               Math.Abs(saleProduct.UnitBasketPrice ?? 0), 2) + "=" +
@@ -301,7 +300,7 @@ namespace BririRia.print.utils {
                                 "<TableRow>\n" +
                                 "                                <TableCell ColumnSpan='4'>\n" +
                                 "                                    <Paragraph TextAlignment='Left'>" +
-                                SecurityElement.Escape(saleProduct.ProductName) + extra +
+                                EscapeText(saleProduct.ProductName) + extra +
                                 "</Paragraph>\n" +
                                 "                                </TableCell>\n" +
                                 "                            </TableRow>\n";
@@ -326,7 +325,7 @@ namespace BririRia.print.utils {
                                 "<TableRow>\n" +
                                 "                                <TableCell>\n" +
                                 "                                    <Paragraph TextAlignment='Left'>" +
-                                SecurityElement.Escape(saleProduct.ProductName) + "</Paragraph>\n" +
+                                EscapeText(saleProduct.ProductName) + "</Paragraph>\n" +
                                 "                                </TableCell>\n" +
                                 "                                <TableCell>\n" +
                                 "                                    <Paragraph TextAlignment='Right'>" + productCount +
@@ -584,7 +583,7 @@ namespace BririRia.print.utils {
                 // 备注 作废
                 var descStr = "";
                 {
-                    var desc = SecurityElement.Escape(sale.Description);
+                    var desc = EscapeText(sale.Description);
                     if (!string.IsNullOrWhiteSpace(desc)) {
                         descStr += "<Paragraph BorderBrush='#666' BorderThickness='0 1 0 0' Margin='0 5 0 0' Padding='0 5 0 0' TextAlignment='Left'>备注:" + desc;
                     }
@@ -598,8 +597,8 @@ namespace BririRia.print.utils {
                             descStr += "<LineBreak/>作废:";
                         }
                         // A null RejectedTime prints as "01-01 00:00".
-                        descStr += "(" + SecurityElement.Escape(sale.RejectedEmployeeName) + " " +
-                                   sale.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + SecurityElement.Escape(sale.RejectedDescription);
+                        descStr += "(" + EscapeText(sale.RejectedEmployeeName) + " " +
+                                   sale.RejectedTime.GetValueOrDefault().ToString("MM-dd HH:mm") + ")" + EscapeText(sale.RejectedDescription);
                     }
 
                     if (descStr != "") {

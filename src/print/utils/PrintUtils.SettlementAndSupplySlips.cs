@@ -147,7 +147,7 @@ namespace BririRia.print.utils
                                 "TextAlignment='Left'>";
                         if (!string.IsNullOrWhiteSpace(saleDescription))
                         {
-                            description += "备注:" + System.Security.SecurityElement.Escape(saleDescription);
+                            description += "备注:" + EscapeText(saleDescription);
                         }
                         if (isZf)
                         {

@@ -40,8 +40,8 @@ namespace BririRia.print.utils
                 template = template.Replace("#{TenantName}", MakeTenantName(basket.DocumentType, true));
                 //会员信息
                 string vipInfoTemp = template
-                    .Replace("#{VipInfo}", "客户:" + System.Security.SecurityElement.Escape(basket.VipName))
-                    .Replace("#{VipMobilePhone}", "手机:" + System.Security.SecurityElement.Escape(basket.VipMobilePhone));
+                    .Replace("#{VipInfo}", "客户:" + EscapeText(basket.VipName))
+                    .Replace("#{VipMobilePhone}", "手机:" + EscapeText(basket.VipMobilePhone));
                 //订单信息
                 template = vipInfoTemp
                     .Replace("#{CreatedTime}",
