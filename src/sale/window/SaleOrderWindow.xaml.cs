@@ -375,8 +375,9 @@ namespace BririRia.sale.window
         /// <summary>
         /// There are three cases. If all results fit on one page, only the count and the selection
         /// change. On the last page, a reload happens only when the page has become empty, and
-        /// RetrieveSales then steps back a page; otherwise the first row is selected. On an earlier page, the next row is fetched to
-        /// keep the page full, or the previous page is opened if this one is now empty.
+        /// RetrieveSales then steps back a page; otherwise the first row is selected. On an earlier
+        /// page, the next row is fetched to keep the page full, or the previous page is opened if
+        /// this one is now empty.
         /// </summary>
         public void RemoveCurrentAndReload()
         {
