@@ -54,10 +54,11 @@ namespace BririRia.vip.window
                 if(result.Code!="1")
                 {
                     ByHttpClient.HandleErrorMessage(result, this);
-                    DataContext = _addVipModel;
-                    return;
                 }
-                _addVipModel.VipCode = result.Data;
+                else
+                {
+                    _addVipModel.VipCode = result.Data;
+                }
             }
             catch (Exception)
             {
