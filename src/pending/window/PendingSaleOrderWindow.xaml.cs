@@ -97,8 +97,9 @@ namespace BririRia.pending.window
         }
 
         /// <summary>
-        /// Product lines are loaded once and cached on the PendingSale. An empty or null result is
-        /// replaced by an empty list, so later loops over ProductList never meet null.
+        /// Product lines are loaded once and cached on the PendingSale until an edit is cancelled.
+        /// An empty or null result is replaced by an empty list, so later loops over ProductList
+        /// never meet null.
         /// </summary>
         private void RetrieveAndSetSaleDetailsAndPays(PendingSale pendingSale)
         {
@@ -198,8 +199,9 @@ namespace BririRia.pending.window
         private void SaleOrderListBox_OnMouseUp(object sender, MouseButtonEventArgs e)
         {
             var sale = (PendingSale)SaleOrderListBox.SelectedItem;
-            // Clicking the order already shown does nothing, so its cached lines are not reloaded.
-            if (sale.Id == _selectedSale.Id) return;
+            // Clicking the order already shown, or no order, does nothing, so its cached lines are
+            // not reloaded.
+            if (sale == null || sale.Id == _selectedSale?.Id) return;
             _selectedSale = sale;
             RetrieveAndSetSaleDetailsAndPays(sale);
         }
@@ -214,6 +216,7 @@ namespace BririRia.pending.window
             if (!PermissionEnum.Check(PermissionEnum.Sale, this, true)) return;
 
             var pendingSale = _selectedSale;
+            if (pendingSale == null) return;
             // The customer is reloaded so a customer deleted since the order was held blocks
             // checkout.
             var vip = VipService.SelectVipById(pendingSale.VipId);
@@ -736,6 +739,10 @@ namespace BririRia.pending.window
         private void ButtonQX_OnClick(object sender, RoutedEventArgs e)
         {
             ResetModify(false);
+            // A submit refused part way may have written edits into the cached lines, so they are
+            // read again from the database.
+            _selectedSale.ProductList = null;
+            RetrieveAndSetSaleDetailsAndPays(_selectedSale);
         }
 
         private void ButtonSubmitModify_OnClick(object sender, RoutedEventArgs e)
