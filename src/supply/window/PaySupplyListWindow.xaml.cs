@@ -119,9 +119,9 @@ namespace BririRia.supply.window
                 header["Bellanix-Query-Count"] = "1";
             }
 
-            var result = await Task.Run(() => ByHttpClient.Get<List<Supply>>(url, header, true));
             try
             {
+                var result = await Task.Run(() => ByHttpClient.Get<List<Supply>>(url, header, true));
                 LoadingWindow.Current.Hide();
                 if (result.Code == "1")
                 {
@@ -320,9 +320,9 @@ namespace BririRia.supply.window
             header["Bellanix-Query-Stat"] = "1";
             var url = "/tenant/supplies?st=0&et=0&sortType=asc&pageSize=" + 1000 + "&payId=" + _supply.Id;
 
-            var result = await Task.Run(() => ByHttpClient.Get<List<Supply>>(url, header, true));
             try
             {
+                var result = await Task.Run(() => ByHttpClient.Get<List<Supply>>(url, header, true));
                 LoadingWindow.Current.Hide();
                 if (result.Code == "1")
                 {
