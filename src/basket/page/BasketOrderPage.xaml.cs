@@ -132,13 +132,13 @@ namespace BririRia.basket.page {
         private async void DoZf(string desc) {
             bool onSucc = false;
             bool isFreshZt = false;
+            // The flag is checked and set on the UI thread before the first await, so a call
+            // arriving while the delete request is pending returns without sending a second
+            // one.
+            if (_onZf) {
+                return;
+            }
             try {
-                // The flag is checked and set on the UI thread before the first await, so a call
-                // arriving while the delete request is pending returns without sending a second
-                // one.
-                if (_onZf) {
-                    return;
-                }
                 _onZf = true;
                 PostBasket postBasket = new PostBasket();
                 postBasket.Id = _observedBasket.Id;

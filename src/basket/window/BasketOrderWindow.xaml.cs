@@ -83,12 +83,12 @@ namespace BririRia.basket.window
         private async void DoLoadBasket()
         {
             var voided = false;
+            if (_onOpenDetail)
+            {
+                return;
+            }
             try
             {
-                if (_onOpenDetail)
-                {
-                    return;
-                }
 
                 _onOpenDetail = true;
                 LoadingWindow.Current.Show(this);

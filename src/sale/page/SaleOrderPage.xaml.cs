@@ -175,12 +175,12 @@ namespace BririRia.sale.page
             Boolean zfSuccess = false;
             Boolean reloadEntity = false;
 
+            if (_onZf)
+            {
+                return;
+            }
             try
             {
-                if (_onZf)
-                {
-                    return;
-                }
 
                 _onZf = true;
 

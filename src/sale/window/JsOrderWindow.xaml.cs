@@ -123,14 +123,14 @@ namespace BririRia.sale.window
         private async void DoZf(string desc)
         {
             bool done = false;
+            // Guards against a second submit while a void request is in flight. The flag is
+            // cleared in finally.
+            if (_isOnJsOrder)
+            {
+                return;
+            }
             try
             {
-                // Guards against a second submit while a void request is in flight. The flag is
-                // cleared in finally.
-                if (_isOnJsOrder)
-                {
-                    return;
-                }
                 _isOnJsOrder = true;
 
                 var postSupply = new PostSale

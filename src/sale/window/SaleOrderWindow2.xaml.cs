@@ -86,12 +86,12 @@ namespace BririRia.sale.window
         private async void DoLoadSale()
         {
             var voided = false;
+            if (_onOpenDetail)
+            {
+                return;
+            }
             try
             {
-                if (_onOpenDetail)
-                {
-                    return;
-                }
 
                 _onOpenDetail = true;
                 LoadingWindow.Current.Show(this);

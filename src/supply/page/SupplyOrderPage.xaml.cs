@@ -115,12 +115,12 @@ namespace BririRia.supply.page
         {
             var zfSuccess = false;
             var reloadEntity = false;
+            if (_onZf)
+            {
+                return;
+            }
             try
             {
-                if (_onZf)
-                {
-                    return;
-                }
                 _onZf = true;
                 var postSupply = new PostSupply
                 {

@@ -129,12 +129,12 @@ namespace BririRia.supply.window
 
         private async void DoSave(PostSupplier postSupplier)
         {
+            if (_onSaving)
+            {
+                return;
+            }
             try
             {
-                if (_onSaving)
-                {
-                    return;
-                }
                 // The flag is set before the first await, so a click that arrives while the
                 // request runs sees it.
                 _onSaving = true;
@@ -437,12 +437,12 @@ namespace BririRia.supply.window
 
         private async void DoTk(string payMode, decimal payMoney, string desc, bool isPrint)
         {
+            if (_isOnSupplierTk)
+            {
+                return;
+            }
             try
             {
-                if (_isOnSupplierTk)
-                {
-                    return;
-                }
                 _isOnSupplierTk = true;
                 // A refund is posted as a GSTK supply with one pay line whose amount is negated. A
                 // refund of 50 is sent as Money -50.

@@ -121,13 +121,13 @@ namespace BririRia.supply.window
         {
             // flag alone decides whether the caller is refreshed and this window closed.
             var flag = false;
+            // A submit that arrives while this flag is set returns without sending a request.
+            if (_isOnSupplierJsOrder)
+            {
+                return;
+            }
             try
             {
-                // A submit that arrives while this flag is set returns without sending a request.
-                if (_isOnSupplierJsOrder)
-                {
-                    return;
-                }
                 _isOnSupplierJsOrder = true;
                 var postSupply = new model.PostSupply {Id = _supplyOrder.Id};
                 // A blank description is left unset. Otherwise it is sent trimmed.

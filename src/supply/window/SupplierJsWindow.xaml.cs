@@ -70,12 +70,12 @@ namespace BririRia.supply.window
         private async void DoJs(string payMode, decimal money, decimal yh, string desc, bool isPrint)
         {
             var success = false;
+            if (_onSaving)
+            {
+                return;
+            }
             try
             {
-                if (_onSaving)
-                {
-                    return;
-                }
                 _onSaving = true;
                 var postSupply = new PostSupply
                 {

@@ -60,12 +60,12 @@ namespace BririRia.supply.window
         private async void DoYf(string payMode, decimal money, string desc, bool isPrint)
         {
             var success = false;
+            if (_onSaving)
+            {
+                return;
+            }
             try
             {
-                if (_onSaving)
-                {
-                    return;
-                }
                 _onSaving = true;
                 var postSupply = new PostSupply
                 {

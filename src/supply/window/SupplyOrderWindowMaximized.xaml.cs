@@ -142,10 +142,10 @@ namespace BririRia.supply.window {
         /// </summary>
         private async void DoLoadSupply() {
             bool jumpLable = false;
+            if (_onOpenDetail) {
+                return;
+            }
             try {
-                if (_onOpenDetail) {
-                    return;
-                }
 
                 _onOpenDetail = true;
                 LoadingWindow.Current.Show(this);

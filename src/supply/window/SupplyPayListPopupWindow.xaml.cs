@@ -92,10 +92,10 @@ namespace BririRia.supply.window {
         ///     读取数据
         /// </summary>
         private async void RetrieveRechargeOrders() {
+            if (_loading) {
+                return;
+            }
             try {
-                if (_loading) {
-                    return;
-                }
 
                 _loading = true;
                 // Old rows are cleared before the request, so a failed or empty response leaves
@@ -230,10 +230,10 @@ namespace BririRia.supply.window {
         /// </summary>
         private async void DoZf(string desc) {
             bool success = false;
+            if (_isOnJsOrder) {
+                return;
+            }
             try {
-                if (_isOnJsOrder) {
-                    return;
-                }
 
                 _isOnJsOrder = true;
                 //构建提交的数据

@@ -100,11 +100,11 @@ namespace BririRia.sz.window
         private async void DoZf(string desc)
         {
             var needClose = false;
+            // This flag blocks a second void request while one is still in flight. The finally
+            // block always clears it.
+            if (_isOnZf) return;
             try
             {
-                // This flag blocks a second void request while one is still in flight. The finally
-                // block always clears it.
-                if (_isOnZf) return;
 
                 _isOnZf = true;
 

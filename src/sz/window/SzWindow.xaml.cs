@@ -254,9 +254,9 @@ namespace BririRia.sz.window
         {
             var updateOnFail = false;
 
+            if (_loading) return;
             try
             {
-                if (_loading) return;
                 _loading = true;
 
                 _startTime = _headerModel.StartTime = startTime;
@@ -383,10 +383,10 @@ namespace BririRia.sz.window
         {
             var bd = false;
 
+            // A second submit while one is in flight returns at once.
+            if (_isOnSz) return;
             try
             {
-                // A second submit while one is in flight returns at once.
-                if (_isOnSz) return;
                 _isOnSz = true;
 
                 var postSz = new PostSz
@@ -505,9 +505,9 @@ namespace BririRia.sz.window
 
         private async void DoLoadSzOrder(SzOrder szOrder)
         {
+            if (_onOpenDetail) return;
             try
             {
-                if (_onOpenDetail) return;
                 _onOpenDetail = true;
 
                 if (szOrder == null || string.IsNullOrWhiteSpace(szOrder.Id))
@@ -706,9 +706,9 @@ namespace BririRia.sz.window
         /// </summary>
         private async void GetOneAndAddToObserved(long pt)
         {
+            if (_loading) return;
             try
             {
-                if (_loading) return;
                 _loading = true;
 
                 var url = "/tenant/sz-orders" +

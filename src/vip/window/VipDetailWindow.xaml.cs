@@ -149,12 +149,12 @@ namespace BririRia.vip.window
 
         private async void DoSave(PostVip vip)
         {
+            if (_onSaving)
+            {
+                return;
+            }
             try
             {
-                if (_onSaving)
-                {
-                    return;
-                }
                 _onSaving = true;
                 LoadingWindow.Current.Show(this);
                 // Runs the HTTP call off the UI thread so the loading window stays responsive.
@@ -513,12 +513,12 @@ namespace BririRia.vip.window
 
         private async void DoTk(string payMode, decimal payMoney, string desc, bool isPrint)
         {
+            if (_isOnVipTk)
+            {
+                return;
+            }
             try
             {
-                if (_isOnVipTk)
-                {
-                    return;
-                }
 
                 _isOnVipTk = true;
 

@@ -101,13 +101,13 @@ namespace BririRia.vip.window
         private async void RetrieveVipList()
         {
             var flagRetrieveVipList = false;
+            // A call made while a fetch is running is dropped, not queued.
+            if (this._isLock)
+            {
+                return;
+            }
             try
             {
-                // A call made while a fetch is running is dropped, not queued.
-                if (this._isLock)
-                {
-                    return;
-                }
                 this._isLock = true;
                 this._observedVipList.Clear();
                 this._cachedVipMap.Clear();

@@ -140,13 +140,13 @@ namespace BririRia.vip.window
             Dictionary<string, string> header;
             Result<List<Sale>> result;
             string url;
+            // A call made while another load or print fetch is in flight does nothing.
+            if (_loading)
+            {
+                return;
+            }
             try
             {
-                // A call made while another load or print fetch is in flight does nothing.
-                if (_loading)
-                {
-                    return;
-                }
                 _loading = true;
 
                 int index = 0;
@@ -726,12 +726,12 @@ namespace BririRia.vip.window
             Dictionary<string, string> header;
             Result<List<Sale>> result;
             string url;
+            if (_loading)
+            {
+                return;
+            }
             try
             {
-                if (_loading)
-                {
-                    return;
-                }
                 _loading = true;
                 LoadingWindow.Current.Show(this);
                 header = new Dictionary<string, string> { { "Bellanix-Request-Items", "product,sz,basket" } };
@@ -777,12 +777,12 @@ namespace BririRia.vip.window
             bool needRefresh = false;
             Result<Sale> result;
             
+            if (_onOpenDetail)
+            {
+                return;
+            }
             try
             {
-                if (_onOpenDetail)
-                {
-                    return;
-                }
                 _onOpenDetail = true;
 
                 LoadingWindow.Current.Show(this);
@@ -836,12 +836,12 @@ namespace BririRia.vip.window
         {
             bool needRefresh = false;
             Result<Basket> result;
+            if (_onOpenDetail)
+            {
+                return;
+            }
             try
             {
-                if (_onOpenDetail)
-                {
-                    return;
-                }
                 _onOpenDetail = true;
                 if (basket == null || string.IsNullOrWhiteSpace(basket.Id))
                 {
@@ -892,12 +892,12 @@ namespace BririRia.vip.window
         {
             bool needRefresh = false;
             Result<Sale> result;
+            if (_onOpenDetail)
+            {
+                return;
+            }
             try
             {
-                if (_onOpenDetail)
-                {
-                    return;
-                }
                 _onOpenDetail = true;
                 if (pay == null || string.IsNullOrWhiteSpace(pay.Id))
                 {

@@ -861,12 +861,12 @@ namespace BririRia.vip.window
         {
             Func<Result<Sale>> func = null;
             var dataChanged = false;
+            if (_onOpenDetail)
+            {
+                return;
+            }
             try
             {
-                if (_onOpenDetail)
-                {
-                    return;
-                }
                 _onOpenDetail = true;
                 LoadingWindow.Current.Show(this);
                 if (func == null)
@@ -938,12 +938,12 @@ namespace BririRia.vip.window
         {
             Func<Result<Basket>> func = null;
             var dataChanged = false;
+            if (_onOpenDetail)
+            {
+                return;
+            }
             try
             {
-                if (_onOpenDetail)
-                {
-                    return;
-                }
                 _onOpenDetail = true;
 
                 // A row without an Id gets a message and no request is sent.
@@ -1016,12 +1016,12 @@ namespace BririRia.vip.window
             Func<Result<Sale>> func = null;
             var dataChanged = false;
 
+            if (_onOpenDetail)
+            {
+                return;
+            }
             try
             {
-                if (_onOpenDetail)
-                {
-                    return;
-                }
 
                 _onOpenDetail = true;
                 if (pay == null || string.IsNullOrWhiteSpace(pay.Id))

@@ -63,14 +63,14 @@ namespace BririRia.vip.window
         private async void RetrieveVipList()
         {
             var retrieveAgain = false;
+            // RetrieveVipList is async void and is started by paging, search and load, so a
+            // call made while a request is in flight returns without fetching.
+            if (_isLock)
+            {
+                return;
+            }
             try
             {
-                // RetrieveVipList is async void and is started by paging, search and load, so a
-                // call made while a request is in flight returns without fetching.
-                if (_isLock)
-                {
-                    return;
-                }
                 _isLock = true;
                 _observedVipList.Clear();
                 _cachedVipMap.Clear();
