@@ -61,9 +61,9 @@ namespace BririRia.sale.window {
         }
 
         private async void RetrieveRechargeOrders() {
+            // Re-entry guard. A second call while a load is running returns here.
+            if(_loading) return;
             try {
-                // Re-entry guard. A second call while a load is running returns here.
-                if(_loading) return;
                 _loading = true;
 
                 _observedSaleList.Clear();
@@ -173,9 +173,9 @@ namespace BririRia.sale.window {
 
         private async void DoZf(string desc) {
             bool success = false;
+            // Guards against a second submit while a void request is running.
+            if(_isOnJsOrder) return;
             try {
-                // Guards against a second submit while a void request is running.
-                if(_isOnJsOrder) return;
                 _isOnJsOrder = true;
 
                 var postSale = new PostSale {

@@ -107,14 +107,13 @@ namespace BririRia.sync.service
          */
         public static byte DoSync(bool raiseClear = true)
         {
+            // A pass already running makes this call report success without doing anything.
+            // The check and set are not atomic, so two near-simultaneous calls can both pass it.
+            if (_onSync) return 1;
             // Any exception ends the pass as SyncFailed, and last_sync_time stays unchanged, so
             // the same window is fetched again next time.
             try
             {
-                // A pass already running makes this call report success without doing anything.
-                // The check and set are not atomic, so two near-simultaneous calls can both pass
-                // it.
-                if (_onSync) return 1;
                 _onSync = true;
 
                 bool syncChangeProduct = false;
