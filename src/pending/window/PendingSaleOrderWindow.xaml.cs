@@ -342,6 +342,7 @@ namespace BririRia.pending.window
                         ProductCode = pendingSaleProduct.ProductCode,
                         ProductName = pendingSaleProduct.ProductName,
                         ProductPrice = pendingSaleProduct.ProductPrice,
+                        SaleMoney = pendingSaleProduct.SaleMoney,
                         ProductPackageName = pendingSaleProduct.ProductPackageName,
                         ProductSpec = pendingSaleProduct.ProductSpec,
                         UnpackFlag = 1,
@@ -363,6 +364,7 @@ namespace BririRia.pending.window
                         ProductPackageName = pendingSaleProduct.ProductPackageName,
                         ProductSpec = pendingSaleProduct.ProductSpec,
                         SaleMode = pendingSaleProduct.SaleMode,
+                        SaleMoney = pendingSaleProduct.SaleMoney,
                         BasketFlag = pendingSaleProduct.BasketFlag ?? 0,
                         PeelFlag = pendingSaleProduct.PeelFlag ?? 0,
                         ExtraFlag = pendingSaleProduct.ExtraFlag ?? 0
@@ -543,6 +545,8 @@ namespace BririRia.pending.window
             // PrintPanel is given the same visibility as ModifyDockPanel.
             ModifyDockPanel.Visibility = PrintPanel.Visibility = isModify ? Visibility.Visible : Visibility.Collapsed;
             SaleSummaryControl.ShowHideButtons(!isModify);
+            // Another order cannot be picked while this one is edited.
+            SaleOrderListBox.IsEnabled = PageGrid.IsEnabled = !isModify;
         }
 
         /// <summary>
