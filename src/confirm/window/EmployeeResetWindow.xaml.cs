@@ -114,6 +114,7 @@ namespace BririRia.confirm.window
 
                 var currentShift = ShiftService.MakeShift();
 
+                var loginTime = SystemParam.Get("login_time");
                 SystemParam.Set("login_time", "");
 
                 var employee = (Employee)EmployeeComboBox.SelectedItem;
@@ -175,6 +176,8 @@ namespace BririRia.confirm.window
                 LoadingWindow.Current.Hide();
                 if (tenantLoginRes.Code != "1")
                 {
+                    // The current employee stays on duty, so the shift keeps its start time.
+                    SystemParam.Set("login_time", loginTime);
                     if (tenantLoginRes.Code == "account_clear.000001")
                     {
                         // 账号需要重新配置，重新翻到第一页
